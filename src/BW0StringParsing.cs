@@ -1,0 +1,30 @@
+namespace AlvaVel
+{
+    public class BW0StringParsing
+    {
+        /// <summary>
+        /// Returns the trimmed text between &lt;SearchText&gt; and &lt;/SearchText&gt;, e.g.
+        /// "x&lt;a&gt; hi &lt;/a&gt;" with "a" gives "hi". Any out-of-range substring, such as one
+        /// caused by a missing closing tag, gives "".
+        /// </summary>
+        public string Parsing(string ParsingText, string SearchText) {
+            int istart = 0;
+            int istop = 0;
+            string ssearch = "<" + SearchText + ">";
+            string efind = "</" + SearchText + ">";
+            string Result = "";
+            istart = ParsingText.IndexOf(ssearch, 1) + ssearch.Length;
+            istop = ParsingText.IndexOf(efind, 1);
+            try
+            {
+                Result = ParsingText.Substring(istart, istop - istart).Trim();
+            }
+            catch (System.ArgumentOutOfRangeException)
+            {
+                Result = "";
+            }
+            return Result;
+        }
+
+    }
+}

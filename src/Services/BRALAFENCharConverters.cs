@@ -1,0 +1,145 @@
+using System.Text.RegularExpressions;
+using System;
+using System.Net;
+using System.Threading.Tasks;
+using Android.Graphics;
+
+
+namespace AlvaVel.Services
+{
+    public class BRALAFENCharConverters
+    {
+        private  Bitmap  myBitmap;
+
+        public string ConverterToUTF8(string CRequester)
+        {
+            // The two-character pairs must be replaced before the single "Ã" rule below, or it
+            // would take their first character first.
+            CRequester = Regex.Replace(CRequester, "Ã„", "Ä");
+            CRequester = Regex.Replace(CRequester, "Ã–", "Ö");
+            CRequester = Regex.Replace(CRequester, "Ãœ", "Ü");
+            CRequester = Regex.Replace(CRequester, "Ã¤", "ä");
+            CRequester = Regex.Replace(CRequester, "Ã¶", "ö");
+            CRequester = Regex.Replace(CRequester, "Ã¼", "ü");
+            CRequester = Regex.Replace(CRequester, "Â§", "§");
+            CRequester = Regex.Replace(CRequester, "ÃŸ", "ß");
+            // This catch-all turns any leftover "Ã" into "ß", so it has to stay after every other
+            // "Ã" pair.
+            CRequester = Regex.Replace(CRequester, "Ã", "ß"); //wird eigentlich nicht benötigt und schmeißt ungewollte Fehler
+            CRequester = Regex.Replace(CRequester, "â", "'");
+            return CRequester;
+        }
+
+        public string ConverterFromUTF8(string CRequester)
+        {
+            // Reverses ConverterToUTF8 except for the catch-all "Ã" rule, so a round trip does not
+            // always return the original text.
+            CRequester = Regex.Replace(CRequester, "Ä","Ã„" );
+            CRequester = Regex.Replace(CRequester, "Ö","Ã–"  );
+            CRequester = Regex.Replace(CRequester, "Ü","Ãœ"  );
+            CRequester = Regex.Replace(CRequester, "ä","Ã¤" );
+            CRequester = Regex.Replace(CRequester, "ö","Ã¶"  );
+            CRequester = Regex.Replace(CRequester, "ü","Ã¼"  );
+            CRequester = Regex.Replace(CRequester, "§","Â§" );
+            CRequester = Regex.Replace(CRequester, "ß","ÃŸ" );
+            CRequester = Regex.Replace(CRequester, "'", "â" );
+            return CRequester;
+        }
+
+        public  double  ConvertToDouble(string InputString)
+        {
+            // An empty string gives 0.0; a null string throws here.
+            if (InputString.Length == 0)
+            {
+                return 0.0;
+            }
+
+            bool WithDecimalValue = false;
+
+
+            if ((InputString.Contains(".")) || (InputString.Contains(",")))
+            {
+                WithDecimalValue = true;
+            }
+            // All three conversions use the current culture and throw FormatException for text
+            // that is not a number.
+            double rvalue = Convert.ToDouble(InputString);
+            double rvalue2 = Convert.ToDouble(InputString.Replace(".", ","));
+            double rvalue3 = Convert.ToDouble(InputString.Replace(",", "."));
+
+            // A value that prints back exactly as it was given in the current culture is returned
+            // unchanged.
+            if ((rvalue.ToString()) == InputString)
+            {
+                return Convert.ToDouble(InputString);
+            }
+
+            if ((rvalue2.ToString()) == InputString)
+            {
+                return Convert.ToDouble(InputString);
+            }
+
+            if ((rvalue3.ToString()) == InputString)
+            {
+                return Convert.ToDouble(InputString);
+            }
+
+            // Otherwise the first variant that still shows a decimal separator wins, in the order
+            // unchanged, comma, dot.
+            if (WithDecimalValue)
+            {
+                if ((rvalue.ToString().Contains(".")) || (rvalue.ToString().Contains(",")))
+                {
+                    return rvalue;
+                }
+            }
+
+            if (WithDecimalValue)
+            {
+                if ((rvalue2.ToString().Contains(".")) || (rvalue2.ToString().Contains(",")))
+                {
+                    return rvalue2;
+                }
+            }
+
+            if (WithDecimalValue)
+            {
+                if ((rvalue3.ToString().Contains(".")) || (rvalue3.ToString().Contains(",")))
+                {
+                    return rvalue3;
+                }
+            }
+
+            // Reached for whole numbers written with a separator that the culture reads as
+            // grouping, e.g. "1.000" where '.' groups.
+            return 0.0;
+        }
+
+        /// <summary>
+        /// The download is synchronous despite the async signature; any failure or undecodable data
+        /// returns null.
+        /// </summary>
+        public async Task<Bitmap> GetPicandConvert(string ToastPictureURL)
+        {
+            Bitmap image = null;
+
+            try
+            {
+                using (var webClient = new WebClient())
+                {
+                    var imageBytes = webClient.DownloadData(ToastPictureURL);
+                    if (imageBytes != null && imageBytes.Length > 0)
+                    {
+
+                        image = BitmapFactory.DecodeByteArray(imageBytes, 0, imageBytes.Length);
+
+                    }
+                }
+            }
+            catch { }
+            return image;
+
+        }
+
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+
+namespace AlvaVel.Services
+{
+    public class BRALAFENConnectionStringUtility
+    {
+		public string Endpoint { get; private set; }
+		public string SasKeyName { get; private set; }
+		public string SasKeyValue { get; private set; }
+
+		public BRALAFENConnectionStringUtility(string connectionString)
+        {
+			var values = connectionString.Split(';');
+			for(int i = 0; i < values.Length; i++)
+			{
+				if (values[i].StartsWith("Endpoint"))
+					Endpoint = "https" + (values[i].Substring(11));
+				if (values[i].StartsWith("SharedAccessKeyName"))
+					SasKeyName = values[i].Substring(20);
+				// A SharedAccessKeyName entry also matches this prefix, so SasKeyValue holds
+				// whichever of the two entries comes last.
+				if (values[i].StartsWith("SharedAccessKey"))
+					SasKeyValue = values[i].Substring(16);
+			}
+		}
+
+    }
+}

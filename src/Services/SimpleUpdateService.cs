@@ -1,0 +1,470 @@
+using Android.App;
+using Android.Content;
+using Android.Content.PM;
+using Android.Locations;
+using Android.OS;
+using Android.Util;
+using Android.Widget;
+using AndroidX.Core.App;
+using System;
+using System.Linq;
+using System.Timers;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace AlvaVel.Services
+{
+    /// <summary>
+    /// Exported, with the job-service permission, so only a caller holding BIND_JOB_SERVICE can
+    /// start or bind it by the intent action below. The special-use type must match the one passed
+    /// to StartForeground on API 33+.
+    /// </summary>
+    [Service(Name = "com.wNachrichtenSchwerbehinderungCo_5660707.SimpleUpdateService", ForegroundServiceType = ForegroundService.TypeSpecialUse,
+        Permission = "android.permission.BIND_JOB_SERVICE", Enabled = true, Exported = true)]
+    [IntentFilter(new String[] { "com.wNachrichtenSchwerbehinderungCo_5660707.Services.SimpleUpdateService" })]
+
+    public class SimpleUpdateService : Android.App.Service
+    {
+        private const string TAG = "SimpleUpdateService";
+        private Android.App.Notification notification;
+
+        //Service control vars
+        private Boolean ServiceStart = true;
+
+        public string Tag = "SimpleUpdateService";
+
+        // Every start command re-posts the foreground notification, so the service stays in the
+        // foreground however it was started. Failures are swallowed so a start never crashes the
+        // process.
+        public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
+        {
+            try
+            {
+                StartForeGroundNotify();
+            }
+            catch { }
+            // Sticky makes the system recreate the service after it kills it; the intent is then
+            // null, which this method never reads.
+            return StartCommandResult.Sticky;
+        }
+
+        // Per-instance lock: it serializes writes made through this service object only, not
+        // writes from other classes that use the same preference file.
+        private object thisLock = new object();
+
+        private Android.OS.IBinder binder;
+
+        public SimpleUpdateService()
+        {
+            binder = new SimpleUpdateServiceBinder(this);
+        }
+
+        // Every bind replaces the binder, so clients always get a binder that points at this
+        // instance. The debug message goes out only if DebugSwitch holds "1".
+        public override Android.OS.IBinder OnBind(Intent intent)
+        {
+            BWSUSAzureServices azure = new BWSUSAzureServices();
+            BWSUSutilitys _utils = new BWSUSutilitys();
+            azure.CreateServiceBusMSG("SimpleUpdateService-Client now bound to service", "debug");
+
+            binder = new SimpleUpdateServiceBinder(this);
+            return binder;
+        }
+
+        // async void: OnCreate returns to the system at the first await, so the handler thread and
+        // ServiceHandler may not exist yet when OnStartCommand or OnDestroy run.
+        public async override void OnCreate()
+        {
+            var powerManager = (Android.OS.PowerManager)GetSystemService(PowerService);
+            // Non-reference-counted, so a single Release would undo any number of Acquire calls.
+            // It is created here but never acquired in this class.
+            this.wakelock = powerManager.NewWakeLock(Android.OS.WakeLockFlags.Partial, "servicewakelock-OnCreate" + "-" + "LocationService");
+            this.wakelock.SetReferenceCounted(false);
+
+           await StartForeGroundNotify();
+
+            var thread = new Android.OS.HandlerThread(Tag);
+            thread.Start();
+
+            ServiceHandler = new Android.OS.Handler(thread.Looper);
+            BWSUSAzureServices azure = new BWSUSAzureServices();
+            azure.CreateServiceBusMSG("OnCreate called in the Location Update Service", "debug");
+        }
+
+        // Reuses notification ID 10 and channel "Service_channel_01", so this call and OnUnbind
+        // replace the same notification rather than adding a second one.
+        private async Task<bool> StartForeGroundNotify()
+        {
+            const int ID_NOTIFICATION = 10;
+
+            // Notification Channel name for O and above devices.
+            string appName = "ServiceChannel";
+
+            //The id of the channel.
+            var NOTIFICATION_CHANNEL_ID = "Service_channel_01";
+            Java.Lang.ICharSequence cs = new Java.Lang.String(appName);
+
+            // For android O and above.
+            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            {
+                notification = new Android.App.Notification.Builder(Android.App.Application.Context, NOTIFICATION_CHANNEL_ID)
+                    .SetSmallIcon(Resource.Mipmap.eu_logo)
+                    .SetContentTitle(Resources.GetString(Resource.String.app_name))
+                    .SetContentText("Hintergrunddienst gestartet.")
+                    .SetChannelId(NOTIFICATION_CHANNEL_ID)
+                    .SetCategory("sys")
+                    .SetOngoing(true)
+                    .Build();
+            }
+            else
+            {
+                notification = new Android.App.Notification.Builder(Android.App.Application.Context)
+                    .SetSmallIcon(Resource.Mipmap.eu_logo)
+                    .SetContentTitle(Resources.GetString(Resource.String.app_name))
+                    .SetContentText("Hintergrunddienst gestartet.")
+                    .SetCategory("sys")
+                    .SetOngoing(true)
+                    .Build();
+            }
+
+            var notificationManager = Android.App.NotificationManager.FromContext(this);
+
+            // Create the notification channel, but only on API 26+.
+            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            {
+                var chan = new NotificationChannel(NOTIFICATION_CHANNEL_ID, cs, NotificationImportance.High);
+                chan.EnableLights(true);
+                chan.EnableVibration(true);
+                notificationManager.CreateNotificationChannel(chan);
+            }
+
+            //For Android API >= 33 pass the foreground service type
+            if ((int)Android.OS.Build.VERSION.SdkInt >= 33)
+            {
+                base.StartForeground(ID_NOTIFICATION, notification, ForegroundService.TypeSpecialUse);
+            }
+            else
+            {
+                base.StartForeground(ID_NOTIFICATION, notification);
+            }
+                return true;
+        }
+
+        public async Task<bool> CheckDespedencyServices()
+        {
+            StartServiceBinder();
+
+            await Task.Delay(1);
+            return true;
+        }
+
+        // async void: exceptions are not observable by the caller. The elapsed minutes are
+        // computed but not stored or returned.
+        public async void StartServiceBinder()
+        {
+            String savedticks;
+            string savedstick = await Task.Run(() => Vretrieveset("SBSTick"));
+            // With no saved "SBSTick", the start is taken as now, so the elapsed time is about
+            // zero.
+            if (savedstick != null)
+            {
+                savedticks = savedstick.ToString();
+            }
+            else
+            {
+                savedticks = DateTime.UtcNow.Ticks.ToString();
+            }
+            var rightnow = System.DateTime.UtcNow.Ticks;
+
+            //our start time in ticks - finalt time in ticks is the amount of time spent waiting
+            var addedticks = Convert.ToInt64(savedticks);
+            var newticks = rightnow - addedticks;
+            var amounttime = new TimeSpan(newticks);
+            var newvalue = amounttime.TotalMinutes;
+        }
+
+        // Returns minutes from the given UTC tick count to now. Example: 600,000,000 ticks ago
+        // (one minute) gives 1.0. A future value gives a negative result.
+        public Task<double> TickToMinutes(long Ticks)
+        {
+            var rightnow = System.DateTime.UtcNow.Ticks;
+
+            //our start time in ticks - finalt time in ticks is the amount of time spent waiting
+            var addedticks = rightnow - Ticks;
+            var amounttime = new TimeSpan(addedticks);
+            return Task.Run(() => amounttime.TotalMinutes);
+        }
+
+        // Writes one string into the shared "NEUSP" file that BWSUSutilitys uses too. Apply queues
+        // an async disk write; Commit then writes synchronously, so the value is on disk when this
+        // returns true.
+        public async Task<bool> Vsaveset(string VarName, string value)
+        {
+            return await Task.Run(() =>
+            {
+                lock (thisLock)
+                {
+                    ISharedPreferences preferences = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess);
+                    ISharedPreferencesEditor editor = preferences.Edit();
+                    editor.PutString(VarName, value);
+                    editor.Apply();
+                    editor.Commit();
+                    editor.Dispose();
+                    return true;
+                }
+            });
+        }
+
+        // Returns null when the key was never saved. Callers test for null before using the value.
+        public async Task<string> Vretrieveset(string VarName)
+        {
+            return await Task.Run(() =>
+            {
+                ISharedPreferences _saveset = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess);
+                string _returnstring = _saveset.GetString(VarName, null);
+                return _returnstring;
+            });
+        }
+
+        private Android.OS.Handler ServiceHandler;
+        private System.Timers.Timer _timer;
+
+        // Parses with the current culture. Empty input gives 0; null input throws on Length. Input
+        // that is not a number throws FormatException in the first Convert call, before any
+        // fallback runs.
+        public double ConvertToDouble(string InputString)
+        {
+            if (InputString.Length == 0)
+            {
+                return 0;
+            }
+            bool floatcount = false;
+            if (InputString.Contains(".") || InputString.Contains(","))
+            { floatcount = true; }
+
+            var convtodouble = Convert.ToDouble(InputString);
+            var convtodouble2 = Convert.ToDouble(InputString.Replace(".", ","));
+            var convtodouble3 = Convert.ToDouble(InputString.Replace(",", "."));
+
+            // Substring match: "5" returns as soon as the culture's text for the parsed value
+            // contains the input.
+            if (convtodouble.ToString().Contains(InputString))
+            { return Convert.ToDouble(InputString); }
+            if (convtodouble2.ToString().Contains(InputString))
+            { return Convert.ToDouble(InputString); }
+            if (convtodouble3.ToString().Contains(InputString))
+            { return Convert.ToDouble(InputString); }
+
+            // Reached only when no round-trip matched. The first variant whose text still shows a
+            // decimal separator wins. Integer-valued results fall through to 0.
+            if (floatcount)
+            {
+                if (convtodouble.ToString().Contains(".") || convtodouble.ToString().Contains(","))
+                {
+                    return convtodouble;
+                }
+            }
+            if (floatcount)
+            {
+                if (convtodouble2.ToString().Contains(".") || convtodouble2.ToString().Contains(","))
+                {
+                    return convtodouble2;
+                }
+            }
+            if (floatcount)
+            {
+                if (convtodouble3.ToString().Contains(".") || convtodouble3.ToString().Contains(","))
+                {
+                    return convtodouble3;
+                }
+            }
+            return 0;
+        }
+
+        // Spherical law of cosines. Degrees of arc times 60 give nautical miles, times 1.1515 give
+        // statute miles, and times 1.609344 give km. Example: one degree of latitude is 60 ×
+        // 1.1515 × 1.609344 ≈ 111.2 km.
+        public static double GetDistanceBetweenTwoPoints(double latitude1, double longitude1, double latitude2, double longitude2)
+        {
+
+            double theta = longitude1 - longitude2;
+            // Rounding can push the Acos argument slightly above 1 for identical or very close
+            // points, which yields NaN.
+            double dist = Math.Acos(Math.Sin(ConvertDecimalDegreesToRadians(latitude1))
+                        * Math.Sin(ConvertDecimalDegreesToRadians(latitude2))
+                        + Math.Cos(ConvertDecimalDegreesToRadians(latitude1))
+                        * Math.Cos(ConvertDecimalDegreesToRadians(latitude2))
+                        * Math.Cos(ConvertDecimalDegreesToRadians(theta)));
+
+            dist = ConvertRadiansToDecimalDegrees(dist);
+            dist = dist * 60 * 1.1515;
+
+            dist = dist * 1.609344;
+
+            return dist; //Km
+        }
+
+        private static double ConvertDecimalDegreesToRadians(double degree)
+        {
+            return degree * Math.PI / 180;
+        }
+
+        private static double ConvertRadiansToDecimalDegrees(double radian)
+        {
+            return radian / Math.PI * 180.0;
+        }
+
+        // Called only because OnUnbind returns true. It removes the foreground state and its
+        // notification while a client is bound again.
+        public override void OnRebind(Intent intent)
+        {
+            Android.Util.Log.Info(Tag, "in onRebind()");
+            StopForeground(true);
+            base.OnRebind(intent);
+        }
+
+        // Returning true asks the system to call OnRebind, not OnBind, on the next bind. After the
+        // last unbind the service goes foreground again, and its notification opens MainActivity.
+        public override bool OnUnbind(Intent intent)
+        {
+            Android.Util.Log.Info(Tag, "Last client unbound from service");
+
+            const int ID_NOTIFICATION = 10;
+
+            // Notification Channel name for O and above devices.
+            string appName = "ServiceChannel";
+
+            //The id of the channel.
+            var NOTIFICATION_CHANNEL_ID = "Service_channel_01";
+            Java.Lang.ICharSequence cs = new Java.Lang.String(appName);
+
+            var intent2 = new Intent(this, typeof(MainActivity));
+            intent2.SetFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTask);
+            // Immutable is required for PendingIntents on API 31+. Request code 0 with
+            // UpdateCurrent reuses and refreshes one PendingIntent.
+            var pendingIntent = PendingIntent.GetActivity(this, 0, intent2, PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent);
+            // For android O and above.
+            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            {
+                notification = new Android.App.Notification.Builder(Android.App.Application.Context, NOTIFICATION_CHANNEL_ID)
+                    .SetSmallIcon(Resource.Mipmap.eu_logo)
+                    .SetContentTitle(Resources.GetString(Resource.String.app_name))
+                    .SetContentText("Hintergrunddienst aktiv.")
+                    .SetContentIntent(pendingIntent)
+                    .SetChannelId(NOTIFICATION_CHANNEL_ID)
+                    .SetCategory("sys")
+                    .SetOngoing(true)
+                    .Build();
+            }
+            else
+            {
+                notification = new Android.App.Notification.Builder(Android.App.Application.Context)
+                    .SetSmallIcon(Resource.Mipmap.eu_logo)
+                    .SetContentTitle(Resources.GetString(Resource.String.app_name))
+                    .SetContentText("Hintergrunddienst aktiv.")
+                    .SetContentIntent(pendingIntent)
+                    .SetCategory("sys")
+                    .SetOngoing(true)
+                    .Build();
+            }
+
+            var notificationManager = Android.App.NotificationManager.FromContext(Android.App.Application.Context);
+
+            // Create the notification channel, but only on API 26+.
+            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            {
+                var chan = new NotificationChannel(NOTIFICATION_CHANNEL_ID, cs, NotificationImportance.High);
+                chan.EnableLights(true);
+                chan.EnableVibration(true);
+                notificationManager.CreateNotificationChannel(chan);
+            }
+
+            //For Android API >= 33 pass the foreground service type
+            if ((int)Android.OS.Build.VERSION.SdkInt >= 33)
+            {
+                base.StartForeground(ID_NOTIFICATION, notification, ForegroundService.TypeSpecialUse);
+            }
+            else
+            {
+                base.StartForeground(ID_NOTIFICATION, notification);
+            }
+            BWLUSAzureServices azure = new BWLUSAzureServices();
+            azure.CreateServiceBusMSG("OnCreate called in the Location Update Service", "debug");
+            return true;
+        }
+
+        // async void: the system treats the service as destroyed before the awaits below finish.
+        // ServiceHandler is null if OnCreate had not reached its assignment.
+        public override async void OnDestroy()
+        {
+            ServiceHandler.RemoveCallbacksAndMessages(null);
+
+            // Both settings are read, but neither changes the restart that follows.
+            var SaveSetAuto = await Task.Run(() => Vretrieveset("AutoRestart"));
+            if (SaveSetAuto != null) { if (SaveSetAuto.Contains("1")) { } }
+            var GeoAut0RestartSet = await Task.Run(() => Vretrieveset("GeoAutoRestart"));
+
+            if (GeoAut0RestartSet != null)
+            {
+                if (GeoAut0RestartSet.Contains("1")) { }
+            }
+
+            var startServiceIntent = new Intent(Android.App.Application.Context, typeof(SimpleUpdateService));
+            // The restart is attempted on every destroy. If the service is not listed as running
+            // it is started in the foreground, and the app must then call StartForeground within
+            // the system's time limit, which OnStartCommand does.
+            if (!IsServiceRunning(typeof(SimpleUpdateService)))
+            {
+                Application.Context.StartForegroundService(startServiceIntent);
+            }
+            else
+            {
+                try
+                {
+                    var CommicJobService = new ComponentName(Application.Context, Java.Lang.Class.FromType(typeof(SimpleUpdateService)));
+                    // Job ID 900 must stay the same for every enqueue of this component. Any
+                    // failure here is ignored.
+                    JobIntentService.EnqueueWork(Application.Context, CommicJobService, 900, startServiceIntent);
+                }
+                catch { }
+            }
+        }
+
+        // Matches when the type's full name contains the running service's short class name.
+        // GetRunningServices lists only this app's own services on API 26+.
+        public bool IsServiceRunning(System.Type ClassTypeof)
+        {
+            var manager = (ActivityManager)ApplicationContext.GetSystemService(Context.ActivityService);
+
+            foreach (var service in manager.GetRunningServices(int.MaxValue))
+            {
+                if (ClassTypeof.ToString().Contains(service.Service.ShortClassName))
+                    return true;
+            }
+
+            return false;
+        }
+
+        private Android.OS.PowerManager.WakeLock wakelock;
+    }
+
+    /// <summary>
+    /// Lets bound clients in the same process reach the service instance directly.
+    /// </summary>
+    public class SimpleUpdateServiceBinder : Android.OS.Binder
+    {
+        protected SimpleUpdateService service;
+
+        public SimpleUpdateService Service
+        {
+            get { return service; }
+        }
+
+        public bool IsBound { get; set; }
+
+        public SimpleUpdateServiceBinder(SimpleUpdateService service)
+        {
+            this.service = service;
+        }
+    }
+}
