@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Android.Content;
 using Android.Net;
 using Android.OS;
-using Android.Runtime;
 using Java.IO;
 using Java.Lang;
 

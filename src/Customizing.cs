@@ -53,7 +53,7 @@ namespace AlvaVel
             string incoming = "BrokerChannel";
             const string CHANNEL_ID = "Push_Channel_01";
             ICharSequence name = new String(incoming);
-            BW0AzureServices _Azure = new BW0AzureServices();
+            Services.BWSUSAzureServices _Azure = new Services.BWSUSAzureServices();
 
             // Typed and voice replies are checked independently. If both are present, two messages
             // are sent and the second notice replaces the first, because both use the same
@@ -170,7 +170,7 @@ namespace AlvaVel
             string incoming = "BrokerChannel";
             const string CHANNEL_ID = "Push_Channel_01";
             ICharSequence name = new String(incoming);
-            BW0AzureServices _Azure = new BW0AzureServices();
+            Services.BWSUSAzureServices _Azure = new Services.BWSUSAzureServices();
             // Sends, for example, "PARTNERDEV:R1:D9:SUCCESS". The notice is shown only after this
             // await completes.
             await _Azure.SendRawNotificationPremiumAsync("PARTNERDEV:"+ReceiverID+":"+DeviceID+":SUCCESS");
@@ -236,7 +236,7 @@ namespace AlvaVel
             string incoming = "BrokerChannel";
             const string CHANNEL_ID = "Push_Channel_01";
             ICharSequence name = new String(incoming);
-            BW0AzureServices _Azure = new BW0AzureServices();
+            Services.BWSUSAzureServices _Azure = new Services.BWSUSAzureServices();
             // Sends, for example, "PARTNERDEV:R1:D9:DENY". The receiver tells approve from deny
             // only by this last field.
             await _Azure.SendRawNotificationPremiumAsync("PARTNERDEV:" + ReceiverID + ":" + DeviceID + ":DENY");

@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Gms.Gcm;
 using Android.Locations;
 using Android.OS;
-using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
@@ -27,7 +26,7 @@ namespace AlvaVel
             }
 
             // Fire-and-forget report; the returned task is not awaited.
-            AzureServices azureServices = new AzureServices();
+            Services.BWSUSAzureServices azureServices = new Services.BWSUSAzureServices();
             azureServices.CreateServiceBusMSG("Push Notification empfangen.", "debug");
         }
     }

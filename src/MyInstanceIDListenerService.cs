@@ -3,7 +3,6 @@ using Android.Content;
 using Android.Gms.Iid;
 using Android.Locations;
 using Android.OS;
-using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 

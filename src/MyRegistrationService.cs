@@ -6,7 +6,6 @@ using Android.Gms.Gcm;
 using Android.Gms.Iid;
 using Android.Locations;
 using Android.OS;
-using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
@@ -179,7 +178,7 @@ namespace AlvaVel
                     registrationId = "";
                 }
 
-                BWAzureServices azureServices = new BWAzureServices();
+                Services.BWSUSAzureServices azureServices = new Services.BWSUSAzureServices();
                 if (hub != null)
                 {
                     bool hasRegistration = false;
@@ -284,7 +283,7 @@ namespace AlvaVel
                     tokenEditor.Commit();
                     tokenEditor.Dispose();
 
-                    BWAzureServices messageService = new BWAzureServices();
+                    Services.BWSUSAzureServices messageService = new Services.BWSUSAzureServices();
                     messageService.CreateServiceBusMSG("Notifiaction Hub ID: " + newRegistrationId, "debug");
                 }
 

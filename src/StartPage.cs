@@ -19,7 +19,6 @@ using Android.Webkit;
 using Xamarin.Essentials;
 using Android.Gms.Extensions;
 using Microsoft.Maui.Controls.Compatibility;
-using Android.Runtime;
 using AndroidX.Core.Content;
 using Permissions = Android.Manifest.Permission;
 using AndroidX.Fragment.App;
@@ -29,16 +28,8 @@ using Java.Lang;
 using System.Threading.Channels;
 using System.Net.Mail;
 using System.Collections.Generic;
-using Android.Graphics.Drawables;
-using Android.Views.InputMethods;
 using Android.Text;
-using Java.Util.Functions;
-using Android.Animation;
 using Android.Content.Res;
-using Android.Hardware.Display;
-using Android.Text.Util;
-using Android.Media;
-using Android.Graphics.Text;
 using Trace = System.Diagnostics.Trace;
 using Timer = System.Threading.Timer;
 using Stream = System.IO.Stream;
@@ -230,6 +221,13 @@ namespace AlvaVel
             }
 
             UserCall = false;
+
+            // The status ball: ReaderStatus loads distance and radii, CheckStatus sorts them, every
+            // 10 s. The timers of an earlier full setup are disposed, or they would keep firing.
+            VariablenPublic.Rtimer?.Dispose();
+            VariablenPublic.Rtimer = new Timer(ReaderStatus, this, 0, 10000);
+            VariablenPublic.Timer?.Dispose();
+            VariablenPublic.Timer = new Timer(CheckStatus, this, 5000, 10000);
 
             DisplayMetrics dm = Resources.DisplayMetrics;
             // In landscape the image and the web view are halved. Example: on a 2000x1000 screen
@@ -431,7 +429,7 @@ namespace AlvaVel
                     webView.LoadUrl("https://www.portal.example/AppManifest/AppInboxSARP-EN.html");
                 }
 
-                Common.AzureServices _Azure = new Common.AzureServices();
+                Services.BWSUSAzureServices _Azure = new Services.BWSUSAzureServices();
                 // This send is awaited inside the try, so if the message bus call throws, the
                 // catch hides the web view even though its page was already requested.
                 await _Azure.CreateServiceBusMSG("Startseite initialisiert", "debug");
@@ -587,7 +585,7 @@ namespace AlvaVel
                     if (response.StatusCode.ToString().Contains("Ok") || response.StatusCode.ToString().Contains("OK"))
                     {
                         var objHTMLNew = HTMLData.ToString();
-                        StringParsing sp = new StringParsing();
+                        BW0StringParsing sp = new BW0StringParsing();
                         var EXpressRun = sp.Parsing(objHTMLNew, "NotifyMSGID");
                         var ToastMessage = sp.Parsing(objHTMLNew, "ToastMessage");
                         EToastMessageLong = sp.Parsing(objHTMLNew, "ToastMessageLong");
@@ -665,7 +663,7 @@ namespace AlvaVel
         {
 
             AlvaVel.Helpers.utilitys Reader = new AlvaVel.Helpers.utilitys();
-            AlvaVel.Helpers.CharConverters Converter = new AlvaVel.Helpers.CharConverters();
+            BW0CharConverters Converter = new BW0CharConverters();
             var myEntfernung = await Reader.Vretrieveset("Entfernung");
             var myR1 = await Reader.Vretrieveset("GeoFenceR1");
             var myR2 = await Reader.Vretrieveset("GeoFenceR2");
@@ -922,6 +920,7 @@ namespace AlvaVel
             double myLalitude = 0;
             double myLongitude = 0;
             bool ALState = VariablenPublic.AlertActive;
+            VariablenPublic.AllowFineLocation = ContextCompat.CheckSelfPermission(this.Activity, Permissions.AccessFineLocation) == Android.Content.PM.Permission.Granted;
             if (VariablenPublic.AllowFineLocation == true)
             {
                 try
@@ -957,7 +956,7 @@ namespace AlvaVel
                 myLongitude = 0;
                 VariablenPublic.AlertActive = true;
             }
-            Common.AzureServices _Azure = new Common.AzureServices();
+            Services.BWSUSAzureServices _Azure = new Services.BWSUSAzureServices();
             utilitys _utilitys = new utilitys();
             await _utilitys.ReadAlertParameters();
             string DeviceID = VariablenPublic.DeviceHardwareID;
@@ -1147,7 +1146,7 @@ namespace AlvaVel
         /// </summary>
         public async System.Threading.Tasks.Task<bool> SendSMS(string ReceiverID, string SMSMessage, int SIM)
         {
-            Common.AzureServices _Azure = new Common.AzureServices();
+            Services.BWSUSAzureServices _Azure = new Services.BWSUSAzureServices();
             try
             {
                 _Azure.CreateServiceBusMSG("SMS Aalrm über intern ausgelöst über Startpage. Empfänger: " + ReceiverID, "debug");

@@ -17,7 +17,7 @@ namespace AlvaVel
         {
             base.OnCreate(savedInstanceState);
             var strToastURL = Intent.GetStringExtra("ToastURL");
-            AzureServices cLAzureServices = new AzureServices();
+            Services.BWSUSAzureServices cLAzureServices = new Services.BWSUSAzureServices();
             // Logs the visit to the service bus before any page is shown.
             cLAzureServices.CreateServiceBusMSG("Webseite aus Eilmeldung anzeigen", "debug");
             SetContentView(Resource.Layout.simple_webpage_activity);

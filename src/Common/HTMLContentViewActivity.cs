@@ -2,7 +2,6 @@ using System;
 using Android.App;
 using Android.OS;
 using Android.Content;
-using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using Android.Graphics;

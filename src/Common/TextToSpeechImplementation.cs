@@ -1,5 +1,4 @@
 using System;
-using Android.Runtime;
 using Android.Speech.Tts;
 using Android.Widget;
 using Java.Util;

@@ -305,9 +305,9 @@ namespace AlvaVel.Fragments
       Uri AmazonProfile = new Uri("https://api.amazon.com/user/profile");
       Uri EUSB = new Uri("https://www.app-vendor.example/");
       Uri TestRUri = new Uri("https://www.amazon.com/ap/oa?client_id=YOUR_AMAZON_CLIENT_ID&scope=profile&response_type=code&redirect_uri=https:%2F%2Fwww.app-vendor.example%2F");
-      Intent AWSInt = new Intent(Android.App.Application.Context, typeof(WebPageToast));
+      Intent AWSInt = new Intent(Android.App.Application.Context, typeof(WebPageToastExpress));
       AWSInt.AddFlags(ActivityFlags.ClearTop);
-      // Only TestRUri is passed to WebPageToast, together with the "AmazonAuth" flag.
+      // Only TestRUri is passed to WebPageToastExpress, together with the "AmazonAuth" flag.
       AWSInt.PutExtra("ToastURL", TestRUri.ToString());
       AWSInt.PutExtra("AmazonAuth", "true");
       StartActivity(AWSInt);

@@ -8,33 +8,20 @@ using Android.Widget;
 using Android.Net;
 using AndroidX.Fragment.App;
 using System.Collections.Generic;
-using static Android.Widget.AdapterView;
-using static Android.Provider.MediaStore.Audio;
 using Android.Util;
 using Java.Net;
-using static AlvaVel.Fragments.RSSView;
 using Android.Graphics;
 using AlvaVel.Common;
-using static Android.Content.ClipData;
 using System.Linq.Expressions;
-using static Android.Icu.Text.ListFormatter;
 using System.Runtime.CompilerServices;
 using AlvaVel.Helpers;
 using AndroidX.SwipeRefreshLayout.Widget;
 using Xamarin.Essentials;
-using Android.Graphics.Drawables;
-using static Android.Graphics.ColorSpace;
-using AlvaVel.Helpers.Compression;
 using Android.Gms.Ads;
-using Java.Security;
 using BaseAdapter = Android.Widget.BaseAdapter;
-using static Android.Icu.Text.RelativeDateTimeFormatter;
 using System.Threading.Tasks;
 using System.IO;
 using System.Net;
-using static Xamarin.Essentials.Permissions;
-using static System.Reflection.Metadata.BlobBuilder;
-using Javax.Xml.Transform;
 using SQLite;
 
 namespace AlvaVel.Fragments
@@ -60,7 +47,7 @@ namespace AlvaVel.Fragments
 
 
         GridView gridview;
-        WebPageToastF Xwebpagetoast;
+        WebPageToastExpress Xwebpagetoast;
         Spinner spinner2;
         Bitmap myBitmap;
 
@@ -1305,7 +1292,7 @@ namespace AlvaVel.Fragments
 
                     string htmlContent = RSSOutput[args.Position].Content;
 
-                    Xwebpagetoast = new WebPageToastF();
+                    Xwebpagetoast = new WebPageToastExpress();
 
                     VariablenPublic.ArtLink = RSSOutput[args.Position].Link;
 
@@ -1331,7 +1318,7 @@ namespace AlvaVel.Fragments
                 {
                     string htmlContent = RSSOutputDB[args.Position].Content;
 
-                    Xwebpagetoast = new WebPageToastF();
+                    Xwebpagetoast = new WebPageToastExpress();
 
                     VariablenPublic.ArtLink = RSSOutputDB[args.Position].Link;
 
@@ -1357,7 +1344,7 @@ namespace AlvaVel.Fragments
             {
                 string htmlContent = RSSOutput[args.Position].Content;
 
-                Xwebpagetoast = new WebPageToastF();
+                Xwebpagetoast = new WebPageToastExpress();
 
                 VariablenPublic.ArtLink = RSSOutput[args.Position].Link;
 

@@ -2,7 +2,6 @@ using Android.App;
 using Android.Content;
 using Android.Graphics;
 using Android.OS;
-using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using AndroidX.AppCompat.App;
@@ -288,7 +287,7 @@ namespace AlvaVel.Helpers
                     Counter = 0;
                     if (Elements.Count() > 0)
                     {
-                        StringParsing Parser = new StringParsing();
+                        BW0StringParsing Parser = new BW0StringParsing();
                         // Counter runs alongside the foreach so Elements[Counter] is always the
                         // current item.
                         foreach (string item in Elements)
@@ -375,7 +374,7 @@ namespace AlvaVel.Helpers
 
             
 
-            AzureServices _Azure = new AzureServices();
+            Services.BWSUSAzureServices _Azure = new Services.BWSUSAzureServices();
             var libraryPath = FileSystem.AppDataDirectory;
             
             var VARerrorFilePath = System.IO.Path.Combine(libraryPath, "VARDumpLog.log");

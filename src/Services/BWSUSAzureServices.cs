@@ -38,7 +38,7 @@ namespace AlvaVel.Services
         /// </summary>
         public async Task<bool> CreateServiceBusMSG(string IncommingMSG, string QueueName)
         {
-            BWLUSutilitys _utils = new BWLUSutilitys();
+            BWSUSutilitys _utils = new BWSUSutilitys();
             string SRNummer = "UNKNOWN";
             string DebugSwitch = "0";
             bool SendSwitch = true;
@@ -192,52 +192,15 @@ namespace AlvaVel.Services
             var notification = "{ 'message': { 'notification': { 'body' : '" + toast + "'} } }";
             await hub.SendFcmV1NativeNotificationAsync(notification);
 
-            var connStr = "Endpoint=sb://sample-news-premium.servicebus.example/;SharedAccessKeyName=ListUndSend2018;SharedAccessKey=<your-shared-access-key>";
             var connStrf = "Endpoint=sb://sample-news-free.servicebus.example/;SharedAccessKeyName=ListenundSend;SharedAccessKey=<your-shared-access-key>";
-            var connectionStringUtility = new BWLUSConnectionStringUtility(connStr);
-            var connectionStringUtilityf = new BWLUSConnectionStringUtility(connStrf);
+            var connectionStringUtilityf = new BWSUSConnectionStringUtility(connStrf);
             bool errFlag = false;
 
-            var newsuri = "https://sample-news-premium.servicebus.example/sample-news-premium/messages/?api-version=2015-04";
             var Furi = "https://sample-news-free.servicebus.example/sample-news-free/messages/?api-version=2015-04";
 
             //send news msg
-            try
-            {
-                using HttpClient httpClient = new HttpClient();
-                // Saves the fields and restores them after GetSasToken, so this call does not
-                // change the namespace used by a later CreateServiceBusMSG on the same object.
-                var tempConnString2 = connectionString;
-                string ServiceNameSpace2 = serviceNameSpace;
-                connectionString = connStr;
-                serviceNameSpace = "sample-news-premium";
-                var SasToken4 = GetSasToken("sample-news-premium");
-                serviceNameSpace = ServiceNameSpace2;
-                connectionString = tempConnString2;
-
-                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, newsuri);
-                
-                request.Content = new StringContent(toast);
-
-                request.Headers.Add("Authorization", SasToken4);
-                // Sent as a raw WNS payload: octet-stream content type, wns/raw type.
-                request.Headers.Add("ServiceBusNotification-Format", "windows");
-                request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
-                request.Headers.Add("X-WNS-Type", "wns/raw");
-
-                HttpResponseMessage response = await httpClient.SendAsync(request);
-                string msgResponseContent = await response.Content.ReadAsStringAsync();
-
-                if (response == null)
-                {
-                    errFlag = true;
-                }
-            }
-            catch
-            {
-                // A failure of the premium send is recorded, but the free send still runs.
-                errFlag = true;
-            }
+            // A failure of the premium send is recorded, but the free send still runs.
+            errFlag = !await SendRawNotificationPremiumAsync(toast);
 
             //send free msg
             try
@@ -275,6 +238,50 @@ namespace AlvaVel.Services
             // False if either news send threw. HTTP error statuses do not set the flag.
             if (errFlag)
             { return false; }
+            return true;
+        }
+
+        // The premium news send alone; false when it throws.
+        public async Task<bool> SendRawNotificationPremiumAsync(string toast)
+        {
+            var connStr = "Endpoint=sb://sample-news-premium.servicebus.example/;SharedAccessKeyName=ListUndSend2018;SharedAccessKey=<your-shared-access-key>";
+            var connectionStringUtility = new BWSUSConnectionStringUtility(connStr);
+            var newsuri = "https://sample-news-premium.servicebus.example/sample-news-premium/messages/?api-version=2015-04";
+            try
+            {
+                using HttpClient httpClient = new HttpClient();
+                // Saves the fields and restores them after GetSasToken, so this call does not
+                // change the namespace used by a later CreateServiceBusMSG on the same object.
+                var tempConnString2 = connectionString;
+                string ServiceNameSpace2 = serviceNameSpace;
+                connectionString = connStr;
+                serviceNameSpace = "sample-news-premium";
+                var SasToken4 = GetSasToken("sample-news-premium");
+                serviceNameSpace = ServiceNameSpace2;
+                connectionString = tempConnString2;
+
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, newsuri);
+                
+                request.Content = new StringContent(toast);
+
+                request.Headers.Add("Authorization", SasToken4);
+                // Sent as a raw WNS payload: octet-stream content type, wns/raw type.
+                request.Headers.Add("ServiceBusNotification-Format", "windows");
+                request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+                request.Headers.Add("X-WNS-Type", "wns/raw");
+
+                HttpResponseMessage response = await httpClient.SendAsync(request);
+                string msgResponseContent = await response.Content.ReadAsStringAsync();
+
+                if (response == null)
+                {
+                    return false;
+                }
+            }
+            catch
+            {
+                return false;
+            }
             return true;
         }
     }

@@ -5,8 +5,6 @@ using Android.Graphics;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using System.Net.Http;
-using Android.Bluetooth;
-using AndroidX.Core.Provider;
 using Xamarin.Essentials;
 
 namespace AlvaVel.Services

@@ -151,7 +151,7 @@ namespace AlvaVel.Services
                 IsNetworkEnabled = LocMgr.IsProviderEnabled(Android.Locations.LocationManager.NetworkProvider);
             }
 
-            BWLUSAzureServices AzureDB = new BWLUSAzureServices();
+            BWSUSAzureServices AzureDB = new BWSUSAzureServices();
             await AzureDB.CreateServiceBusMSG("Now sending location updates", "debug");
         }
 
@@ -164,8 +164,8 @@ namespace AlvaVel.Services
 
         public override IBinder OnBind(Intent intent)
         {
-            BWLUSAzureServices AzureDB = new BWLUSAzureServices();
-            BWLUSutilitys bWLUSutilitys = new BWLUSutilitys();
+            BWSUSAzureServices AzureDB = new BWSUSAzureServices();
+            BWSUSutilitys bWLUSutilitys = new BWSUSutilitys();
             _ = AzureDB.CreateServiceBusMSG("LocationUpdate-Client now bound to service", "debug");
             binder = new LocationUpdateServiceBinder(this);
             return binder;
@@ -257,7 +257,7 @@ namespace AlvaVel.Services
 
         public async void OnNewLocation(Android.Locations.Location location)
         {
-            BWLUSAzureServices _Azure = new BWLUSAzureServices();
+            BWSUSAzureServices _Azure = new BWSUSAzureServices();
             Log.Info(Tag, "New location: " + location);
             Location = location;
             UpdatedLocation = location;
@@ -1116,7 +1116,7 @@ namespace AlvaVel.Services
             }
         }
 
-        public async void RequestLocationUpdates()
+        public void RequestLocationUpdates()
         {
             Log.Info(Tag, "Requesting location updates");
 
@@ -1124,7 +1124,7 @@ namespace AlvaVel.Services
             {
                 try
                 {
-                    await Xamarin.Essentials.Geolocation.GetLocationAsync();
+                    FusedLocationClient.RequestLocationUpdates(LocationRequest, LocationCallback, Looper.MainLooper);
                 }
                 catch (Java.Lang.SecurityException e)
                 {
@@ -1337,7 +1337,7 @@ namespace AlvaVel.Services
                 _ = Vsaveset("SetBackLocationAllways", "2");
             }
 
-            BWLUSAzureServices Azure = new BWLUSAzureServices();
+            BWSUSAzureServices Azure = new BWSUSAzureServices();
             _ = Azure.CreateServiceBusMSG("OnCreate called in the Location Update Service", "debug");
 
             return true;
@@ -1427,7 +1427,7 @@ namespace AlvaVel.Services
 
                 try
                 {
-                    await Xamarin.Essentials.Geolocation.GetLocationAsync();
+                    RequestLocationUpdates();
                 }
                 catch (SecurityException unlikely)
                 {
@@ -1456,7 +1456,7 @@ namespace AlvaVel.Services
                     RegisterReceiver(PackageBroadcast, new IntentFilter("android.provider.Telephony.SMS_RECEIVED"));
                 }
 
-                BWLUSAzureServices Azure = new BWLUSAzureServices();
+                BWSUSAzureServices Azure = new BWSUSAzureServices();
                 _ = Azure.CreateServiceBusMSG("OnCreate called in the Location Update Service", "debug");
 
                 // Screen on, screen off and user-present broadcasts can only be received by a

@@ -4,8 +4,6 @@ using System.Timers;
 using Android.Content;
 using AndroidX.Core.App;
 using Xamarin.Essentials;
-using AlvaVel.Data;
-using AlvaVel.Models;
 using Microsoft.Maui.Controls;
 using System.Threading.Tasks;
 using AndroidX.LocalBroadcastManager.Content;
@@ -17,25 +15,17 @@ using Android.OS;
 using System.ComponentModel;
 using System.Net;
 using System.Runtime.InteropServices;
-using Android.Runtime;
-using AndroidX.Work;
 using System.Text.RegularExpressions;
-using Android.Views.InputMethods;
 using System.Linq;
 using System.Collections.Generic;
 using Android.App.Job;
 using Android.Provider;
 using System.Net.Http;
-using Java.Security;
 using System.Security.Cryptography;
 using Microsoft.Azure.NotificationHubs;
 using System.Text;
 using Android.Text;
-using Android.Bluetooth;
-using Android.App.Usage;
-using Android.Media;
 using System.Net.Http.Headers;
-using PorterDuff = Android.Graphics.PorterDuff;
 
 namespace AlvaVel.Services
 {
@@ -422,8 +412,9 @@ namespace AlvaVel.Services
             }
 
             // This runs only after StartForeground, which must follow soon after a foreground
-            // start. The settings reads below are asynchronous.
+            // start. The settings reads below are asynchronous. Then timer repeats them every 30 s.
             await ServiceBinderStartServices();
+            timer(this, EventArgs.Empty);
             #endregion
 
         }
@@ -553,10 +544,11 @@ namespace AlvaVel.Services
             BWSButilitys _Utils = new BWSButilitys();
 
 
-            string SJTick = DateTime.UtcNow.Ticks.ToString();
+            string SJTick = "0";
             string? SJString = await _Utils.Vretrieveset("SJTick");
 
-            // A missing SJTick counts as now, so nothing is scheduled in that run.
+            // A missing SJTick counts as long ago, so the first run schedules the job, and
+            // ServiceJob stores SJTick when it runs.
             if (SJString != null)
             {
                 SJTick = SJString.ToString();

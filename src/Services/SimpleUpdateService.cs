@@ -388,7 +388,7 @@ namespace AlvaVel.Services
             {
                 base.StartForeground(ID_NOTIFICATION, notification);
             }
-            BWLUSAzureServices azure = new BWLUSAzureServices();
+            BWSUSAzureServices azure = new BWSUSAzureServices();
             azure.CreateServiceBusMSG("OnCreate called in the Location Update Service", "debug");
             return true;
         }
