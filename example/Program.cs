@@ -15,7 +15,7 @@ Device.Launch(Device.LauncherActivity ?? throw new InvalidOperationException("th
 Device.Idle(30);
 
 const string help = "commands: tap <id> | type <id> <text> | pick <id> <n> | seek <id> <n> | pull <id> | scroll <id> | back | button <text> | dump"
-    + " | notification <id> [action] [reply] | fix <lat> <lon> | push <text> | sms <from> <text> | net on|off | wifi on|off"
+    + " | notification <id> [action] [reply] | fix <lat> <lon> [alt] | push <text> | sms <from> <text> | net on|off | wifi on|off"
     + " | grant <permission> | answer yes|no | jobs | wait <seconds> | quit";
 double D(string s) => double.Parse(s, CultureInfo.InvariantCulture);
 string line;
@@ -43,7 +43,10 @@ while ((line = Console.ReadLine()) != null)
                 string[] n = line.Trim().Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
                 done = Device.TapNotification(int.Parse(Rest(1)), n.Length > 2 ? n[2] : null, n.Length > 3 ? n[3] : null);
                 break;
-            case "fix": Device.SetLocation(D(Rest(1)), D(w[2].Split(' ')[0])); break;
+            case "fix":
+                string[] f = Tail().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                Device.SetLocation(D(f[0]), D(f[1]), f.Length > 2 ? D(f[2]) : null);
+                break;
             case "push": _ = Device.DeliverPush(Tail()); break;
             case "sms": done = Device.ReceiveSms(Rest(1), w.Length > 2 ? w[2] : ""); break;
             case "net": Device.Internet = Rest(1) == "on"; break;

@@ -190,6 +190,7 @@ namespace AlvaVel.Fragments
       }
       VariablenPublic.WebURL = "https://help.app-vendor.example/feeds/posts/default?alt=rss";
       XHelpPage = new RSSView();
+      RSSView.UserCall = true;
       HelpStart = true;
       FragmentTransaction HelpSeite = FragmentManager.BeginTransaction();
       // The page is added hidden and then shown within one transaction, so it ends up visible.

@@ -59,8 +59,8 @@ namespace AlvaVel.Helpers
                 doc.XmlResolver = null;
                 doc.Load(stream);
                 XmlNamespaceManager nsmgr = new XmlNamespaceManager(doc.NameTable);
-                // AddNamespace throws when the feed does not declare the dc or content prefix, and
-                // the catch then returns an empty list.
+                // A feed that does not declare the dc or content prefix maps it to no namespace, so
+                // its items are still read, dc:creator and content:encoded as unprefixed elements.
                 nsmgr.AddNamespace("dc", doc.DocumentElement.GetNamespaceOfPrefix("dc"));
                 nsmgr.AddNamespace("content", doc.DocumentElement.GetNamespaceOfPrefix("content"));
 

@@ -102,6 +102,7 @@ namespace Android.Stub
                 RunOnMain(() =>
                 {
                     lock (Activity.Stack) Activity.Stack.Clear();
+                    Service.KillProcess();
                     lock (Service.Running) Service.Running.Clear();
                     lock (BroadcastReceiver.Registered) BroadcastReceiver.Registered.Clear();
                     AndroidX.LocalBroadcastManager.Content.LocalBroadcastManager.Reset();

@@ -11,6 +11,7 @@ namespace Android.Stub
     public static partial class Device
     {
         static bool internet = true, wifi = true;
+        static System.Net.IWebProxy onlineProxy;
 
         /// <summary>Whether the device reaches the internet.</summary>
         public static bool Internet { get => internet; set => SetNetwork(value, wifi); }
@@ -23,6 +24,9 @@ namespace Android.Stub
             bool changed = internet != Device.internet || wifi != Device.wifi;
             Device.internet = internet;
             Device.wifi = wifi;
+            // Without internet the app's HTTP requests fail, as on a phone (a proxy that refuses connections).
+            onlineProxy ??= System.Net.Http.HttpClient.DefaultProxy;
+            System.Net.Http.HttpClient.DefaultProxy = internet ? onlineProxy : new System.Net.WebProxy("http://127.0.0.1:9");
             if (!changed) return;
             if (loop != null) Post(Xamarin.Essentials.Connectivity.RaiseChanged);
             else Xamarin.Essentials.Connectivity.RaiseChanged();
@@ -116,8 +120,10 @@ namespace Android.Stub
                 BeginWork();
                 work.Add(Task.Run(() =>
                 {
+                    // A worker context, so Idle also waits for what an async listener does after its first await.
+                    System.Threading.SynchronizationContext.SetSynchronizationContext(new WorkerContext());
                     try { Guard(() => listener.OnPushNotificationReceived(Application.Context, msg)); }
-                    finally { EndWork(); }
+                    finally { System.Threading.SynchronizationContext.SetSynchronizationContext(null); EndWork(); }
                 }));
             }
             foreach (var type in AppServices(typeof(Android.Gms.Gcm.GcmListenerService)))
@@ -181,9 +187,10 @@ namespace Android.Stub
             _ => null
         };
 
-        /// <summary>Forgets registered location callbacks, the hub's listener and the subscribed topics (Device.Reset).</summary>
+        /// <summary>Forgets the current fix, registered location callbacks, the hub's listener and the subscribed topics (Device.Reset).</summary>
         internal static void ResetPeripheral()
         {
+            CurrentLocation = null;
             lock (LocationCallbacks) LocationCallbacks.Clear();
             lock (PushTopics) PushTopics.Clear();
             WindowsAzure.Messaging.NotificationHubs.NotificationHub.Reset();

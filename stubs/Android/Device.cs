@@ -15,7 +15,7 @@ namespace Android.Stub
         /// <summary>Prints what a person sees or hears, as one line, and keeps it.</summary>
         public static void Print(string kind, string text)
         {
-            string line = "[" + kind + "] " + text;
+            string line = "[" + kind + "] " + text.Replace("\r\n", " ").Replace('\n', ' ');
             lock (Output) Output.Add(line);
             Console.WriteLine(line);
         }

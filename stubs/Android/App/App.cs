@@ -64,6 +64,7 @@ namespace Android.App
     public class Service : ContextWrapper
     {
         internal static readonly List<Service> Running = new List<Service>();
+        static readonly List<Service> created = new List<Service>();
         int lastStartId;
 
         public virtual void OnCreate() { }
@@ -98,6 +99,7 @@ namespace Android.App
                 {
                     s = (Service)Activator.CreateInstance(type, true);
                     lock (Running) Running.Add(s);
+                    lock (created) created.Add(s);
                     Device.Print("service", "started " + type.Name);
                     s.OnCreate();
                 }
@@ -117,6 +119,18 @@ namespace Android.App
                 if (s != null) Destroy(s);
             });
             return true;
+        }
+
+        /// <summary>A reset ends the app's process: the timers of every service it created (stopped ones too) stop with it.</summary>
+        internal static void KillProcess()
+        {
+            lock (created)
+            {
+                foreach (var s in created)
+                    foreach (var f in s.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                        if (f.GetValue(s) is System.Timers.Timer timer) timer.Dispose();
+                created.Clear();
+            }
         }
 
         static void Destroy(Service s)

@@ -14,7 +14,8 @@ namespace Android.Text
     sealed class Spanned : Java.Lang.Object, ISpanned
     {
         readonly string text;
-        internal Spanned(string text) { this.text = text; }
+        internal readonly string Link;
+        internal Spanned(string text, string link = null) { this.text = text; Link = link; }
         public override string ToString() => text;
     }
 
@@ -32,7 +33,8 @@ namespace Android.Text
             s = Regex.Replace(s, "<[^>]*>", "");
             s = WebUtility.HtmlDecode(s);
             s = Regex.Replace(s, " *\n *", "\n").Trim(' ');
-            return new Spanned(s);
+            var href = Regex.Match(source, "<a\\s[^>]*href=\"([^\"]*)\"", RegexOptions.IgnoreCase);
+            return new Spanned(s, href.Success ? href.Groups[1].Value : null);
         }
     }
 

@@ -30,13 +30,15 @@ namespace Android.Widget
             {
                 string before = text;
                 text = value ?? "";
+                link = null;
                 TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(text, 0, before.Length, text.Length));
             }
         }
+        string link;
         public Java.Lang.ICharSequence TextFormatted
         {
             get => new Java.Lang.String(Text);
-            set => Text = value?.ToString();
+            set { Text = value?.ToString(); link = (value as Android.Text.Spanned)?.Link; }
         }
         public string Hint { get; set; }
         public Android.Text.Method.IMovementMethod MovementMethod { get; set; }
@@ -45,6 +47,17 @@ namespace Android.Widget
         public void SetTextColor(Color color) => CurrentTextColor = color;
 
         internal override string Describe() => Text;
+
+        /// <summary>With LinkMovementMethod, a tap on a link opens it in the browser.</summary>
+        internal override bool PerformClick()
+        {
+            if (Enabled && link != null && MovementMethod is Android.Text.Method.LinkMovementMethod)
+            {
+                Device.Print("activity", Intent.ActionView + " " + link);
+                return true;
+            }
+            return base.PerformClick();
+        }
     }
 
     public class EditText : TextView
