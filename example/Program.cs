@@ -9,6 +9,7 @@ using System.Reflection;
 using Android.Stub;
 
 string dataDir = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "alvavel-data");
+if (Environment.GetEnvironmentVariable("LOCALE") is { Length: > 0 } locale) Device.Locale = locale;
 Device.Boot(dataDir, Assembly.Load("AlvaVel"));
 foreach (string granted in args.Skip(1)) Device.Granted.Add(granted.Contains('.') ? granted : "android.permission." + granted.ToUpperInvariant());
 Device.Launch(Device.LauncherActivity ?? throw new InvalidOperationException("the app has no [Activity(MainLauncher = true)]"));
@@ -16,7 +17,7 @@ Device.Idle(30);
 
 const string help = "commands: tap <id> | type <id> <text> | pick <id> <n> | seek <id> <n> | pull <id> | scroll <id> | back | button <text> | dump"
     + " | notification <id> [action] [reply] | fix <lat> <lon> [alt] | push <text> | sms <from> <text> | net on|off | wifi on|off"
-    + " | grant <permission> | answer yes|no | jobs | wait <seconds> | quit";
+    + " | grant <permission> | answer yes|no | jobs | broadcast <action> | kill <service> | token | open <webview-id> <url> | wait <seconds> | quit";
 double D(string s) => double.Parse(s, CultureInfo.InvariantCulture);
 string line;
 while ((line = Console.ReadLine()) != null)
@@ -57,6 +58,14 @@ while ((line = Console.ReadLine()) != null)
                 break;
             case "answer": Device.PermissionAnswer = Rest(1) == "yes"; break;
             case "jobs": Device.RunJobs(); break;
+            case "broadcast": Device.Broadcast(new Android.Content.Intent(Rest(1))); break;
+            case "kill":
+                Type service = Device.App.GetTypes().FirstOrDefault(t => typeof(Android.App.Service).IsAssignableFrom(t) && (t.Name == Rest(1) || t.FullName == Rest(1)))
+                    ?? throw new ArgumentException("no service named " + Rest(1));
+                done = Device.RunOnMain(() => Android.App.Application.Context.StopService(new Android.Content.Intent(Android.App.Application.Context, service)));
+                break;
+            case "token": Device.RefreshPushToken(); break;
+            case "open": done = Device.Open(Rest(1), Rest(2)); break;
             case "wait": System.Threading.Thread.Sleep(TimeSpan.FromSeconds(D(Rest(1)))); break;
             case "quit": case "exit": return;
             default: Console.Error.WriteLine(help); continue;

@@ -54,6 +54,7 @@ namespace AlvaVel
             HardwareSMSS = telephony.IsSmsCapable;
             HardwareSMSR = telephony.SimState == SimState.Ready;
             PremiumInstalled = PackageManager.GetLaunchIntentForPackage(PremiumPackage) != null;
+            VariablenPublic.AppVersion = PackageManager.GetPackageInfo(PackageName, 0).VersionName;
 
             SetContentView(Resource.Layout.activity_main);
             FindViewById<Button>(Resource.Id.navStart).Click += (s, e) => { StartPage.UserCall = true; ShowPage(StartPage.NewInstance()); };
@@ -74,7 +75,7 @@ namespace AlvaVel
             StartPage.UserCall = true;
             ShowPage(StartPage.NewInstance());
             MyRegistrationService.Register(this);
-            if (VariablenPublic.GeoSearchMe.Contains("1"))
+            if (VariablenPublic.GeoSearchMe.Contains("1") && AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.AccessFineLocation) == Permission.Granted)
             {
                 BackgroundServiceSwitcher(this, true);
             }
@@ -100,15 +101,19 @@ namespace AlvaVel
             ApplySettings();
         }
 
+        Fragment currentPage;
+
         /// <summary>
-        /// Replaces the page in framepage, so the new page builds its view and, with its UserCall
-        /// set by the caller, does its full setup.
+        /// Hides the page it leaves (its OnHiddenChanged runs), then replaces it in framepage, so the
+        /// new page builds its view and, with its UserCall set by the caller, does its full setup.
         /// </summary>
         void ShowPage(Fragment page)
         {
             VariablenPublic.StartPageFocus = page is StartPage;
             ApplySettings();
+            if (currentPage != null) SupportFragmentManager.BeginTransaction().Hide(currentPage).Commit();
             SupportFragmentManager.BeginTransaction().Replace(Resource.Id.framepage, page).Commit();
+            currentPage = page;
         }
 
         void ApplySettings()

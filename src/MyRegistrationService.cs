@@ -40,8 +40,8 @@ namespace AlvaVel
 
         public const string TAG = "AZURE-NOTIFICATION-HUBS";
         public const string GCM_SENDER_ID = "YOUR_GCM_SENDER_ID";
-        public const string HUB_NAME = "YOUR_HUB_NAME";
-        public const string HUB_LISTEN_SECRET = "YOUR_HUB_LISTEN_CONNECTION_STRING";
+        public const string HUB_NAME = Constants.NotificationHubName;
+        public const string HUB_LISTEN_SECRET = Constants.ListenConnectionString;
 
         public static event Action<string> TokenRefreshed;
 

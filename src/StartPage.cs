@@ -935,9 +935,7 @@ namespace AlvaVel
                     }
                     else
                     {
-                        // Altitude.Value throws when no altitude is known. The catch then leaves
-                        // the coordinates at 0 or at partial values.
-                        myAltitude = WGSLocation.Altitude.Value;
+                        myAltitude = WGSLocation.Altitude ?? 0;
                         myLalitude = WGSLocation.Latitude;
                         myLongitude = WGSLocation.Longitude;
 

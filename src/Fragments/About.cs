@@ -72,6 +72,7 @@ namespace AlvaVel.Fragments
       if (HelpStart)
       {
         HelpStart = false;
+        VariablenPublic.WebURL = "https://feeds.feedburner.com/TelriVio/tpxS";
         FragmentTransaction HelpSeite = FragmentManager.BeginTransaction();
         HelpSeite.Detach(XHelpPage);
         HelpSeite.Hide(XHelpPage);
@@ -311,8 +312,21 @@ namespace AlvaVel.Fragments
       // Only TestRUri is passed to WebPageToastExpress, together with the "AmazonAuth" flag.
       AWSInt.PutExtra("ToastURL", TestRUri.ToString());
       AWSInt.PutExtra("AmazonAuth", "true");
-      StartActivity(AWSInt);
+      StartActivityForResult(AWSInt, AmazonAuthRequest);
       return;
+    }
+    const int AmazonAuthRequest = 7001;
+
+    /// <summary>
+    /// WebPageToastExpress finishes OK with the account text once the sign-in redirect's code is
+    /// exchanged for a token, and cancelled otherwise.
+    /// </summary>
+    public override void OnActivityResult(int requestCode, Result resultCode, Intent data)
+    {
+      base.OnActivityResult(requestCode, resultCode, data);
+      if (requestCode != AmazonAuthRequest) return;
+      isAuthenticated = resultCode == Result.Ok;
+      CompletedAuth(data?.GetStringExtra("Account"));
     }
     private void IHA_False(object sender, DialogClickEventArgs e)
     {

@@ -929,7 +929,7 @@ namespace AlvaVel.Fragments
         }
 
         /// <summary>
-        /// The Detach/Attach commit rebuilds this fragment's view. OnActivityCreated runs again and
+        /// The Detach and Attach commits rebuild this fragment's view. OnActivityCreated runs again and
         /// rewires handlers only if UserCall is still set.
         /// </summary>
         public async void SaveToggleOn(Android.Content.Context context)
@@ -946,7 +946,8 @@ namespace AlvaVel.Fragments
             DebugSwitch = true;
             var content = "Bei der Aktivierung der Debugfunktion kann es zu zusätzlichen Kosten bei ihrer Datenverbindung kommen. Die Anwendung wird mit aktivierter Debug Funktion etwas langsamer laufen und es kann zu erhöhtem Akku- Verbrauch kommen.";
             new AlertDialog.Builder(context).SetPositiveButton("OK", (s3, e3) => AVR_True(s3, e3)).SetMessage(content).SetTitle("Hinweis !").Show();
-            FragmentManager.BeginTransaction().Detach(this).Attach(this).Commit();
+            FragmentManager.BeginTransaction().Detach(this).Commit();
+            FragmentManager.BeginTransaction().Attach(this).Commit();
         }
         /// <summary>
         /// Turning debug off also stops sending the position and ID with alerts, both in storage

@@ -1493,6 +1493,13 @@ namespace AlvaVel.Services
         {   
             base.OnDestroy();
             try
+            {
+                RemoveLocationUpdates();
+            }
+            catch
+            {
+            }
+            try
             { 
                 if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
                 {

@@ -170,6 +170,13 @@ namespace Android.Stub
             return RunOnMain(() => { if (!Touchable(v)) return false; v.Text = text; return true; });
         }
 
+        /// <summary>Follows a link in a web view, as a tap on it or a page's redirect would.</summary>
+        public static bool Open(string id, string url)
+        {
+            var v = Find<Android.Webkit.WebView>(id);
+            return RunOnMain(() => { if (!v.IsShown) return false; v.Follow(url); return true; });
+        }
+
         /// <summary>Picks an item: a spinner's entry (ItemSelected) or a grid's cell (ItemClick).</summary>
         public static bool Pick(string id, int position)
         {
@@ -354,6 +361,7 @@ namespace Android.Stub
     static class Components
     {
         internal static string PackageName = "com.wNachrichtenSchwerbehinderungCo_5660707";
+        internal static string VersionName;
         static List<Type> types = new List<Type>();
 
         internal static void Load(Assembly app)
@@ -363,7 +371,9 @@ namespace Android.Stub
             {
                 string file = dir == null ? null : System.IO.Path.Combine(dir, "Properties", "AndroidManifest.xml");
                 if (file == null || !System.IO.File.Exists(file)) continue;
-                PackageName = (string)System.Xml.Linq.XDocument.Load(file).Root.Attribute("package") ?? PackageName;
+                var manifest = System.Xml.Linq.XDocument.Load(file).Root;
+                PackageName = (string)manifest.Attribute("package") ?? PackageName;
+                VersionName = (string)manifest.Attribute((System.Xml.Linq.XNamespace)"http://schemas.android.com/apk/res/android" + "versionName");
                 break;
             }
         }

@@ -213,6 +213,16 @@ namespace Backend
                 lock (gate) file = Store(Path.Combine(state, r.Host, path.Trim('/')), "msg", r.ToFile());
                 return (new Response(200, ""), $"recorded {Rel(file)}: {OneLine(r.Body)}");
             }
+            // Login with Amazon is a sign-in service, not rebuilt: this plain stand-in gives a new token for a code.
+            if (r.Host == "api.amazon.com" && path == "/auth/o2/token" && r.Method == "POST")
+            {
+                var form = System.Web.HttpUtility.ParseQueryString(Encoding.UTF8.GetString(r.Body));
+                if (form["grant_type"] != "authorization_code" || string.IsNullOrEmpty(form["code"]))
+                    return (new Response(400, "{\"error\":\"invalid_grant\"}", "application/json"), "token refused");
+                string token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+                return (new Response(200, $"{{\"access_token\":\"Atza|{token}\",\"refresh_token\":\"Atzr|{token}\",\"token_type\":\"bearer\",\"expires_in\":3600}}", "application/json"),
+                    "token for code " + form["code"]);
+            }
             if (r.Method != "GET" && r.Method != "HEAD") return (new Response(404, "not found\n"), "nothing here");
             if (path.Split('/').Any(p => p == "..")) return (new Response(404, "not found\n"), "refused path");
             string local = Path.Combine(web, r.Host, path.TrimStart('/'));

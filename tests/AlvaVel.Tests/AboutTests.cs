@@ -1,7 +1,5 @@
-using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
-using AlvaVel.Fragments;
 using AlvaVel.Helpers;
 using Android.Widget;
 using Xunit;
@@ -13,7 +11,7 @@ namespace AlvaVel.Tests
         static string Text(string id) => Device.Find<TextView>(id).Text;
 
         [Fact]
-        public void AboutShowsTheIdsOpensThePrivacyLinkTheHelpFeedAndTheAmazonLogin()
+        public void AboutShowsTheIdsAndVersionOpensThePrivacyLinkTheHelpFeedAndTheAmazonLogin()
         {
             StartApp();
             Assert.True(Device.Tap("navAbout"));
@@ -21,13 +19,11 @@ namespace AlvaVel.Tests
 
             Assert.Equal("Geräte ID  : " + Stored("DeviceID"), Text("txt_DeviceID"));
             Assert.Equal("Client ID  : " + (Stored("ClientRegistrationID") ?? "") + "--" + Stored("FileMessageID"), Text("txt_ClientID"));
+            Assert.Equal("App Version: 1.0", Text("txt_version"));
             Assert.Equal("Alexa Skill aktivieren", Text("button_aws"));
 
             Assert.True(Device.Tap("txt_dsr"));
             Assert.Equal("android.intent.action.VIEW http://privacy.app-vendor.example/", Printed("activity").Last());
-
-            Assert.True(Device.Tap("button_AboutHelpPoint"));
-            Assert.True(WaitFor(() => Shown("ArticlerSS").Contains("Erste Schritte")));
 
             Assert.True(Device.Tap("button_aws"));
             Device.Idle();
@@ -36,6 +32,21 @@ namespace AlvaVel.Tests
             Device.Idle();
             Assert.Equal("WebPageToastExpress", Printed("activity").Last());
             Assert.StartsWith("webview1 | https://www.amazon.com/ap/oa?client_id=", Printed("webview").Last());
+        }
+
+        [Fact]
+        public void TheHelpFeedClosesWhenAboutIsLeftAndTheNewsPageShowsTheNewsAgain()
+        {
+            StartApp();
+            Assert.True(Device.Tap("navAbout"));
+            Device.Idle();
+            Assert.True(Device.Tap("button_AboutHelpPoint"));
+            Assert.True(WaitFor(() => Shown("ArticlerSS").Contains("Erste Schritte")));
+
+            Assert.True(Device.Tap("navNews"));
+            Assert.True(WaitFor(() => Shown("ArticlerSS").Contains(Rente)));
+            Assert.DoesNotContain("Erste Schritte", Shown("ArticlerSS"));
+            Assert.Equal(Android.Views.ViewStates.Visible, Device.Find("MainApp").Visibility);
         }
 
         [Theory]
@@ -55,23 +66,21 @@ namespace AlvaVel.Tests
         }
 
         [Fact]
-        public void UnlinkingTheAlexaSkillSendsTheValuesLinkingSent()
+        public void TheAlexaLinkCompletesThroughTheSignInRedirectAndUnlinkingSendsTheSameValues()
         {
             StartApp();
             Assert.True(Device.Tap("navAbout"));
             Device.Idle();
 
-            // The Amazon login (an OAuth step this build does not have) ends in CompletedAuth with the
-            // account's tokens; the profile it then reads is served from the web folder.
-            var auth = typeof(About).GetField("isAuthenticated", BindingFlags.NonPublic | BindingFlags.Static);
-            auth.SetValue(null, true);
-            try
-            {
-                Device.RunOnMain(() => typeof(About).GetMethod("CompletedAuth", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .Invoke(new About(), new object[] { "code=C&access_token=TOKEN&token_type=bearer&expires_in=3600&refresh_token=R&scope=profile" }));
-                Assert.True(WaitFor(() => Stored("aws") == "1"));
-            }
-            finally { auth.SetValue(null, false); }
+            // A refused sign-in closes the page and links nothing.
+            SignIn("error=access_denied");
+            Assert.Equal("MainActivity", Printed("activity").Last());
+            Assert.Empty(AmazonWrite());
+            Assert.Equal("Alexa Skill aktivieren", Text("button_aws"));
+
+            // The person signs in on Amazon's page, which redirects to the vendor with a code.
+            SignIn("code=ANSWERCODE&scope=profile");
+            Assert.True(WaitFor(() => Stored("aws") == "1"));
             Device.Idle();
             Assert.Equal("alexa.nutzerin@example.org", Stored("awsemail"));
             Assert.Equal("Alexa Skill deaktivieren", Text("button_aws"));
@@ -84,12 +93,23 @@ namespace AlvaVel.Tests
             Device.Idle();
             Assert.Equal("Alexa Skill aktivieren", Text("button_aws"));
 
-            var add = AmazonWrite().Last(q => q["OPS"] == "Add");
-            var del = AmazonWrite().Last(q => q["OPS"] == "Del");
+            var add = AmazonWrite().Single(q => q["OPS"] == "Add");
+            var del = AmazonWrite().Single(q => q["OPS"] == "Del");
             Assert.Equal(add["AWSID"], del["AWSID"]);
             Assert.Equal(add["DeviceID"], del["DeviceID"]);
             Assert.Equal(ThreeTimes("alexa.nutzerin@example.org", "alexa.nutzerin@example.org"), del["AWSID"]);
             Assert.Equal(ThreeTimes(Stored("DeviceID"), "alexa.nutzerin@example.org"), del["DeviceID"]);
+        }
+
+        /// <summary>button_aws, OK, then the sign-in page redirects to the vendor's address with the given answer.</summary>
+        static void SignIn(string answer)
+        {
+            Assert.True(Device.Tap("button_aws"));
+            Device.Idle();
+            Assert.True(Device.PressDialogButton("OK"));
+            Device.Idle();
+            Assert.True(Device.Open("webview1", "https://www.app-vendor.example/?" + answer));
+            Device.Idle();
         }
 
         [Fact]

@@ -20,12 +20,12 @@ namespace AlvaVel.Tests
             Store(("ViewSetting", "2"));
         }
 
-        /// <summary>Starts the app with the alarm settings (null: not stored), then taps the alarm button at the given fix.</summary>
+        /// <summary>Starts the app with the alarm settings (null: not stored), then taps the alarm button at a fix without altitude.</summary>
         void Alarm(params (string, string)[] settings)
         {
             StartApp();
             Store(settings);
-            Device.SetLocation(52.52, 13.405, 34);
+            Device.SetLocation(52.52, 13.405);
             Assert.True(Device.Tap("imageButton"));
             Assert.True(Device.Idle(60));
         }
@@ -42,7 +42,7 @@ namespace AlvaVel.Tests
             Grant("ACCESS_FINE_LOCATION", "SEND_SMS", "RECEIVE_SMS");
             Alarm(("AlertSMS1", Number), ("AlertActive", "1"), ("AlertSendPos", "1"), ("AlertSendID", "1"));
 
-            Assert.Equal(new[] { $"{Number} | {Text} Lalitude : 52.52 Longitude : 13.405 Altitude : 34 52.52:13.405 Geräte-ID : {Id}" },
+            Assert.Equal(new[] { $"{Number} | {Text} Lalitude : 52.52 Longitude : 13.405 Altitude : 0 52.52:13.405 Geräte-ID : {Id}" },
                 Printed("sms").Select(Flat));
             Assert.True(BusGot("emergency", $"APOSITION:{Id}:52.52:13.405:1"));
             Assert.True(BusGot("geo1", $"POSITION:{Id}:52.52:13.405:1"));

@@ -6,9 +6,13 @@ namespace AlvaVel.Tests
 {
     public class AppStartTests : DeviceTest
     {
-        [Fact]
-        public void FirstStartStoresDefaultsShowsStartPageAndOpensTheChosenView()
+        /// <summary>Without precise location (a first start before any permission) nothing runs in the background, and nothing crashes.</summary>
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void FirstStartStoresDefaultsShowsStartPageAndOpensTheChosenView(bool fineLocation)
         {
+            if (fineLocation) Grant("ACCESS_FINE_LOCATION");
             StartApp();
 
             Assert.Equal("1", Stored("GeoSearchMe"));
@@ -18,10 +22,11 @@ namespace AlvaVel.Tests
             Assert.True(File.Exists(Path.Combine(DataDir, "config.xml")));
             Assert.Contains("StartPage", Printed("fragment"));
             Assert.Contains("WebPageLoad", Printed("activity"));
-            // GeoSearchMe "1": the three background services run, and LocationUpdateService finds location enabled.
+            // GeoSearchMe "1" with precise location: the three background services run, and LocationUpdateService finds location enabled.
             foreach (var service in new[] { "LocationUpdateService", "ServiceBinderListner", "SimpleUpdateService" })
-                Assert.Contains("started " + service, Printed("service"));
-            Assert.Equal("1", Stored("SetLocationEnabled"));
+                Assert.Equal(fineLocation, Printed("service").Contains("started " + service));
+            Assert.Equal(fineLocation ? "1" : null, Stored("SetLocationEnabled"));
+            Assert.Empty(Device.Crashes);
             // Push registration was queued.
             Assert.Contains("started MyRegistrationService", Printed("service"));
             Assert.NotNull(Stored("FireBaseFlag"));
@@ -80,6 +85,7 @@ namespace AlvaVel.Tests
         [InlineData("DualSIM", true)]
         public void SecondStartKeepsTheDeviceIdAndRedoesDefaultsOnlyWhenTheirMarkIsGone(string lost, bool defaults)
         {
+            Grant("ACCESS_FINE_LOCATION");
             StartApp();
             string id = Stored("DeviceID");
             Store(("GeoFenceR1", "250"), ("GeoSearchMe", "0"));

@@ -93,6 +93,33 @@ namespace AlvaVel.Tests
             Assert.Equal("0", Stored("GPSUpdate"));
         }
 
+        /// <summary>
+        /// "Mich finden" off and on again in the settings: the stopped service hears no more fixes, so the next fix
+        /// (the new service already had the current one) gives one track row and one debug report, not two.
+        /// </summary>
+        [Fact]
+        public void AfterMichFindenOffAndOnEachFixIsHandledOnce()
+        {
+            Grant("SEND_SMS", "RECEIVE_SMS");
+            Store(("ViewSetting", "2"));
+            StartApp();
+            Store(("TrackingOn", "1"), ("DebugSwitch", "1"), ("SRNummer", id));
+            Fix(Lat, Lon);
+            Device.Tap("navSettings");
+            Device.Idle();
+            Assert.True(Device.Tap("tglbtnSetting"));
+            Assert.True(WaitFor(() => Printed("service").Contains("stopped SimpleUpdateService"), 10));
+            Device.Idle();
+            Assert.True(Device.Tap("tglbtnSetting"));
+            Device.Idle(30);
+
+            Fix(North(300), Lon);
+
+            using (var db = new SQLiteConnection(Path.Combine(DataDir, "TrackDatabase.db")))
+                Assert.Equal(North(300), Assert.Single(db.Table<GpsLogData>().ToList()).Latitude);
+            Assert.Single(Received("sample-debug-bus.servicebus.windows.net", "debug"), m => m.Contains(":" + id + ": LocationService: LatestDistance "));
+        }
+
         [Theory]
         [InlineData("1", true)]
         [InlineData("0", false)]

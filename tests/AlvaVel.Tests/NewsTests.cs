@@ -54,16 +54,16 @@ namespace AlvaVel.Tests
     public class NewsTests : NewsPageTest
     {
         [Fact]
-        public void NewsPageCachesTheFeedShowsItsGridReadsTheHeadlinesAndOpensAnArticle()
+        public void NewsPageCachesTheFeedShowsItsGridSpeaksNothingAndOpensAnArticle()
         {
-            OpenNews(("SpeachOn", "1"));
+            OpenNews();
 
             Assert.Contains("Bitte warten | lade aktuelle Nachrichten ... | ", Printed("dialog"));
             Assert.Equal(new[] { Rente, Ausweis }, Cached("RSSOfflineDB.db"));
             Assert.Equal(new[] { Rente, Ausweis }, Shown("ArticlerSS"));
             Assert.All(Shown("RSSArticleImage"), image => Assert.StartsWith("bitmap png", image));
-            Assert.True(WaitFor(() => Printed("speech").Contains("Artikel 2 : " + Ausweis), 20));
-            Assert.Equal(new[] { "Themenauswahl: Aktuelles", "Unsere neusten Artikel", "Artikel 1 : " + Rente, "Artikel 2 : " + Ausweis }, Printed("speech"));
+            // The free version starts with speech off.
+            Assert.Empty(Printed("speech"));
 
             Assert.True(Device.Pick("RSSViewGrid", 1));
             Device.Idle();
@@ -106,7 +106,7 @@ namespace AlvaVel.Tests
         }
 
         [Fact]
-        public void OfflineTheNoticeIsShownAndSpokenAndTheCachedArticlesStay()
+        public void OfflineTheNoticeIsShownAndTheCachedArticlesStay()
         {
             StartApp();
             using (var db = new SQLiteConnection(Path.Combine(DataDir, "RSSOfflineDB.db")))
@@ -116,12 +116,12 @@ namespace AlvaVel.Tests
             }
             Device.SetNetwork(false, false);
             Device.Idle();
-            Store(("SpeachOn", "1"), ("AutoUpdate", "0"));
+            Store(("AutoUpdate", "0"));
             Assert.True(Device.Tap("navNews"));
             Device.Idle(30);
 
             Assert.Contains("Hinweis ! | Ihr Gerät ist zur Zeit nicht online. Daher werden unter Umständen nicht die aktuellsten Artikel angezeigt. | OK", Printed("dialog"));
-            Assert.Contains("Ihr Gerät ist nicht mit dem Internet verbunden und können keine aktuellen Artikel angezeigt werden.", Printed("speech"));
+            Assert.Empty(Printed("speech"));
             Assert.Equal(new[] { "Gespeicherter Artikel" }, Shown("ArticlerSS"));
             Assert.Equal(new[] { "App" }, Shown("RSSArticleImage"));
         }

@@ -1,3 +1,5 @@
+using System.Xml.Linq;
+using Android.Widget;
 using WindowsAzure.Messaging.NotificationHubs;
 using Xunit;
 
@@ -21,25 +23,42 @@ namespace AlvaVel.Tests
             return Stored("DeviceID");
         }
 
+        /// <summary>The device token of the hub registration the backend keeps under that id, or null.</summary>
+        static string HubChannel(string id)
+        {
+            string file = Path.Combine(Environment.GetEnvironmentVariable("BACKEND_STATE"), "your_namespace.servicebus.windows.net", MyRegistrationService.HUB_NAME, "registrations", id + ".xml");
+            return File.Exists(file) ? XElement.Load(file).Elements().First(e => e.Name.LocalName.EndsWith("RegistrationId") && e.Name.LocalName != "RegistrationId").Value : null;
+        }
+
         [Fact]
-        public void NewPushTokenRegistersTheDeviceAgainWithItsTopics()
+        public void StartRegistersWithTheHubAboutShowsTheIdAndANewTokenUpdatesTheRegistration()
         {
             string handedOn = null;
             Action<string> refreshed = token => handedOn = token;
             MyRegistrationService.TokenRefreshed += refreshed;
             try
             {
+                Store(("ViewSetting", "2"));
+                AppStarted();
+                Assert.True(WaitFor(() => handedOn != null, 20));
+                string id = Stored("ClientRegistrationID");
+                Assert.False(string.IsNullOrEmpty(id));
+                Assert.Equal(Device.PushToken, HubChannel(id));
+                Assert.Equal(Device.PushToken, Stored("FCM-Instance-Token"));
+                Assert.Equal(new[] { "broker", "news" }, Device.PushTopics.OrderBy(t => t));
+                Assert.True(Device.Tap("navAbout"));
+                Device.Idle();
+                Assert.StartsWith("Client ID  : " + id + "--", Device.Find<TextView>("txt_ClientID").Text);
+
+                string old = handedOn;
                 Device.RefreshPushToken();
+                Assert.True(WaitFor(() => handedOn != old, 20));
                 Device.Idle(30);
 
-                Assert.True(WaitFor(() => handedOn != null, 10));
                 Assert.Equal(Device.PushToken, handedOn);
                 Assert.Equal(Device.PushToken, NotificationHub.Instance.Installation?.PushChannel);
-                Assert.Equal(new[] { "broker", "news" }, Device.PushTopics.OrderBy(t => t));
-                Assert.NotNull(Stored("FireBaseFlag"));
-                // The legacy hub client refuses the placeholder connection string, so no hub registration is kept.
-                Assert.Equal("", Stored("ClientRegistrationID"));
-                Assert.Null(Stored("FCM-Instance-Token"));
+                Assert.Equal(id, Stored("ClientRegistrationID"));
+                Assert.Equal(Device.PushToken, HubChannel(id));
             }
             finally
             {

@@ -1,3 +1,4 @@
+using System.Globalization;
 using Android.Views;
 using Android.Widget;
 using AlvaVel.Common;
@@ -67,13 +68,40 @@ namespace AlvaVel.Tests
         }
 
         /// <summary>
-        /// The ball sorts the stored distance against the radii 100/500: inside R1 green, between
-        /// yellow, beyond R2 red; exactly on a radius it keeps what it showed.
+        /// Each fix goes through the location service, which stores its distance from the stored home (its first fix
+        /// is its reference); the timers turn the ball to that distance's colour and redraw the page, and the alarm
+        /// button still sends afterwards, with the last fix.
         /// </summary>
+        [Fact]
+        public void StatusBallTakesTheColourOfEachFixAndTheAlarmButtonStillSends()
+        {
+            Grant("ACCESS_FINE_LOCATION", "SEND_SMS", "RECEIVE_SMS");
+            VariablenPublic.AlertActive = true; // as a new process starts it
+            StartApp();
+            Store(("AlertSMS1", "+491701234567"));
+            double home = double.Parse(Stored("GeoFenceLali1"), CultureInfo.InvariantCulture), lat = home;
+            double lon = double.Parse(Stored("GeoFenceLong1"), CultureInfo.InvariantCulture);
+            Device.SetLocation(home, lon);
+            Device.Idle(30);
+
+            // 111189.58 m per degree of latitude in the app's own distance formula.
+            foreach (var (metres, ball) in new[] { (300, "KugelYellow"), (800, "KugelRot") })
+            {
+                Device.SetLocation(lat = Math.Round(home + metres / 111189.58, 6), lon);
+                Device.Idle(30);
+                NextTicks();
+                Assert.True(WaitFor(() => Printed("image").LastOrDefault(l => l.StartsWith("imageButton")) == "imageButton | " + ball, 15), ball);
+            }
+
+            Assert.True(Device.Tap("imageButton"));
+            Device.Idle(60);
+            Assert.Single(Printed("sms"));
+            Assert.Contains(Received("sample-topic-bus.servicebus.windows.net", "emergency"), m => m.EndsWith($"APOSITION:{Stored("DeviceID")}:{lat}:{lon}:1"));
+        }
+
+        /// <summary>Inside R1 (100) the ball turns green; exactly on a radius it keeps what it showed.</summary>
         [Theory]
         [InlineData("50", "KugelGruen", "G")]
-        [InlineData("300", "KugelYellow", "Y")]
-        [InlineData("800", "KugelRot", "R")]
         [InlineData("100", null, null)]
         public void StatusBallFollowsDistanceAgainstGeofenceRadii(string distance, string ball, string status)
         {
@@ -81,14 +109,19 @@ namespace AlvaVel.Tests
             Assert.Equal(("100", "500"), (Stored("GeoFenceR1"), Stored("GeoFenceR2")));
             Store(("Entfernung", distance));
 
-            // Bring the timers' next ticks forward: read the settings now, sort them a second later.
-            VariablenPublic.Rtimer.Change(0, 10000);
-            VariablenPublic.Timer.Change(1000, 10000);
+            NextTicks();
 
             if (ball != null) Assert.True(WaitFor(() => Printed("image").Contains("imageButton | " + ball), 15));
             else Thread.Sleep(2500);
             Assert.Equal(ball == null ? 0 : 1, Printed("image").Count(l => l.StartsWith("imageButton")));
             Assert.Equal(status, Stored("GeoFStatus"));
+        }
+
+        /// <summary>Brings the timers' next ticks forward: read the settings now, sort them a second later.</summary>
+        static void NextTicks()
+        {
+            VariablenPublic.Rtimer.Change(0, 10000);
+            VariablenPublic.Timer.Change(1000, 10000);
         }
 
         static string Shown(string id)

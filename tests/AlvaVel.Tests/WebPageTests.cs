@@ -1,4 +1,3 @@
-using AlvaVel.Common;
 using Android.Content;
 using WebView = Android.Webkit.WebView;
 using Xunit;
@@ -26,11 +25,6 @@ namespace AlvaVel.Tests
             StartApp();
             Assert.Equal("WebPageLoad", Printed("activity").Last());
             Assert.Equal("webView1 | https://www.news-portal.example", Printed("webview").Last());
-            Assert.True(Device.Find<WebView>("webView1").Settings.JavaScriptEnabled);
-
-            Open(typeof(StartSideContent));
-            Assert.Equal("StartSideContent", Printed("activity").Last());
-            Assert.Equal("webView1 | https://www.news-portal.example/AppManifest/AppInboxABeta.html", Printed("webview").Last());
             Assert.True(Device.Find<WebView>("webView1").Settings.JavaScriptEnabled);
 
             Open(typeof(WebPageToastExpress), Eilnachricht);

@@ -35,6 +35,11 @@ namespace AndroidX.Fragment.App
 
         public void StartActivity(Intent intent) => (Context ?? throw new Java.Lang.IllegalStateException("Fragment " + GetType().Name + " not attached to a context.")).StartActivity(intent);
 
+        /// <summary>The result comes back to OnActivityResult when the started activity closes.</summary>
+        public void StartActivityForResult(Intent intent, int requestCode) =>
+            Android.App.Activity.Start(intent, (result, data) => OnActivityResult(requestCode, result, data));
+
+        public virtual void OnActivityResult(int requestCode, Android.App.Result resultCode, Intent data) { }
         public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
@@ -107,7 +112,8 @@ namespace AndroidX.Fragment.App
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
 
         /// <summary>
-        /// Runs a committed transaction's operations in order. Afterwards, as AndroidX does, OnHiddenChanged
+        /// Runs a committed transaction's operations in order; each fragment ends in the state they leave it in, so a
+        /// detach and an attach in one transaction keep the view. Afterwards, as AndroidX does, OnHiddenChanged
         /// goes to each fragment whose hidden state changed, and a fragment that came into view is printed.
         /// </summary>
         internal void Execute(FragmentTransaction t)
@@ -117,6 +123,7 @@ namespace AndroidX.Fragment.App
             foreach (var op in t.Ops) Apply(op);
             foreach (var f in touched)
             {
+                if (f.manager == this && f.detached && f.View != null) f.DestroyView();
                 if (f.hiddenChanged) { f.hiddenChanged = false; f.OnHiddenChanged(f.hidden); }
                 if (f.Shown && !wasShown[f]) Device.Print("fragment", f.GetType().Name);
             }
@@ -140,10 +147,10 @@ namespace AndroidX.Fragment.App
                     if (mine) Remove(f);
                     break;
                 case FragmentTransaction.OpKind.Detach:
-                    if (mine && !f.detached) { f.detached = true; f.DestroyView(); }
+                    if (mine) f.detached = true;
                     break;
                 case FragmentTransaction.OpKind.Attach:
-                    if (mine && f.detached) { f.detached = false; f.CreateView(); }
+                    if (mine && f.detached) { f.detached = false; if (f.View == null) f.CreateView(); }
                     break;
                 case FragmentTransaction.OpKind.Hide:
                     if (mine) f.SetHidden(true);

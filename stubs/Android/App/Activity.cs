@@ -10,6 +10,8 @@ using Android.Views;
 
 namespace Android.App
 {
+    public enum Result { Canceled = 0, Ok = -1 }
+
     public class Activity : ContextWrapper
     {
         internal static readonly List<Activity> Stack = new List<Activity>();
@@ -17,6 +19,10 @@ namespace Android.App
 
         bool resumed, finishing, destroyed;
         internal View ContentView { get; private set; }
+        /// <summary>Who started this activity for a result: it gets SetResult's values when the activity closes.</summary>
+        Action<Result, Intent> resultTarget;
+        Result resultCode = Result.Canceled;
+        Intent resultData;
         internal bool Resumed => resumed;
         public Intent Intent { get; set; }
 
@@ -27,6 +33,8 @@ namespace Android.App
         protected virtual void OnNewIntent(Intent intent) { }
         public virtual void OnBackPressed() => Finish();
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults) { }
+
+        public void SetResult(Result resultCode, Intent data = null) { this.resultCode = resultCode; resultData = data; }
 
         public void SetContentView(int layoutResID) => ContentView = LayoutInflater.From(this).Inflate(layoutResID, null);
 
@@ -62,7 +70,7 @@ namespace Android.App
         public void RequestPermissions(string[] permissions, int requestCode) => Permissions.Request(this, permissions, requestCode);
 
         /// <summary>An explicit intent opens that activity on the main loop; any other (a share chooser) is printed as what the system shows.</summary>
-        internal static void Start(Intent intent)
+        internal static void Start(Intent intent, Action<Result, Intent> resultTarget = null)
         {
             var type = intent.ComponentType;
             if (type == null)
@@ -71,7 +79,7 @@ namespace Android.App
                 return;
             }
             var copy = new Intent(intent);
-            Device.Post(() => Launch(type, copy));
+            Device.Post(() => Launch(type, copy, resultTarget));
         }
 
         static string Describe(Intent intent)
@@ -81,7 +89,7 @@ namespace Android.App
             return intent.Action + " " + (intent.Extras == null ? "" : string.Join(", ", intent.Extras.KeySet().Select(k => k + "=" + intent.Extras.Get(k))));
         }
 
-        static void Launch(Type type, Intent intent)
+        static void Launch(Type type, Intent intent, Action<Result, Intent> resultTarget)
         {
             var top = Top;
             if (top != null && top.GetType() == type && intent.Flags.HasFlag(ActivityFlags.SingleTop))
@@ -104,6 +112,7 @@ namespace Android.App
             if (top != null) Pause(top);
             var activity = (Activity)Activator.CreateInstance(type, true);
             activity.Intent = intent;
+            activity.resultTarget = resultTarget;
             lock (Stack) Stack.Add(activity);
             activity.OnCreate(null);
             if (activity.finishing) { Close(activity); return; }
@@ -137,6 +146,7 @@ namespace Android.App
             a.destroyed = true;
             a.DispatchDestroy();
             a.OnDestroy();
+            a.resultTarget?.Invoke(a.resultCode, a.resultData);
             if (wasTop && Top != null) Resume(Top);
         }
 

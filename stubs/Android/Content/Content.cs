@@ -31,6 +31,7 @@ namespace Android.Content
         public virtual Context ApplicationContext => Application.Current;
         public Android.Content.Res.Resources Resources => Android.Content.Res.Resources.System;
         public Android.Content.PM.PackageManager PackageManager => Android.Content.PM.PackageManager.Instance;
+        public string PackageName => Components.PackageName;
 
         /// <summary>One preferences file per name in the device's data folder: every context sees the same values.</summary>
         public ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Get(name);

@@ -11,6 +11,7 @@ namespace Android.Content.PM
     public class PackageInfo : Java.Lang.Object
     {
         public string PackageName { get; set; }
+        public string VersionName { get; set; }
     }
 
     /// <summary>Only the app itself is installed: any other package (such as the premium app) is not.</summary>
@@ -19,7 +20,7 @@ namespace Android.Content.PM
         internal static readonly PackageManager Instance = new PackageManager();
 
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) =>
-            packageName == Components.PackageName ? new PackageInfo { PackageName = packageName } : throw new NameNotFoundException(packageName);
+            packageName == Components.PackageName ? new PackageInfo { PackageName = packageName, VersionName = Components.VersionName } : throw new NameNotFoundException(packageName);
 
         public Intent GetLaunchIntentForPackage(string packageName) =>
             packageName == Components.PackageName && Device.LauncherActivity != null ? new Intent(Android.App.Application.Context, Device.LauncherActivity) : null;

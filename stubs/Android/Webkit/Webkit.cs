@@ -11,8 +11,15 @@ namespace Android.Webkit
 
         public WebSettings Settings { get; } = new WebSettings();
         string shown;
+        WebViewClient client;
 
-        public void SetWebViewClient(WebViewClient client) { }
+        public void SetWebViewClient(WebViewClient client) { this.client = client; }
+
+        /// <summary>A person follows a link (or a page redirects): the client may take it, else the page loads.</summary>
+        internal void Follow(string url)
+        {
+            if (client?.ShouldOverrideUrlLoading(this, url) != true) LoadUrl(url);
+        }
 
         public void LoadUrl(string url) => Show(url);
         public void LoadData(string data, string mimeType, string encoding) => Show(data);
@@ -33,5 +40,8 @@ namespace Android.Webkit
         public void SetSupportZoom(bool support) { }
     }
 
-    public class WebViewClient : Java.Lang.Object { }
+    public class WebViewClient : Java.Lang.Object
+    {
+        public virtual bool ShouldOverrideUrlLoading(WebView view, string url) => false;
+    }
 }
