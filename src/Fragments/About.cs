@@ -189,7 +189,7 @@ namespace AlvaVel.Fragments
         TextToSpeechImplementation tts = new TextToSpeechImplementation();
         tts.Speak(Context, "Bitte warten, die Hilfeseite wird aufgerufen");
       }
-      VariablenPublic.WebURL = "https://help.app-vendor.example/feeds/posts/default?alt=rss";
+      VariablenPublic.WebURL = "https://hilfe.news-portal.example/feeds/posts/default?alt=rss";
       XHelpPage = new RSSView();
       RSSView.UserCall = true;
       HelpStart = true;

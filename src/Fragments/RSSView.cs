@@ -1221,14 +1221,13 @@ namespace AlvaVel.Fragments
                         if (RSSOutput.Count > 0)
                         {
                             gridview.Adapter = new GridAdapter(Context, RSSOutput);
+                            // Emptying the cached list here makes gridview_click take its RSSOutput
+                            // branch, because that branch is chosen by RSSOutputDB.Count being zero.
+                            // Clearing the list only together with setting GridAdapter keeps tap
+                            // positions aligned with what the grid shows.
+                            RSSOutputDB?.Clear();
                         }
                     }
-
-                    // Emptying the cached list here makes gridview_click take its RSSOutput
-                    // branch, because that branch is chosen by RSSOutputDB.Count being zero.
-                    // Clearing the list and setting GridAdapter together keeps tap positions
-                    // aligned with what the grid shows.
-                    RSSOutputDB?.Clear();
 
 
 

@@ -951,7 +951,7 @@ namespace AlvaVel.Fragments
         }
         /// <summary>
         /// Turning debug off also stops sending the position and ID with alerts, both in storage
-        /// and in the shared flags, before the view is rebuilt.
+        /// and in the shared flags, before the view is rebuilt and rewired without the status lights.
         /// </summary>
         public async void SaveToggleOff()
         {
@@ -971,7 +971,9 @@ namespace AlvaVel.Fragments
                 Speacher.Speak(Context, "Sie haben die Debug Funktion deaktiviert.");
             }
             DebugSwitch = false;
-            FragmentManager.BeginTransaction().Detach(this).Attach(this).Commit();
+            UserCall = true;
+            FragmentManager.BeginTransaction().Detach(this).Commit();
+            FragmentManager.BeginTransaction().Attach(this).Commit();
         }
  
         /// <summary>

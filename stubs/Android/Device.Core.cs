@@ -41,6 +41,7 @@ namespace Android.Stub
             DataDir = dataDir;
             System.IO.Directory.CreateDirectory(dataDir);
             App = app;
+            UseNetworkProxy();
             loop ??= new MainLoop("main");
             Components.Load(app);
             ResourceFiles.Forget();

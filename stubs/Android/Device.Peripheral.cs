@@ -11,7 +11,7 @@ namespace Android.Stub
     public static partial class Device
     {
         static bool internet = true, wifi = true;
-        static System.Net.IWebProxy onlineProxy;
+        static NetworkProxy proxy;
 
         /// <summary>Whether the device reaches the internet.</summary>
         public static bool Internet { get => internet; set => SetNetwork(value, wifi); }
@@ -24,12 +24,32 @@ namespace Android.Stub
             bool changed = internet != Device.internet || wifi != Device.wifi;
             Device.internet = internet;
             Device.wifi = wifi;
-            // Without internet the app's HTTP requests fail, as on a phone (a proxy that refuses connections).
-            onlineProxy ??= System.Net.Http.HttpClient.DefaultProxy;
-            System.Net.Http.HttpClient.DefaultProxy = internet ? onlineProxy : new System.Net.WebProxy("http://127.0.0.1:9");
+            UseNetworkProxy();
             if (!changed) return;
             if (loop != null) Post(Xamarin.Essentials.Connectivity.RaiseChanged);
             else Xamarin.Essentials.Connectivity.RaiseChanged();
+        }
+
+        /// <summary>
+        /// Every HTTP client of the app (WebRequest, and HttpClients made before or after) gets one proxy
+        /// that follows Internet: without internet its requests fail, as on a phone; with it they go out again.
+        /// </summary>
+        internal static void UseNetworkProxy()
+        {
+            if (proxy != null) return;
+            proxy = new NetworkProxy(System.Net.Http.HttpClient.DefaultProxy);
+            System.Net.Http.HttpClient.DefaultProxy = proxy;
+            System.Net.WebRequest.DefaultWebProxy = proxy;
+        }
+
+        sealed class NetworkProxy : System.Net.IWebProxy
+        {
+            static readonly Uri refused = new Uri("http://127.0.0.1:9");
+            readonly System.Net.IWebProxy online;
+            public NetworkProxy(System.Net.IWebProxy online) => this.online = online;
+            public System.Net.ICredentials Credentials { get => online.Credentials; set => online.Credentials = value; }
+            public Uri GetProxy(Uri destination) => internet ? online.GetProxy(destination) : refused;
+            public bool IsBypassed(Uri host) => internet && online.IsBypassed(host);
         }
 
         public static bool CanSendSms { get; set; } = true;

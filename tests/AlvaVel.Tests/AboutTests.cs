@@ -35,18 +35,22 @@ namespace AlvaVel.Tests
         }
 
         [Fact]
-        public void TheHelpFeedClosesWhenAboutIsLeftAndTheNewsPageShowsTheNewsAgain()
+        public void TheHelpFeedClosesWhenAboutIsLeftAndTheNewsPageAndItsCacheHoldOnlyTheNews()
         {
             StartApp();
+            Store(("AutoUpdate", "0"));
             Assert.True(Device.Tap("navAbout"));
             Device.Idle();
             Assert.True(Device.Tap("button_AboutHelpPoint"));
             Assert.True(WaitFor(() => Shown("ArticlerSS").Contains("Erste Schritte")));
 
             Assert.True(Device.Tap("navNews"));
-            Assert.True(WaitFor(() => Shown("ArticlerSS").Contains(Rente)));
+            Device.Idle(30);
+            Assert.Contains(Rente, Shown("ArticlerSS"));
             Assert.DoesNotContain("Erste Schritte", Shown("ArticlerSS"));
             Assert.Equal(Android.Views.ViewStates.Visible, Device.Find("MainApp").Visibility);
+            Assert.Equal(new[] { Rente, Ausweis }, Cached("RSSOfflineDB.db"));
+            Assert.Equal(new[] { "Erste Schritte" }, Cached("HRSSOfflineDB.db"));
         }
 
         [Theory]

@@ -106,7 +106,7 @@ namespace AlvaVel.Tests
         }
 
         [Fact]
-        public void OfflineTheNoticeIsShownAndTheCachedArticlesStay()
+        public void OfflineTheNoticeIsShownAndTheCachedArticlesStayThroughATopicChangeAndOpen()
         {
             StartApp();
             using (var db = new SQLiteConnection(Path.Combine(DataDir, "RSSOfflineDB.db")))
@@ -124,6 +124,14 @@ namespace AlvaVel.Tests
             Assert.Empty(Printed("speech"));
             Assert.Equal(new[] { "Gespeicherter Artikel" }, Shown("ArticlerSS"));
             Assert.Equal(new[] { "App" }, Shown("RSSArticleImage"));
+
+            Assert.True(Device.Pick("MainApp", 1));
+            Device.Idle(30);
+            Assert.Equal(new[] { "Gespeicherter Artikel" }, Shown("ArticlerSS"));
+            Assert.True(Device.Pick("RSSViewGrid", 0));
+            Device.Idle();
+            Assert.Empty(Device.Crashes);
+            Assert.StartsWith("contentWebview | <p>offline</p>", Printed("webview").Last());
         }
 
         [Theory]

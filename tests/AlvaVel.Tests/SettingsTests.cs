@@ -236,6 +236,13 @@ namespace AlvaVel.Tests
             Assert.Equal("0", Stored("DebugSwitch"));
             Assert.Equal("0", Stored("AlertSendPos"));
             Assert.Equal("0", Stored("AlertSendID"));
+            Assert.All(lights, l => Assert.Equal(ViewStates.Invisible, Device.Find(l.Item1).Visibility));
+            int updates = Printed("image").Count(i => i.StartsWith("btnLCS "));
+            Thread.Sleep(10500);
+            Assert.Equal(updates, Printed("image").Count(i => i.StartsWith("btnLCS ")));
+            Assert.True(Device.Tap("AutoUpdate"));
+            Device.Idle();
+            Assert.Equal("0", Stored("AutoUpdate"));
         }
     }
 }

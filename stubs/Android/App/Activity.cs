@@ -146,6 +146,7 @@ namespace Android.App
             a.destroyed = true;
             a.DispatchDestroy();
             a.OnDestroy();
+            BroadcastReceiver.DropLeaked(a);
             a.resultTarget?.Invoke(a.resultCode, a.resultData);
             if (wasTop && Top != null) Resume(Top);
         }

@@ -138,6 +138,7 @@ namespace Android.App
             lock (Running) if (!Running.Remove(s)) return;
             Device.Print("service", "stopped " + s.GetType().Name);
             s.OnDestroy();
+            BroadcastReceiver.DropLeaked(s);
         }
     }
 

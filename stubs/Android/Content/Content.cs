@@ -155,6 +155,19 @@ namespace Android.Content
                     throw new Java.Lang.IllegalArgumentException("Receiver not registered: " + receiver);
         }
 
+        /// <summary>A destroyed activity or service loses the receivers it left registered; the leak is logged.</summary>
+        internal static void DropLeaked(Context context)
+        {
+            List<BroadcastReceiver> leaked;
+            lock (Registered)
+            {
+                leaked = Registered.Where(r => r.Context == context).Select(r => r.Receiver).ToList();
+                Registered.RemoveAll(r => r.Context == context);
+            }
+            foreach (var receiver in leaked)
+                Device.Print("receiver", context.GetType().Name + " has leaked " + receiver.GetType().Name + ", unregistered");
+        }
+
         internal static void Send(Intent intent)
         {
             var targets = new List<(BroadcastReceiver, Context)>();
