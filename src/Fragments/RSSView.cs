@@ -1215,11 +1215,12 @@ namespace AlvaVel.Fragments
                 // feed is fetched.
                 await Task.Delay(1000);
 
-                    RSSOutput = FeedService.GetFeedItems(VariablenPublic.WebURL);
-                    if (RSSOutput != null)
+                    List<FeedItem> FetchedOutput = FeedService.GetFeedItems(VariablenPublic.WebURL);
+                    if (FetchedOutput != null)
                     {
-                        if (RSSOutput.Count > 0)
+                        if (FetchedOutput.Count > 0)
                         {
+                            RSSOutput = FetchedOutput;
                             gridview.Adapter = new GridAdapter(Context, RSSOutput);
                             // Emptying the cached list here makes gridview_click take its RSSOutput
                             // branch, because that branch is chosen by RSSOutputDB.Count being zero.
@@ -1251,11 +1252,12 @@ namespace AlvaVel.Fragments
                 else
                 {
 
-                    RSSOutput = FeedService.GetFeedItems(VariablenPublic.WebURL);
-                    if (RSSOutput != null)
+                    List<FeedItem> FetchedOutput = FeedService.GetFeedItems(VariablenPublic.WebURL);
+                    if (FetchedOutput != null)
                     {
-                        if (RSSOutput.Count > 0)
+                        if (FetchedOutput.Count > 0)
                         {
+                            RSSOutput = FetchedOutput;
                             gridview.Adapter = new GridAdapter(Context, RSSOutput);
                         }
                     }
@@ -1263,11 +1265,12 @@ namespace AlvaVel.Fragments
             }
             else
             {
-                RSSOutput = FeedService.GetFeedItems(VariablenPublic.WebURL);
-                if (RSSOutput != null)
+                List<FeedItem> FetchedOutput = FeedService.GetFeedItems(VariablenPublic.WebURL);
+                if (FetchedOutput != null)
                 {
-                    if (RSSOutput.Count > 0)
+                    if (FetchedOutput.Count > 0)
                     {
+                        RSSOutput = FetchedOutput;
                         gridview.Adapter = new GridAdapter(Context, RSSOutput);
                     }
                 }

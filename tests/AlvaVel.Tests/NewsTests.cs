@@ -86,6 +86,18 @@ namespace AlvaVel.Tests
             Assert.True(Device.Pick("RSSViewGrid", 0));
             Device.Idle();
             Assert.StartsWith("contentWebview | <p>Ab Januar gelten neue Regeln", Printed("webview").Last());
+
+            // A topic change that fetches nothing leaves the grid and the list its taps index as they were.
+            Device.Back();
+            Device.Idle();
+            Device.SetNetwork(false, false);
+            Assert.True(Device.Pick("MainApp", 2));
+            Device.Idle(30);
+            Assert.Equal(new[] { Ausweis }, Shown("ArticlerSS"));
+            Assert.True(Device.Pick("RSSViewGrid", 0));
+            Device.Idle();
+            Assert.Empty(Device.Crashes);
+            Assert.Equal(2, Printed("webview").Count(w => w.StartsWith("contentWebview | <p>Ab Januar gelten neue Regeln")));
         }
 
         [Theory]
