@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.IO;
+using System.Globalization;
 
 namespace AlvaVel.Helpers
 {
@@ -53,7 +54,7 @@ namespace AlvaVel.Helpers
                 WebRequest req = WebRequest.Create(url);
                 // Ten seconds, in milliseconds.
                 req.Timeout = 10000;
-                Stream stream = req.GetResponse().GetResponseStream(); //Hier kann es zum Absturz kommen
+                using Stream stream = req.GetResponse().GetResponseStream(); //Hier kann es zum Absturz kommen
                 XmlDocument doc = new XmlDocument();
                 // No resolver, so external entities and DTDs in the feed are not fetched.
                 doc.XmlResolver = null;
@@ -81,9 +82,10 @@ namespace AlvaVel.Helpers
                     }
                     if (nodes[i].SelectSingleNode("pubDate") != null)
                     {
-                        // Parsed with the current culture; a date it cannot read throws, and the
+                        // Parsed with the invariant culture, as feeds write their dates in English
+                        // whatever the device's language; a date it cannot read throws, and the
                         // catch stops the loop so later items are lost.
-                        item.PubDate = Convert.ToDateTime(nodes[i].SelectSingleNode("pubDate").InnerText);
+                        item.PubDate = Convert.ToDateTime(nodes[i].SelectSingleNode("pubDate").InnerText, CultureInfo.InvariantCulture);
                     }
                     if (nodes[i].SelectSingleNode("dc:creator", nsmgr) != null)
                     {
@@ -103,12 +105,12 @@ namespace AlvaVel.Helpers
                     }
                     else
                     {
-                        item.Content = item.Description;
+                        item.Content = item.Description ?? "";
                     }
 
-                    // A missing description leaves this null, which throws at the Contains check
-                    // and ends the whole loop.
-                    string WholeText = item.Description;
+                    // A missing description is read as empty text, so the item gets the placeholder
+                    // picture.
+                    string WholeText = item.Description ?? "";
                     int startIndex = 0;
                     int endIndex = 0;
                     string http = "http";
@@ -152,7 +154,7 @@ namespace AlvaVel.Helpers
                         // after the first occurrence of the extension.
                         startIndex = WholeText.IndexOf(PictureExtension, 1) + 4;
 
-                        TextFinal = WholeText.Substring(0, startIndex).Trim();
+                        TextFinal = WholeText.Substring(0, startIndex);
 
                         int startIndex2 = TextFinal.IndexOf(http, 1);
 
@@ -165,7 +167,7 @@ namespace AlvaVel.Helpers
                             rtxt = TextFinal.Substring(aindex, (startIndex - aindex)).Trim();
                             aindex--;
                         }
-                        while (!rtxt.Contains(http));
+                        while (!rtxt.Contains(http) && aindex >= 0);
 
                         // Upper-case extensions are rewritten to lower case in the link.
                         if (isCapital)
