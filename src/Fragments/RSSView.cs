@@ -145,6 +145,7 @@ namespace AlvaVel.Fragments
         public override void OnDestroy()
         {
             base.OnDestroy();
+            Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
 
             try
             {
@@ -268,7 +269,7 @@ namespace AlvaVel.Fragments
             }
 
             // A new handler is subscribed on every run of this method that gets past the UserCall
-            // check.
+            // check, and removed when the fragment is destroyed.
             Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
 
             if (!isOnline)
@@ -441,9 +442,8 @@ namespace AlvaVel.Fragments
 
                         Bitmap bitmap = GetImageBitmapFromUrl(item.PictureLink);
 
-                        // Unlike the refresh methods, this path has no null branch after the
-                        // placeholder download. Compress is called on whatever the placeholder
-                        // fetch returned.
+                        // As in the refresh methods, Image is stored as null when the placeholder
+                        // download fails too, and GridAdapterOff shows the app icon.
                         if (bitmap != null) { bit = bitmap; }
                         else
                         {
@@ -451,14 +451,17 @@ namespace AlvaVel.Fragments
                             bit = GetImageBitmapFromUrl(PictureURL);
                         }
 
-                        byte[] imageData;
+                        byte[] imageData = null;
 
-                        using (var ms = new MemoryStream())
+                        if (bit != null)
                         {
-                            // PNG is lossless and Android ignores the quality argument for it, so
-                            // the 0 does not reduce image quality.
-                            bit.Compress(Bitmap.CompressFormat.Png, 0, ms);
-                            imageData = ms.ToArray();
+                            using (var ms = new MemoryStream())
+                            {
+                                // PNG is lossless and Android ignores the quality argument for it, so
+                                // the 0 does not reduce image quality.
+                                bit.Compress(Bitmap.CompressFormat.Png, 0, ms);
+                                imageData = ms.ToArray();
+                            }
                         }
 
                         RSSOfflineDB Items = new RSSOfflineDB
@@ -498,6 +501,7 @@ namespace AlvaVel.Fragments
 
                 }
             }
+            RSSdb.Close();
 
 
             // A live fetch is used only when the cache query returned an empty list. When the list
@@ -618,7 +622,7 @@ namespace AlvaVel.Fragments
                             int i = 0;
                             int j;
                             string tex;
-                            // Exactly two headlines are read aloud, titles 0 and 1, announced as
+                            // At most two headlines are read aloud, titles 0 and 1, announced as
                             // "Artikel 1" and "Artikel 2" five seconds apart. Only RSSOutput is
                             // read, so a screen filled from the cache announces nothing here.
                             do
@@ -629,7 +633,7 @@ namespace AlvaVel.Fragments
                                 await Task.Delay(5000);
                                 i = i + 1;
                             }
-                            while (i < 2);
+                            while (i < 2 && i < RSSOutput.Count);
                         }
                     }
                 }
@@ -1622,12 +1626,12 @@ namespace AlvaVel.Fragments
 
         public async Task<Bitmap> GetPicandConvert(string ToastPictureURL)
         {
-
+            Bitmap picture = null;
 
             try
             {
 
-                await Task.Run(async () => { Bitmap picture = BitmapFactory.DecodeStream(new Java.Net.URL(ToastPictureURL).OpenConnection().InputStream); });
+                await Task.Run(async () => { using (Stream stream = new Java.Net.URL(ToastPictureURL).OpenConnection().InputStream) { picture = BitmapFactory.DecodeStream(stream); } });
                 await Task.Delay(100);
 
             }
@@ -1635,7 +1639,7 @@ namespace AlvaVel.Fragments
 
 
 
-            return myBitmap;
+            return picture;
         }
 
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using AlvaVel.Common;
 using AlvaVel.Fragments;
 using AlvaVel.Helpers;
@@ -146,6 +147,22 @@ namespace AlvaVel.Tests
             Assert.StartsWith("contentWebview | <p>offline</p>", Printed("webview").Last());
         }
 
+        [Fact]
+        public void FirstLoadKeepsAnItemWhosePictureAndPlaceholderBothFail()
+        {
+            StartApp();
+            VariablenPublic.WebURL = Serve("<rss><channel><item><title>Ohne Bild</title></item></channel></rss>");
+            Assert.True(Device.Tap("navNews"));
+            Assert.True(WaitFor(() => Printed("dialog").Contains("Bitte warten | lade aktuelle Nachrichten ... | ")));
+            // The connection drops while the news load, so no picture can be fetched.
+            Device.SetNetwork(false, false);
+            Device.Idle(30);
+
+            Assert.Empty(Device.Crashes);
+            Assert.Equal(new[] { "Ohne Bild" }, Cached("RSSOfflineDB.db"));
+            Assert.Equal(new[] { "App" }, Shown("RSSArticleImage"));
+        }
+
         [Theory]
         [InlineData("0")]
         [InlineData("1")]
@@ -186,6 +203,23 @@ namespace AlvaVel.Tests
             var item = Assert.Single(FeedService.GetFeedItems(Serve(feed)));
 
             Assert.Equal(pictureLink, item.PictureLink);
+        }
+
+        [Theory]
+        [InlineData("de-DE", "")]
+        [InlineData("de-DE", "<description>Siehe foto.jpg im Anhang.</description>")]
+        [InlineData("de-DE", "<description><![CDATA[\n<img src=\"https://img.example/a.jpg\" /> Text]]></description>")]
+        [InlineData("th-TH", "<pubDate>Fri, 11 Dec 2026 09:00:00 GMT</pubDate><description>Text</description>")]
+        public void NoItemIsLostForTheItemBeforeItOrTheDevicesLanguage(string language, string itemParts)
+        {
+            string feed = "<rss><channel><item><title>A</title>" + itemParts + "</item><item><title>B</title><description>Text</description></item></channel></rss>";
+            var before = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo(language);
+                Assert.Equal(new[] { "A", "B" }, FeedService.GetFeedItems(Serve(feed)).Select(i => i.Title));
+            }
+            finally { CultureInfo.CurrentCulture = before; }
         }
 
         [Fact]
