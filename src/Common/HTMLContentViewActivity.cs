@@ -40,8 +40,8 @@ namespace AlvaVel.Common
         {
             base.OnCreate(savedInstanceState);
 
-            // The fields keep the unmodified values; VariablenPublic.HttpContent is rewritten
-            // further down, so favourites save the article without the width and author additions.
+            // The fields keep the unmodified values; the page shown further down gets the width and
+            // author additions, so favourites save the article without them.
             HttpContent = VariablenPublic.HttpContent;
             ArtImageURL = VariablenPublic.ArtImageURL;
             ArtHeader = VariablenPublic.ArtHeader;
@@ -85,7 +85,7 @@ namespace AlvaVel.Common
             ShareButton = FindViewById<ImageButton>(Resource.Id.ShareButton); 
 
 
-            // Stop stays disabled from the start, and nothing shown here enables it again.
+            // Stop stays disabled until read-aloud is started with Play.
             Stopntn.Enabled = false;
 
 
@@ -100,21 +100,21 @@ namespace AlvaVel.Common
             webView.Settings.SetSupportZoom(true);
 
             // Every occurrence of .jpg followed by a quote gets a width of 300 inserted after it.
-            // For example, src="a.jpg" becomes src="a.jpg" width='300' ".
+            // For example, src="a.jpg" becomes src="a.jpg" width='300'.
             string altTag = ".jpg\"";
 
-            string replace = ".jpg" + "\"" + " width='300' " + "\"";
+            string replace = ".jpg" + "\"" + " width='300'";
 
-            // This writes back to the shared global, so each time the activity is opened on the
-            // same content the width insert and the author line are added again.
-            VariablenPublic.HttpContent = VariablenPublic.HttpContent.Replace(altTag, replace);
+            // The shared global stays as it was handed over, so an activity recreated or opened
+            // again on the same content adds the width insert and the author line only once.
+            string PageContent = HttpContent.Replace(altTag, replace);
 
             string AddAuthor = "<p><span style='font - size: 7pt; '>Autor: " + ArtAuthor + "</span></p>";
 
-            VariablenPublic.HttpContent = VariablenPublic.HttpContent + AddAuthor;
+            PageContent = PageContent + AddAuthor;
 
 
-            webView.LoadData(VariablenPublic.HttpContent, "text/html", "utf-8");
+            webView.LoadData(PageContent, "text/html", "utf-8");
 
             // The heart icon can only be set after the lookup finishes, because OnCreate has
             // already yielded at this await and the click handlers are not yet attached.
@@ -151,9 +151,8 @@ namespace AlvaVel.Common
 
                     Joomla db = new Joomla();
 
-                    // The text to speak comes from the modified global content, so it includes the
-                    // author line.
-                    string text = db.RemoveJoomlaExtensionsVoice(VariablenPublic.HttpContent);
+                    // The text to speak comes from the page shown, so it includes the author line.
+                    string text = db.RemoveJoomlaExtensionsVoice(PageContent);
 
                     var speech = new TextToSpeechImplementation();
 
@@ -163,6 +162,7 @@ namespace AlvaVel.Common
                     }
                     if (speech != null)
                         speech.Speak(this, text);
+                    Stopntn.Enabled = true;
                 }
                 catch
                 {

@@ -41,8 +41,14 @@ namespace AlvaVel.Tests
             Device.RunOnMain(() => Application.Context.StartActivity(new Intent(Application.Context, typeof(HTMLContentViewActivity))));
             Device.Idle();
 
-            Assert.Equal("contentWebview | <p><img src=\"https://img.example/a.jpg\" width='300' \">Text</p>" + string.Format(AuthorLine, credited), Printed("webview").Last());
+            string page = "contentWebview | <p><img src=\"https://img.example/a.jpg\" width='300'>Text</p>" + string.Format(AuthorLine, credited);
+            Assert.Equal(page, Printed("webview").Last());
             Assert.False(Device.Tap("ShareButton"));
+
+            // Opened again on the same content, as when the system recreates it, it shows the same page.
+            Device.RunOnMain(() => Application.Context.StartActivity(new Intent(Application.Context, typeof(HTMLContentViewActivity))));
+            Device.Idle();
+            Assert.Equal(page, Printed("webview").Last());
         }
 
         [Theory]
