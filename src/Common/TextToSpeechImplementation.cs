@@ -21,14 +21,15 @@ namespace AlvaVel.Common
                 toSpeak = text;
                 if (speaker == null)
                 {
-                    Locale locale = new Locale("de_DE", "DEU");
+                    Locale locale = new Locale("de", "DE");
 
-                    // Two engines are created here. Only the global one is used for Speak and
-                    // Stop, while the local one only receives the locale and stops a second call
-                    // from creating engines again.
+                    // One engine is created here and replaces the previous global one, which is
+                    // shut down. The global is used for Speak and Stop; the local reference sets
+                    // the locale and stops a second call from creating an engine again.
+                    VariablenPublic.TextToSpeak?.Shutdown();
                     VariablenPublic.TextToSpeak = new TextToSpeech(c, this, "com.google.android.tts");
 
-                    speaker = new TextToSpeech(c, this, "com.google.android.tts");
+                    speaker = VariablenPublic.TextToSpeak;
                     speaker.SetLanguage(locale);
 
                 }

@@ -12,7 +12,7 @@ namespace Android.Speech.Tts
 
     /// <summary>
     /// Calls OnInit(Success) on the main loop after creation. Speaking is heard a moment later on the
-    /// main loop and printed then ("[speech] text"); QueueMode.Flush or Stop drop what has not started yet.
+    /// main loop and printed then ("[speech] text"); QueueMode.Flush, Stop or Shutdown drop what has not started yet.
     /// </summary>
     public class TextToSpeech : Java.Lang.Object
     {
@@ -58,6 +58,11 @@ namespace Android.Speech.Tts
         {
             lock (gate) pending.Clear();
             return OperationResult.Success;
+        }
+
+        public void Shutdown()
+        {
+            lock (gate) pending.Clear();
         }
     }
 }
