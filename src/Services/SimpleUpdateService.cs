@@ -83,7 +83,7 @@ namespace AlvaVel.Services
 
            await StartForeGroundNotify();
 
-            var thread = new Android.OS.HandlerThread(Tag);
+            thread = new Android.OS.HandlerThread(Tag);
             thread.Start();
 
             ServiceHandler = new Android.OS.Handler(thread.Looper);
@@ -227,6 +227,7 @@ namespace AlvaVel.Services
         }
 
         private Android.OS.Handler ServiceHandler;
+        private Android.OS.HandlerThread thread;
         private System.Timers.Timer _timer;
 
         // Parses with the current culture. Empty input gives 0; null input throws on Length. Input
@@ -256,7 +257,8 @@ namespace AlvaVel.Services
             { return Convert.ToDouble(InputString); }
 
             // Reached only when no round-trip matched. The first variant whose text still shows a
-            // decimal separator wins. Integer-valued results fall through to 0.
+            // decimal separator wins. Integer-valued results, as of "1.0", take the variant that
+            // reads the separator as the culture's decimal separator.
             if (floatcount)
             {
                 if (convtodouble.ToString().Contains(".") || convtodouble.ToString().Contains(","))
@@ -277,6 +279,7 @@ namespace AlvaVel.Services
                 {
                     return convtodouble3;
                 }
+                return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? convtodouble2 : convtodouble3;
             }
             return 0;
         }
@@ -289,12 +292,12 @@ namespace AlvaVel.Services
 
             double theta = longitude1 - longitude2;
             // Rounding can push the Acos argument slightly above 1 for identical or very close
-            // points, which yields NaN.
-            double dist = Math.Acos(Math.Sin(ConvertDecimalDegreesToRadians(latitude1))
+            // points, so it is capped at 1, which gives 0.
+            double dist = Math.Acos(Math.Min(1, Math.Sin(ConvertDecimalDegreesToRadians(latitude1))
                         * Math.Sin(ConvertDecimalDegreesToRadians(latitude2))
                         + Math.Cos(ConvertDecimalDegreesToRadians(latitude1))
                         * Math.Cos(ConvertDecimalDegreesToRadians(latitude2))
-                        * Math.Cos(ConvertDecimalDegreesToRadians(theta)));
+                        * Math.Cos(ConvertDecimalDegreesToRadians(theta))));
 
             dist = ConvertRadiansToDecimalDegrees(dist);
             dist = dist * 60 * 1.1515;
@@ -398,6 +401,7 @@ namespace AlvaVel.Services
         public override async void OnDestroy()
         {
             ServiceHandler.RemoveCallbacksAndMessages(null);
+            thread.Quit();
 
             // Both settings are read, but neither changes the restart that follows.
             var SaveSetAuto = await Task.Run(() => Vretrieveset("AutoRestart"));
@@ -409,24 +413,32 @@ namespace AlvaVel.Services
                 if (GeoAut0RestartSet.Contains("1")) { }
             }
 
+            // The app stores "SetLocationEnabled" as "0" before it stops its background services, so
+            // the restart follows only a destroy while they are switched on.
+            var SetLocationEnabled = await Task.Run(() => Vretrieveset("SetLocationEnabled"));
+            if (SetLocationEnabled == null || !SetLocationEnabled.Contains("1")) { return; }
+
             var startServiceIntent = new Intent(Android.App.Application.Context, typeof(SimpleUpdateService));
-            // The restart is attempted on every destroy. If the service is not listed as running
-            // it is started in the foreground, and the app must then call StartForeground within
-            // the system's time limit, which OnStartCommand does.
+            // If the service is not listed as running it is started in the foreground, and the app
+            // must then call StartForeground within the system's time limit, which OnStartCommand
+            // does. A start the system refuses (from the background on newer API levels) is
+            // logged, not thrown out of this async void method.
             if (!IsServiceRunning(typeof(SimpleUpdateService)))
             {
-                Application.Context.StartForegroundService(startServiceIntent);
+                try
+                {
+                    Application.Context.StartForegroundService(startServiceIntent);
+                }
+                catch (Exception e) { Log.Error(Tag, "Restart failed: " + e.Message); }
             }
             else
             {
                 try
                 {
-                    var CommicJobService = new ComponentName(Application.Context, Java.Lang.Class.FromType(typeof(SimpleUpdateService)));
-                    // Job ID 900 must stay the same for every enqueue of this component. Any
-                    // failure here is ignored.
-                    JobIntentService.EnqueueWork(Application.Context, CommicJobService, 900, startServiceIntent);
+                    // Still listed as started, so a plain start reaches it.
+                    Application.Context.StartService(startServiceIntent);
                 }
-                catch { }
+                catch (Exception e) { Log.Error(Tag, "Restart failed: " + e.Message); }
             }
         }
 

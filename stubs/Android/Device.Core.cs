@@ -331,8 +331,12 @@ namespace Android.Stub
         {
             Interlocked.Increment(ref pending);
             lastActivity = Environment.TickCount64;
-            queue.Add((d, state));
+            try { queue.Add((d, state)); }
+            catch (InvalidOperationException) { Interlocked.Decrement(ref pending); }
         }
+
+        /// <summary>A HandlerThread's Quit: the loop runs out and its thread ends.</summary>
+        public void Quit() => queue.CompleteAdding();
 
         public override void Send(SendOrPostCallback d, object state)
         {

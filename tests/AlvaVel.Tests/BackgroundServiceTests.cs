@@ -32,15 +32,18 @@ namespace AlvaVel.Tests
 
     public class BackgroundServiceTests : DeviceTest
     {
-        [Fact]
-        public void KeepAliveServiceGoesToTheForegroundAndStartsItselfAgainWhenDestroyed()
+        [Theory]
+        [InlineData("1", 2)]
+        [InlineData("0", 1)]   // the background services switched off: a stop stands
+        public void KeepAliveServiceGoesToTheForegroundAndStartsItselfAgainWhenDestroyed(string locationEnabled, int started)
         {
+            Store(("SetLocationEnabled", locationEnabled));
             Services.Start(typeof(SimpleUpdateService));
             Assert.Contains("10 | AlvaVel | Hintergrunddienst gestartet. | ", Printed("notification"));
 
             Services.Stop(typeof(SimpleUpdateService));
 
-            Assert.Equal(2, Services.Started("SimpleUpdateService", Printed("service")));
+            Assert.Equal(started, Services.Started("SimpleUpdateService", Printed("service")));
         }
 
         [Fact]

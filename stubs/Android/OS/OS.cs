@@ -53,6 +53,8 @@ namespace Android.OS
         public HandlerThread(string name) { this.name = name; }
         public Looper Looper { get; private set; }
         public void Start() => Looper = new Looper(new MainLoop(name));
+        /// <summary>Ends the thread's loop; what is posted after that is dropped.</summary>
+        public bool Quit() { (Looper?.Context as MainLoop)?.Quit(); return Looper != null; }
     }
 
     public class Handler : Java.Lang.Object
@@ -95,6 +97,7 @@ namespace Android.OS
             public void SetReferenceCounted(bool value) => counted = value;
             public void Acquire() { count = counted ? count + 1 : 1; }
             public void Acquire(long timeout) => Acquire();
+            public void Release() { if (count > 0) count = counted ? count - 1 : 0; }
         }
     }
 }
