@@ -66,6 +66,7 @@ namespace AlvaVel.Services
         IFusedLocationProviderClient FusedLocationClient;
         LocationCallback LocationCallback;
         Handler ServiceHandler;
+        HandlerThread handlerThread;
 
         public Android.Locations.Location Location;
         LocationRequest LocationRequest;
@@ -289,15 +290,15 @@ namespace AlvaVel.Services
                 {
                     GeoFenceSet = "0";
                 }
-                // Until a geofence is set, the first fix received becomes the reference point.
-                // After that, setGeo stays true and every later fix is measured against the stored
-                // geofence centre strings.
+                // Until a geofence is set, the first fix received becomes the reference point and
+                // stays it for later fixes. Once a geofence is set, every fix is measured against
+                // the stored geofence centre strings.
                 if (GeoFenceSet.Contains("0") && setGeo == false)
                 {
                     LalitudeNow = location.Latitude;
                     LongitudeNow = location.Longitude;
                 }
-                else
+                else if (!GeoFenceSet.Contains("0"))
                 {
                     LalitudeNow = ConvertToDouble(GeoFenceLali1);
                     LongitudeNow = ConvertToDouble(GeoFenceLong1);
@@ -482,7 +483,9 @@ namespace AlvaVel.Services
                         }
                         if (SetLocationEnabled == true)
                         {
-                            await Xamarin.Essentials.Geolocation.GetLocationAsync();
+                            // The fused client takes a copy of the request, so the new intervals
+                            // apply once it is handed over again.
+                            RequestLocationUpdates();
                         }
                         // The values written back are the ones the request now holds, so stored
                         // settings and the active request stay in sync.
@@ -523,10 +526,9 @@ namespace AlvaVel.Services
                 CTMODE = ret6;
 
                 // The inner radius has a 10 m margin. With R1 = "100", the alarm, SMS, toast and
-                // trigger flags are cleared only once the distance drops below 90 m. R1 is parsed
-                // as an integer, so a stored value such as "100.5" throws here, and the outer
-                // catch then skips everything up to the broadcast.
-                if (Entfernung < (Convert.ToInt32(GeoFenceR1) - 10))
+                // trigger flags are cleared only once the distance drops below 90 m. A stored value
+                // such as "100.5" is read with its fraction.
+                if (Entfernung < (ConvertToDouble(GeoFenceR1) - 10))
                 {
                     await Vsaveset("SendAlarm", "0");
                     await Vsaveset("smsSend", "0");
@@ -805,8 +807,9 @@ namespace AlvaVel.Services
                 db.Close();
                 #endregion
             }
-            catch(System.Exception)
+            catch(System.Exception e)
             {
+                Log.Error(Tag, "Fix not processed: " + e.Message);
             }
 
             await CheckDespedencyServices();
@@ -1208,8 +1211,9 @@ namespace AlvaVel.Services
                 return System.Convert.ToDouble(InputString);
             }
             // When no round trip matched, the first reading whose printed form still shows a
-            // decimal separator is used. Text with no separator that failed the round trip falls
-            // through to 0.
+            // decimal separator is used, else (a whole number such as "1.0") the reading that
+            // takes the separator as the culture's decimal separator. Text with no separator
+            // that failed the round trip falls through to 0.
             if (DecimalFound)
             {
                 if (OutputDoublePoint.ToString().Contains(".") || OutputDoublePoint.ToString().Contains(","))
@@ -1230,6 +1234,7 @@ namespace AlvaVel.Services
                 {
                     return OutputDouble1;
                 }
+                return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? OutputDouble : OutputDouble1;
             }
             return 0;
         }
@@ -1239,9 +1244,10 @@ namespace AlvaVel.Services
             double theta = longitude1 - longitude2;
             // Spherical law of cosines. The arc between the points comes back in degrees, and each
             // degree is 60 nautical miles. Multiplying by 1.1515 gives statute miles and by
-            // 1.609344 gives kilometres, so one degree of arc is about 111.19 km. Identical points
-            // give an arc of 0.
-            return ConvertRadiansToDecimalDegrees(System.Math.Acos((System.Math.Sin(ConvertDecimalDegreesToRadians(latitude1)) * System.Math.Sin(ConvertDecimalDegreesToRadians(latitude2))) + (System.Math.Cos(ConvertDecimalDegreesToRadians(latitude1)) * System.Math.Cos(ConvertDecimalDegreesToRadians(latitude2)) * System.Math.Cos(ConvertDecimalDegreesToRadians(theta))))) * 60 * 1.1515 * 1.609344;
+            // 1.609344 gives kilometres, so one degree of arc is about 111.19 km. Rounding can push
+            // the Acos argument slightly above 1 for identical points, so it is capped at 1, which
+            // gives an arc of 0.
+            return ConvertRadiansToDecimalDegrees(System.Math.Acos(System.Math.Min(1, (System.Math.Sin(ConvertDecimalDegreesToRadians(latitude1)) * System.Math.Sin(ConvertDecimalDegreesToRadians(latitude2))) + (System.Math.Cos(ConvertDecimalDegreesToRadians(latitude1)) * System.Math.Cos(ConvertDecimalDegreesToRadians(latitude2)) * System.Math.Cos(ConvertDecimalDegreesToRadians(theta)))))) * 60 * 1.1515 * 1.609344;
         }
 
         /// <summary>
@@ -1267,11 +1273,11 @@ namespace AlvaVel.Services
 
         #region ServiceLifetimeControl
         // A client re-binding means the UI is visible again, so the foreground notification is
-        // removed.
+        // removed, on API 28 and below only: OnUnbind restores it only there.
         public override void OnRebind(Intent intent)
         {
             Log.Info(Tag, "in onRebind()");
-            StopForeground(true);
+            if (Build.VERSION.SdkInt <= BuildVersionCodes.P) StopForeground(true);
             ChangingConfiguration = false;
             base.OnRebind(intent);
         }
@@ -1420,8 +1426,8 @@ namespace AlvaVel.Services
                 await GetLastLocation();
 
                 // This thread's looper backs ServiceHandler, so handler work stays off the main
-                // thread.
-                HandlerThread handlerThread = new HandlerThread(Tag);
+                // thread. OnDestroy quits it.
+                handlerThread = new HandlerThread(Tag);
                 handlerThread.Start();
                 ServiceHandler = new Handler(handlerThread.Looper);
 
@@ -1499,6 +1505,7 @@ namespace AlvaVel.Services
             catch
             {
             }
+            handlerThread?.Quit();
             try
             { 
                 if (Build.VERSION.SdkInt >= BuildVersionCodes.N)

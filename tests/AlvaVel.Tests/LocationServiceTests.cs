@@ -77,6 +77,18 @@ namespace AlvaVel.Tests
             Assert.Equal(alarmCleared ? "0" : "1", Stored("SendAlarm"));
         }
 
+        [Theory]
+        [InlineData("48.4", 0)]     // a fix right at the centre
+        [InlineData("48.0", 300)]   // a whole-degree centre written with its decimal place
+        public void TheDistanceIsMeasuredFromTheStoredCentre(string centre, int metres)
+        {
+            StartWithGeofence(("GeoFenceLali1", centre));
+
+            Fix(Math.Round(double.Parse(centre) + metres / MetresPerDegree, 6), Lon);
+
+            Assert.InRange(double.Parse(Stored("Entfernung")), metres - 1, metres + 1);
+        }
+
         [Fact]
         public void NewIntervalsAreTakenAtTheNextFixWhenTheAppFlagsThem()
         {
