@@ -293,6 +293,7 @@ namespace AlvaVel.Services
                     else
                     {
                         StartMainA(this);
+                        StartMain = false;
                     }
                     if (StartMain)
                     {
@@ -635,10 +636,10 @@ namespace AlvaVel.Services
         {
             try
             {
-                // Replaces the field wakelock. It is held without a timeout across the 10 s delay
-                // and the start sequence, until Dispose at the end.
+                // Uses the field wakelock, made here only if OnCreate has not. It is held without a
+                // timeout across the 10 s delay and the start sequence, until Release at the end.
                 PowerManager manager = (PowerManager)GetSystemService(PowerService);
-                wakelock = manager.NewWakeLock(WakeLockFlags.Partial, "servicewakelock-ServiceBinderStartServices-StartingServiceBinder");
+                wakelock ??= manager.NewWakeLock(WakeLockFlags.Partial, "servicewakelock-ServiceBinderStartServices-StartingServiceBinder");
                 wakelock.SetReferenceCounted(false);
                 wakelock.Acquire();
 
@@ -654,6 +655,7 @@ namespace AlvaVel.Services
             await _Azure.CreateServiceBusMSG("StartingServicesBinder: Binder died recipient", "debug");
             try
             {
+                wakelock.Release();
                 wakelock.Dispose();
             }
             catch
@@ -959,11 +961,10 @@ namespace AlvaVel.Services
             string newEndPath = "</" + SearchText + ">";
             string TParsed = "";
 
-            // The search starts at index 1, so a tag at the very start is not found. On an empty
-            // ParsingText the start index lies past the end, and IndexOf throws outside the try.
-            // Only the first pair of tags is used. Example: "x<a> 5 </a>" with "a" gives
-            // StartIndex 4 and EndIndex 7, and so "5".
-            StartIndex = ParsingText.IndexOf(newStartPath, 1) + newStartPath.Length;
+            // The end tag search starts at index 1. On an empty ParsingText that index lies past
+            // the end, and IndexOf throws outside the try. Only the first pair of tags is used.
+            // Example: "x<a> 5 </a>" with "a" gives StartIndex 4 and EndIndex 7, and so "5".
+            StartIndex = ParsingText.IndexOf(newStartPath) + newStartPath.Length;
             EndIndex = ParsingText.IndexOf(newEndPath, 1);
             try
             {
@@ -1068,6 +1069,7 @@ namespace AlvaVel.Services
                 {
                     return CC;
                 }
+                return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? CB : CC;
             }
 
 
