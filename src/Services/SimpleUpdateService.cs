@@ -257,8 +257,8 @@ namespace AlvaVel.Services
             { return Convert.ToDouble(InputString); }
 
             // Reached only when no round-trip matched. The first variant whose text still shows a
-            // decimal separator wins. Integer-valued results, as of "1.0", take the variant that
-            // reads the separator as the culture's decimal separator.
+            // decimal separator wins. Integer-valued results, such as that of "1.0", take the
+            // variant that reads the separator as the culture's decimal separator.
             if (floatcount)
             {
                 if (convtodouble.ToString().Contains(".") || convtodouble.ToString().Contains(","))
@@ -413,8 +413,8 @@ namespace AlvaVel.Services
                 if (GeoAut0RestartSet.Contains("1")) { }
             }
 
-            // The app stores "SetLocationEnabled" as "0" before it stops its background services, so
-            // the restart follows only a destroy while they are switched on.
+            // The app stores "SetLocationEnabled" as "0" before it stops its background services,
+            // so the restart follows only a destroy while they are switched on.
             var SetLocationEnabled = await Task.Run(() => Vretrieveset("SetLocationEnabled"));
             if (SetLocationEnabled == null || !SetLocationEnabled.Contains("1")) { return; }
 
