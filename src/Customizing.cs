@@ -19,7 +19,22 @@ namespace AlvaVel
         public static string KEY_TEXT_REPLY = "key_text_reply";
         public static string KEY_NOTIFY_ID = "key_notify_id";
         private string remoteInputResultKey;
-        protected override async void OnHandleIntent(Intent intent)
+        /// <summary>
+        /// Waits for the reply's work, so the service is not stopped before it is sent and noticed; a
+        /// send that fails (e.g. offline) is logged instead of crashing the app.
+        /// </summary>
+        protected override void OnHandleIntent(Intent intent)
+        {
+            try
+            {
+                HandleIntentAsync(intent).Wait();
+            }
+            catch (System.Exception ex)
+            {
+                Log.Info("DirectReplyIntent", ex.Message);
+            }
+        }
+        private async System.Threading.Tasks.Task HandleIntentAsync(Intent intent)
         {
             string ? InotifyID = intent.GetStringExtra("MessageID");
             BW0utilitys _Utils = new BW0utilitys();
@@ -149,7 +164,9 @@ namespace AlvaVel
     [Service(Exported = false, Name = ("com.wNachrichtenSchwerbehinderungCo_5660707.PregTrue"))]
     public class PregTrue : IntentService
     {
-        protected override async void OnHandleIntent(Intent intent)
+        // Waits for the work, so the service is not stopped before the answer is sent.
+        protected override void OnHandleIntent(Intent intent) => HandleIntentAsync(intent).Wait();
+        private async System.Threading.Tasks.Task HandleIntentAsync(Intent intent)
         {
             BW0utilitys _Utils = new BW0utilitys();
             string DeviceID = "NO";
@@ -217,7 +234,9 @@ namespace AlvaVel
     [Service(Exported = false, Name = ("com.wNachrichtenSchwerbehinderungCo_5660707.PregFalse"))]
     public class PregFalse : IntentService
     {
-        protected override async void OnHandleIntent(Intent intent)
+        // Waits for the work, so the service is not stopped before the answer is sent.
+        protected override void OnHandleIntent(Intent intent) => HandleIntentAsync(intent).Wait();
+        private async System.Threading.Tasks.Task HandleIntentAsync(Intent intent)
         {
             BW0utilitys _Utils = new BW0utilitys();
             string DeviceID = "NO";

@@ -88,16 +88,19 @@ namespace AlvaVel
         }
 
         /// <summary>
-        /// Init can leave hub null, in which case this call throws; Wait blocks the calling thread
-        /// until deletion finishes.
+        /// Deletes the registrations of the token the last registration stored; when Init left hub
+        /// null there is none to delete. Wait blocks the calling thread until deletion finishes.
         /// </summary>
         public static void Unregister(Context context)
         {
             Init(context);
-            hub.DeleteRegistrationsByChannelAsync("EUS").Wait();
+            hub?.DeleteRegistrationsByChannelAsync(Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess).GetString("FCM-Instance-Token", null)).Wait();
         }
 
-        protected override async void OnHandleIntent(Intent intent)
+        // Waits for the registration, so the service is not stopped before it is done.
+        protected override void OnHandleIntent(Intent intent) => HandleIntentAsync(intent).Wait();
+
+        private async System.Threading.Tasks.Task HandleIntentAsync(Intent intent)
         {
             bool isConnected = false;
             try

@@ -17,6 +17,12 @@ namespace AlvaVel.Tests
             return (int.Parse(line.Split(" | ")[0]), line);
         }
 
+        /// <summary>Whether the device printed that line before the service was stopped.</summary>
+        static bool PrintedBeforeStop(string line, string service)
+        {
+            lock (Device.Output) return Device.Output.IndexOf(line) is int i && i >= 0 && i < Device.Output.IndexOf("[service] stopped " + service);
+        }
+
         static string AppStarted()
         {
             StartApp();
@@ -34,13 +40,15 @@ namespace AlvaVel.Tests
         public void StartRegistersWithTheHubAboutShowsTheIdAndANewTokenUpdatesTheRegistration()
         {
             string handedOn = null;
-            Action<string> refreshed = token => handedOn = token;
+            bool? stoppedFirst = null;
+            Action<string> refreshed = token => { handedOn = token; stoppedFirst ??= Printed("service").Contains("stopped MyRegistrationService"); };
             MyRegistrationService.TokenRefreshed += refreshed;
             try
             {
                 Store(("ViewSetting", "2"));
                 AppStarted();
                 Assert.True(WaitFor(() => handedOn != null, 20));
+                Assert.False(stoppedFirst); // the service runs until its registration is done
                 string id = Stored("ClientRegistrationID");
                 Assert.False(string.IsNullOrEmpty(id));
                 Assert.Equal(Device.PushToken, HubChannel(id));
@@ -59,6 +67,9 @@ namespace AlvaVel.Tests
                 Assert.Equal(Device.PushToken, NotificationHub.Instance.Installation?.PushChannel);
                 Assert.Equal(id, Stored("ClientRegistrationID"));
                 Assert.Equal(Device.PushToken, HubChannel(id));
+
+                MyRegistrationService.Unregister(Android.App.Application.Context);
+                Assert.Null(HubChannel(id));
             }
             finally
             {
@@ -79,7 +90,7 @@ namespace AlvaVel.Tests
             Assert.True(Device.TapNotification(n, "Antworten", "Bin gleich da"));
             Device.Idle(30);
 
-            Assert.Contains(n + " | Gesendet! | Ihre Nachricht an den Absender wurde gesendet. | ", Printed("notification"));
+            Assert.True(PrintedBeforeStop("[notification] " + n + " | Gesendet! | Ihre Nachricht an den Absender wurde gesendet. | ", "DirectReplyIntent"));
             Assert.Contains(Received(HubHost, "sample-hub"), m => m.Contains("'DIRECTMSG:Anna:" + id + ":Bin gleich da'"));
             Assert.Contains("DIRECTMSG:Anna:" + id + ":Bin gleich da", Received(PremiumHost, "sample-news-premium"));
         }
@@ -106,9 +117,9 @@ namespace AlvaVel.Tests
         }
 
         [Theory]
-        [InlineData("Genehmigen", "SUCCESS", "Die Registrierungsanforderung wurde genehmigt")]
-        [InlineData("Ablehnen", "DENY", "Die Registrierungsanforderung wurde abgelehnt!")]
-        public void PartnerRequestIsAnsweredFromTheNotification(string action, string answer, string notice)
+        [InlineData("Genehmigen", "SUCCESS", "Die Registrierungsanforderung wurde genehmigt", "PregTrue")]
+        [InlineData("Ablehnen", "DENY", "Die Registrierungsanforderung wurde abgelehnt!", "PregFalse")]
+        public void PartnerRequestIsAnsweredFromTheNotification(string action, string answer, string notice, string service)
         {
             string id = AppStarted();
             Device.DeliverPush("PARTNERDEV:" + id + ":P9:REQUEST").Wait();
@@ -116,8 +127,22 @@ namespace AlvaVel.Tests
             Assert.True(Device.TapNotification(Notification("Partnergerät P9").Id, action));
             Device.Idle(30);
 
-            Assert.Contains("2 | Gesendet! | " + notice + " | ", Printed("notification"));
+            Assert.True(PrintedBeforeStop("[notification] 2 | Gesendet! | " + notice + " | ", service));
             Assert.Contains("PARTNERDEV:P9:" + id + ":" + answer, Received(PremiumHost, "sample-news-premium"));
+        }
+
+        [Fact]
+        public void ReplyWhileOfflineIsNotSentAndDoesNotCrashTheApp()
+        {
+            string id = AppStarted();
+            Device.DeliverPush("DIRECTMSG:" + id + ":Anna:Hallo").Wait();
+            Device.SetNetwork(false, false);
+
+            Assert.True(Device.TapNotification(Notification("Nachricht von Anna").Id, "Antworten", "Bin da"));
+            Device.Idle(30);
+
+            Assert.Empty(Device.Crashes);
+            Assert.DoesNotContain(Printed("notification"), l => l.Contains("Gesendet!"));
         }
 
         [Fact]
