@@ -71,6 +71,7 @@ namespace AlvaVel
         private bool DualSIM = false;
         private bool AllowFinelocation = false;
         private double _currentCheckPosition;
+        private EventHandler ExpressClick;
         /// <summary>
         /// Nothing is restored here. The saved choice is read back in OnActivityCreated.
         /// </summary>
@@ -110,6 +111,10 @@ namespace AlvaVel
         public override void OnResume()
         {
             base.OnResume();
+            // Hooks the connectivity handler again after OnPause unhooked it; unhooking first keeps
+            // it from being added twice.
+            Xamarin.Essentials.Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
+            Xamarin.Essentials.Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
             if (VariablenPublic.StartPageDestroy == true)
             {
                 try
@@ -152,7 +157,7 @@ namespace AlvaVel
 
         /// <summary>
         /// Unhooking on pause stops the handler from writing to views while the page is hidden.
-        /// Nothing shown here hooks it again on resume, only OnActivityCreated does.
+        /// OnResume hooks it again.
         /// </summary>
         public override void OnPause()
         {
@@ -457,8 +462,9 @@ namespace AlvaVel
 
             imageButton.Click += SendAlert;
             btnSMS.Click += btnSMS_Click;
-            // Added on every full setup. The pause, detach and destroy paths remove it, which
-            // keeps the handler from firing twice.
+            // Added on every full setup, after unhooking what OnResume may have added. The pause,
+            // detach and destroy paths remove it, which keeps the handler from firing twice.
+            Xamarin.Essentials.Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
             Xamarin.Essentials.Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
 
 
@@ -572,11 +578,11 @@ namespace AlvaVel
                 // on screen changes.
                 await System.Threading.Tasks.Task.Run(async () =>
                 {
-                    HttpClient client = new HttpClient
+                    using HttpClient client = new HttpClient
                     {
                         Timeout = TimeSpan.FromSeconds(30)
                     };
-                    HttpResponseMessage response = await client.GetAsync(requestUri);
+                    using HttpResponseMessage response = await client.GetAsync(requestUri);
                     // EnsureSuccessStatusCode throws on non-2xx replies, so the status text check
                     // that follows only ever sees success codes.
                     response.EnsureSuccessStatusCode();
@@ -636,9 +642,10 @@ namespace AlvaVel
                         TextToSpeechImplementation vSpeech = new TextToSpeechImplementation();
                         vSpeech.Speak(Android.App.Application.Context, "Es liegt eine Eilmeldung vor. Diese lautet wie folgt: " + EmeldungToast);
                     }
-                    // A new click handler is added on every check, so repeated checks stack
-                    // handlers and one tap can open the page several times.
-                    mywidget.Click += delegate
+                    // The handler of an earlier check is removed before the new one is added, so one
+                    // tap opens the page once.
+                    mywidget.Click -= ExpressClick;
+                    mywidget.Click += ExpressClick = delegate
                     {
                        Intent intent = new Intent(Android.App.Application.Context, typeof(WebPageToastExpress));
                         intent.PutExtra("ToastURL", EToastURL);
@@ -1093,7 +1100,8 @@ namespace AlvaVel
                 if (tFlag == false || aFlag == false || pFlag == false)
                 {
                     await Task.Delay(3500);
-                    Toast.MakeText(Context, "Verbindungsprobleme. Nicht alle Alarme gesendet!", ToastLength.Long).Show();
+                    // The application's context, as the page's is gone once the user has left it.
+                    Toast.MakeText(Android.App.Application.Context, "Verbindungsprobleme. Nicht alle Alarme gesendet!", ToastLength.Long).Show();
                 }
 
                 try
