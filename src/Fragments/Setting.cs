@@ -995,7 +995,7 @@ namespace AlvaVel.Fragments
                 NoSend = true;
             }
             bool PermissionResult = false;
-            if (NoReceive == false || NoSend == false)
+            if (NoReceive == false && NoSend == false)
             {
                 PermissionResult = true;
             }

@@ -109,6 +109,23 @@ namespace AlvaVel.Tests
         }
 
         [Fact]
+        public void MichFindenWithOnlyOneSmsPermissionShowsThePermissionNoticeAndStaysOff()
+        {
+            Grant("ACCESS_FINE_LOCATION", "SEND_SMS");
+            Device.PermissionAnswer = false;
+            OpenSettings();
+            Device.Tap("tglbtnSetting");
+            Assert.True(WaitFor(() => Printed("service").Contains("stopped SimpleUpdateService"), 10));
+            Device.Idle();
+
+            Device.Tap("tglbtnSetting");
+            Device.Idle();
+            Assert.Contains(Printed("dialog"), d => d.StartsWith("Hinweis zu Berechtigungen | "));
+            Assert.Equal("0", Stored("GeoSearchMe"));
+            Assert.False(Device.Find<Switch>("tglbtnSetting").Checked);
+        }
+
+        [Fact]
         public void WithoutPreciseLocationTheNoticeAsksOnceAndMichFindenStaysLocked()
         {
             Grant("SEND_SMS", "RECEIVE_SMS");
