@@ -65,6 +65,7 @@ namespace AlvaVel.Fragments
         ImageButton btnTM;
         ImageView qrimg;
         Switch tglRotate;
+        static SMSBroadcastReceiver receiver;
         bool SpeachOn = false;
         bool Lizenz = false;
         bool GeoLizenz = false;
@@ -1055,10 +1056,10 @@ namespace AlvaVel.Fragments
                 {
 
                     // Any earlier registration is removed first so that receivers do not stack.
-                    // Because a new instance is created each time, that unregister call throws,
-                    // and the throw is ignored.
+                    // The one receiver is kept for every instance; when it is not registered with
+                    // this activity, the unregister call throws, and the throw is ignored.
                     IntentFilter filter = new IntentFilter();
-                    SMSBroadcastReceiver receiver = new SMSBroadcastReceiver();
+                    receiver ??= new SMSBroadcastReceiver();
                     try
                     {
                         Activity.UnregisterReceiver(receiver);

@@ -106,6 +106,16 @@ namespace AlvaVel.Tests
             Assert.Equal("1", Stored("SetLocationEnabled"));
             Assert.Equal(started + 1, Printed("service").Count(s => s == "started LocationUpdateService"));
             Assert.Contains(Printed("dialog"), d => d.StartsWith("Wichtiger Hinweis! | Neustart der App empfohlen"));
+
+            // On a second time, one alarm SMS is still noticed once by search and once by the location service.
+            int stopped = Printed("service").Count(s => s == "stopped SimpleUpdateService");
+            Device.Tap("tglbtnSetting");
+            Assert.True(WaitFor(() => Printed("service").Count(s => s == "stopped SimpleUpdateService") > stopped, 10));
+            Device.Tap("tglbtnSetting");
+            Device.Idle();
+            Device.ReceiveSms("+4917012345678", "Hilfe!\r\nLalitude : 48.137\r\nLongitude : 11.575\r\n");
+            Device.Idle(10);
+            Assert.Equal(2, Printed("notification").Count(n => n.StartsWith("3 | ")));
         }
 
         [Fact]
