@@ -627,25 +627,30 @@ namespace AlvaVel.Fragments
                 WebToastTick = DateTime.UtcNow.Ticks.ToString();
             }
 
-            // Each tick value is a UTC DateTime tick count saved as text by the monitored part.
-            // Convert.ToInt64 throws on non-numeric text, and that exception is not caught here.
-            LCSMinutes = await TickToMinutes(Convert.ToInt64(LCSTick));
-            // Thresholds are in minutes: above 0.2 (12 s) the light turns yellow, and above 0.4
-            // (24 s) the later call overrides it with red. The red check runs after the
-            // yellow/green branch, so it has to stay last.
-            if (LCSMinutes > 0.2) { Activity.RunOnUiThread(() => { btnLCS.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnLCS.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (LCSMinutes > 0.4) { Activity.RunOnUiThread(() => { btnLCS.SetImageResource(Resource.Drawable.kreisred); }); }
-            SJMinutes = await TickToMinutes(Convert.ToInt64(SJTick));
-            // Above 15.25 minutes it turns yellow, above 17.5 minutes red.
-            if (SJMinutes > 15.25) { Activity.RunOnUiThread(() => { btnSJ.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnSJ.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (SJMinutes > 17.5) { Activity.RunOnUiThread(() => { btnSJ.SetImageResource(Resource.Drawable.kreisred); }); }
-            SBSMinutes = await TickToMinutes(Convert.ToInt64(SBSTick));
-            // Above 10 minutes it turns yellow, above 15 minutes red.
-            if (SBSMinutes > 10) { Activity.RunOnUiThread(() => { btnSBS.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnSBS.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (SBSMinutes > 15) { Activity.RunOnUiThread(() => { btnSBS.SetImageResource(Resource.Drawable.kreisred); }); }
-            WPMinutes = await TickToMinutes(Convert.ToInt64(WebJobTick));
-            // Above 60 minutes it turns yellow, above 70 minutes red.
-            if (WPMinutes > 60) { Activity.RunOnUiThread(() => { btnWP.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnWP.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (WPMinutes > 70) { Activity.RunOnUiThread(() => { btnWP.SetImageResource(Resource.Drawable.kreisred); }); }
-            TMMinutes = await TickToMinutes(Convert.ToInt64(WebToastTick));
-            // Above 30 minutes it turns yellow, above 60 minutes red.
-            if (TMMinutes > 30) { Activity.RunOnUiThread(() => { btnTM.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnTM.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (TMMinutes > 60) { Activity.RunOnUiThread(() => { btnTM.SetImageResource(Resource.Drawable.kreisred); }); }
+            try
+            {
+                // Each tick value is a UTC DateTime tick count saved as text by the monitored part.
+                // Convert.ToInt64 throws on non-numeric text, and a null Activity after detach throws
+                // too. The catch below ends these lights' check until the next tick of the timer.
+                LCSMinutes = await TickToMinutes(Convert.ToInt64(LCSTick));
+                // Thresholds are in minutes: above 0.2 (12 s) the light turns yellow, and above 0.4
+                // (24 s) the later call overrides it with red. The red check runs after the
+                // yellow/green branch, so it has to stay last.
+                if (LCSMinutes > 0.2) { Activity.RunOnUiThread(() => { btnLCS.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnLCS.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (LCSMinutes > 0.4) { Activity.RunOnUiThread(() => { btnLCS.SetImageResource(Resource.Drawable.kreisred); }); }
+                SJMinutes = await TickToMinutes(Convert.ToInt64(SJTick));
+                // Above 15.25 minutes it turns yellow, above 17.5 minutes red.
+                if (SJMinutes > 15.25) { Activity.RunOnUiThread(() => { btnSJ.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnSJ.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (SJMinutes > 17.5) { Activity.RunOnUiThread(() => { btnSJ.SetImageResource(Resource.Drawable.kreisred); }); }
+                SBSMinutes = await TickToMinutes(Convert.ToInt64(SBSTick));
+                // Above 10 minutes it turns yellow, above 15 minutes red.
+                if (SBSMinutes > 10) { Activity.RunOnUiThread(() => { btnSBS.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnSBS.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (SBSMinutes > 15) { Activity.RunOnUiThread(() => { btnSBS.SetImageResource(Resource.Drawable.kreisred); }); }
+                WPMinutes = await TickToMinutes(Convert.ToInt64(WebJobTick));
+                // Above 60 minutes it turns yellow, above 70 minutes red.
+                if (WPMinutes > 60) { Activity.RunOnUiThread(() => { btnWP.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnWP.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (WPMinutes > 70) { Activity.RunOnUiThread(() => { btnWP.SetImageResource(Resource.Drawable.kreisred); }); }
+                TMMinutes = await TickToMinutes(Convert.ToInt64(WebToastTick));
+                // Above 30 minutes it turns yellow, above 60 minutes red.
+                if (TMMinutes > 30) { Activity.RunOnUiThread(() => { btnTM.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnTM.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (TMMinutes > 60) { Activity.RunOnUiThread(() => { btnTM.SetImageResource(Resource.Drawable.kreisred); }); }
+            }
+            catch { }
 
             // A running SensorService process always shows green whatever its tick age. Only when
             // none is listed does the tick age decide yellow (over 10 minutes) or red (over 20).

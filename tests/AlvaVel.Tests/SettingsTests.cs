@@ -214,6 +214,24 @@ namespace AlvaVel.Tests
             Assert.False(File.Exists(Db("MRSSOfflineDB.db")));
         }
 
+        [Fact]
+        public void DebugOnWithANonNumericTickLeavesThatLightAndKeepsTheAppRunning()
+        {
+            Grant("ACCESS_FINE_LOCATION", "SEND_SMS", "RECEIVE_SMS");
+            File.WriteAllText(Path.Combine(DataDir, "config.xml"), "<DualSIM>0</DualSIM>");
+            Store(("DualSIM", "0"), ("GeoSearchMe", "0"), ("ADMLicense", "0"), ("ViewSetting", "2"), ("WebToastTick", "x"));
+            StartApp();
+            Device.Tap("navSettings");
+            Device.Idle();
+            Assert.True(Device.Tap("tglbtn"));
+            Assert.True(WaitFor(() => LastImage("btnWP") == "kreisgruen", 15));
+            Thread.Sleep(1000);
+            Assert.Equal("kreisgelb", LastImage("btnTM"));
+            Assert.True(Device.Tap("tglbtn"));
+            Device.Idle();
+            Assert.Equal("0", Stored("DebugSwitch"));
+        }
+
         /// <summary>
         /// The status lights run only after the debug switch is turned on, which needs an installation
         /// that has no debug value yet (the switch then shows unchecked). "Mich finden" is off, so no
