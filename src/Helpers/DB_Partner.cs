@@ -88,9 +88,8 @@ namespace AlvaVel.Helpers
 
                 var db2 = new SQLiteConnection(Path.Combine(dbPath2, Filename2), true);
 
-                // DeviceID is also matched as a substring, so one ID that contains another can
-                // return the wrong partner.
-                SMSDB ReturnDB2 = db2.Query<SMSDB>("select * from SMSDB where DeviceID Like ?", "%" + DeviceID + "%").FirstOrDefault();
+                // DeviceID is matched whole, so an ID that contains another returns only its own partner.
+                SMSDB ReturnDB2 = db2.Query<SMSDB>("select * from SMSDB where DeviceID = ?", DeviceID).FirstOrDefault();
                 db2.Close();
 
                 if (ReturnDB2 != null)

@@ -7,7 +7,7 @@ namespace AlvaVel.Helpers
     {
 
         /// <summary>
-        /// Linked to LocationDB only through DeviceID, which is matched as a substring.
+        /// Linked to LocationDB only through DeviceID, which is matched whole.
         /// </summary>
         [PrimaryKey, AutoIncrement]
         public int Id { get; set; }

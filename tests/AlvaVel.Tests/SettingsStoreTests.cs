@@ -96,6 +96,31 @@ namespace AlvaVel.Tests
             for (int i = 0; i < fileExtra; i++) Assert.Equal("l" + i, Stored("Lost" + i));
         }
 
+        /// <summary>The partner's number is read from the documents folder (here HOME/Documents), under the device ID stored for the name.</summary>
+        [Fact]
+        public void PartnerSmsNumberIsThatOfTheWholeDeviceId()
+        {
+            string home = Environment.GetEnvironmentVariable("HOME");
+            Environment.SetEnvironmentVariable("HOME", DataDir);
+            Directory.CreateDirectory(Path.Combine(DataDir, "Documents"));
+            try
+            {
+                using (var db = new SQLite.SQLiteConnection(Path.Combine(DataDir, "LocationDB.db")))
+                {
+                    db.CreateTable<LocationDB>();
+                    db.Insert(new LocationDB { Name = "Anna", DeviceID = "AB12" });
+                }
+                using (var db = new SQLite.SQLiteConnection(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SMSPartnerPDB.db")))
+                {
+                    db.CreateTable<SMSDB>();
+                    db.Insert(new SMSDB { DeviceID = "XAB12", Phone = "+4930111" });
+                    db.Insert(new SMSDB { DeviceID = "AB12", Phone = "+4930222" });
+                }
+                Assert.Equal("+4930222", new DB_Partner().SearchSMSDeviceByName("Anna").Result);
+            }
+            finally { Environment.SetEnvironmentVariable("HOME", home); }
+        }
+
         [Theory]
         [InlineData("<x/><a> hi </a>", "hi")]
         [InlineData("x<a>1</a><a>2</a>", "1")]
