@@ -1115,19 +1115,20 @@ namespace AlvaVel.Helpers
 
 
         /// <summary>
-        /// GeoSearchMe must exist or ToString on null throws.
+        /// GeoSearchMe, GeoLalitude, GeoLongitude and the two counts must exist or ToString on null
+        /// throws; a missing time reads as DateTime.MinValue.
         /// </summary>
         public async Task<bool> ReadGeoSettings()
         {
 
             VariablenPublic.GeoSearchMe = (await Vretrieveset("GeoSearchMe")).ToString();
-            VariablenPublic.GeoLalitude = (Vretrieveset("GeoLalitude")).ToString();
-            VariablenPublic.GeoLongitude = (Vretrieveset("GeoLongitude")).ToString();
-            VariablenPublic.GeoLastRun = Convert.ToDateTime(Vretrieveset("GeoLastRun"));
-            VariablenPublic.GeoLastStore = Convert.ToDateTime(Vretrieveset("GeoLastStore"));
+            VariablenPublic.GeoLalitude = (await Vretrieveset("GeoLalitude")).ToString();
+            VariablenPublic.GeoLongitude = (await Vretrieveset("GeoLongitude")).ToString();
+            VariablenPublic.GeoLastRun = Convert.ToDateTime(await Vretrieveset("GeoLastRun"));
+            VariablenPublic.GeoLastStore = Convert.ToDateTime(await Vretrieveset("GeoLastStore"));
 
-            VariablenPublic.GeoStoreCount = Convert.ToInt32(Vretrieveset("GeoStoreCount").ToString());
-            VariablenPublic.GeoStoreCountSum = Convert.ToInt32(Vretrieveset("GeoStoreCountSum").ToString());
+            VariablenPublic.GeoStoreCount = Convert.ToInt32((await Vretrieveset("GeoStoreCount")).ToString());
+            VariablenPublic.GeoStoreCountSum = Convert.ToInt32((await Vretrieveset("GeoStoreCountSum")).ToString());
 
             await Task.Delay(1);
 

@@ -121,6 +121,18 @@ namespace AlvaVel.Tests
             finally { Environment.SetEnvironmentVariable("HOME", home); }
         }
 
+        [Fact]
+        public void GeoSettingsAreReadFromTheStore()
+        {
+            Store(("GeoSearchMe", "1"), ("GeoLalitude", "48.137"), ("GeoLongitude", "11.575"), ("GeoStoreCount", "2"), ("GeoStoreCountSum", "5"));
+
+            Assert.True(new utilitys().ReadGeoSettings().Result);
+
+            Assert.Equal(("48.137", "11.575"), (VariablenPublic.GeoLalitude, VariablenPublic.GeoLongitude));
+            Assert.Equal((2, 5), (VariablenPublic.GeoStoreCount, VariablenPublic.GeoStoreCountSum));
+            Assert.Equal(DateTime.MinValue, VariablenPublic.GeoLastRun);
+        }
+
         [Theory]
         [InlineData("<x/><a> hi </a>", "hi")]
         [InlineData("x<a>1</a><a>2</a>", "1")]
