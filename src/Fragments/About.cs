@@ -296,7 +296,7 @@ namespace AlvaVel.Fragments
         blueNotify.SetNegativeButton(button2, IHI_False);
         blueNotify.SetNeutralButton(button1, IHI_Register);
         blueNotify.SetMessage(Hinweis);
-        blueNotify.SetTitle("Alexa Skill Registrierung");
+        blueNotify.SetTitle(title);
         blueNotify.SetCancelable(false);
         blueNotify.Show();
       }
@@ -352,9 +352,9 @@ namespace AlvaVel.Fragments
       try
       {
         string serverUri = "https://www.app-vendor.example/AppSender/AmazonWrite.aspx";
-        serverUri = serverUri + "?AWSID=" + CryptAWS + "&DeviceID=" + CryptDID + "&OPS=Del";
+        serverUri = serverUri + "?AWSID=" + Uri.EscapeDataString(CryptAWS) + "&DeviceID=" + Uri.EscapeDataString(CryptDID) + "&OPS=Del";
 
-        HttpClient client = new HttpClient();
+        using HttpClient client = new HttpClient();
         client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
         var authToken = string.Format("{0}:{1}", "YOUR_API_USER", "YOUR_API_PASSWORD");
         var authHeader = Convert.ToBase64String(Encoding.UTF8.GetBytes(authToken));
@@ -477,9 +477,9 @@ namespace AlvaVel.Fragments
             try
             {
               string serverUri = "https://www.app-vendor.example/AppSender/AmazonWrite.aspx";
-              serverUri = serverUri + "?AWSID=" + CryptAWS + "&DeviceID=" + CryptDID + "&OPS=Add&BetaID=" + AmazonEMail;
+              serverUri = serverUri + "?AWSID=" + Uri.EscapeDataString(CryptAWS) + "&DeviceID=" + Uri.EscapeDataString(CryptDID) + "&OPS=Add&BetaID=" + Uri.EscapeDataString(AmazonEMail);
 
-              HttpClient client = new HttpClient();
+              using HttpClient client = new HttpClient();
               client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
               var authToken = string.Format("{0}:{1}", "YOUR_API_USER", "YOUR_API_PASSWORD");
               var authHeader = Convert.ToBase64String(Encoding.UTF8.GetBytes(authToken));

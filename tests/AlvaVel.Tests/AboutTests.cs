@@ -91,7 +91,7 @@ namespace AlvaVel.Tests
 
             Assert.True(Device.Tap("button_aws"));
             Device.Idle();
-            Assert.Equal("Alexa Skill Registrierung", Printed("dialog").Last().Split(" | ")[0]);
+            Assert.Equal("Alexa Skill Registrierung (beta)", Printed("dialog").Last().Split(" | ")[0]);
             Assert.True(Device.PressDialogButton("OK"));
             Assert.True(WaitFor(() => Stored("aws") == "0"));
             Device.Idle();
@@ -137,7 +137,7 @@ namespace AlvaVel.Tests
             return Crypto.Encrypt(Crypto.Encrypt(message, key), key);
         }
 
-        /// <summary>The query of every request AmazonWrite.aspx recorded, oldest first.</summary>
+        /// <summary>The query of every request AmazonWrite.aspx recorded, oldest first, its values decoded.</summary>
         static List<Dictionary<string, string>> AmazonWrite()
         {
             string dir = Path.Combine(Environment.GetEnvironmentVariable("BACKEND_STATE"), "www.app-vendor.example", "AppSender", "AmazonWrite.aspx");
@@ -145,7 +145,7 @@ namespace AlvaVel.Tests
             return Directory.GetFiles(dir, "*.msg").OrderBy(f => f).Select(f =>
             {
                 string target = File.ReadLines(f).First().Split(' ')[1];
-                return target.Substring(target.IndexOf('?') + 1).Split('&').Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p[1]);
+                return target.Substring(target.IndexOf('?') + 1).Split('&').Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => Uri.UnescapeDataString(p[1]));
             }).ToList();
         }
     }
