@@ -401,7 +401,7 @@ namespace AlvaVel.Helpers
             // other.
             string _VARerrorFile = "VAR-" + DeviceUDIDLocal + "-" + DateTime.UtcNow.Ticks.ToString() + ".log";
 
-            string _VARerrorText = "VAR-" + DeviceUDIDLocal + "-" + DateTime.UtcNow.Ticks.ToString();
+            string _VARerrorText = System.IO.Path.GetFileNameWithoutExtension(_VARerrorFile);
 
 
             // copy file to a name with the DeviceID
@@ -423,8 +423,8 @@ namespace AlvaVel.Helpers
              * Upload file to webservice
              */
             int ErrCodeMobil = 0;
-            // Failures here are ignored; VARFSResult stays "unknown" and the original log is then
-            // kept.
+            // A failure here leaves VARFSResult "unknown", so the original log is kept, and counts
+            // as an HTTP error, so the per-device copy is kept too and the result is false.
             try
             {
                 string RemoteURI = "https://www.portal.example:443/AppSender/upload/upload.aspx";
@@ -437,6 +437,7 @@ namespace AlvaVel.Helpers
             }
             catch
             {
+                ErrCodeMobil = 1;
             }
 
 
@@ -450,7 +451,7 @@ namespace AlvaVel.Helpers
 
                 baseUri = baseUri + "?ErrorText=" + _VARerrorText;
 
-                HttpClient httpClient = new HttpClient
+                using HttpClient httpClient = new HttpClient
                 {
                     DefaultRequestHeaders =
                     {
