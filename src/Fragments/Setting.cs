@@ -512,8 +512,9 @@ namespace AlvaVel.Fragments
                 try
                 {
                     // The existence check joins the path with "/", while the connection uses
-                    // Path.Combine. On Android both give the same path.
-                    SQLiteConnection db = new SQLiteConnection(System.IO.Path.Combine(AppDataDirectory, Filename));
+                    // Path.Combine. On Android both give the same path. A throw closes the
+                    // connection before the catch deletes the file.
+                    using SQLiteConnection db = new SQLiteConnection(System.IO.Path.Combine(AppDataDirectory, Filename));
                     db.DeleteAll<RSSView.RSSOfflineDB>();
                     db.Close();
                 }
