@@ -65,6 +65,7 @@ namespace AlvaVel.Fragments
         ImageButton btnTM;
         ImageView qrimg;
         Switch tglRotate;
+        static SMSBroadcastReceiver receiver;
         bool SpeachOn = false;
         bool Lizenz = false;
         bool GeoLizenz = false;
@@ -511,8 +512,9 @@ namespace AlvaVel.Fragments
                 try
                 {
                     // The existence check joins the path with "/", while the connection uses
-                    // Path.Combine. On Android both give the same path.
-                    SQLiteConnection db = new SQLiteConnection(System.IO.Path.Combine(AppDataDirectory, Filename));
+                    // Path.Combine. On Android both give the same path. A throw closes the
+                    // connection before the catch deletes the file.
+                    using SQLiteConnection db = new SQLiteConnection(System.IO.Path.Combine(AppDataDirectory, Filename));
                     db.DeleteAll<RSSView.RSSOfflineDB>();
                     db.Close();
                 }
@@ -626,25 +628,30 @@ namespace AlvaVel.Fragments
                 WebToastTick = DateTime.UtcNow.Ticks.ToString();
             }
 
-            // Each tick value is a UTC DateTime tick count saved as text by the monitored part.
-            // Convert.ToInt64 throws on non-numeric text, and that exception is not caught here.
-            LCSMinutes = await TickToMinutes(Convert.ToInt64(LCSTick));
-            // Thresholds are in minutes: above 0.2 (12 s) the light turns yellow, and above 0.4
-            // (24 s) the later call overrides it with red. The red check runs after the
-            // yellow/green branch, so it has to stay last.
-            if (LCSMinutes > 0.2) { Activity.RunOnUiThread(() => { btnLCS.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnLCS.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (LCSMinutes > 0.4) { Activity.RunOnUiThread(() => { btnLCS.SetImageResource(Resource.Drawable.kreisred); }); }
-            SJMinutes = await TickToMinutes(Convert.ToInt64(SJTick));
-            // Above 15.25 minutes it turns yellow, above 17.5 minutes red.
-            if (SJMinutes > 15.25) { Activity.RunOnUiThread(() => { btnSJ.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnSJ.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (SJMinutes > 17.5) { Activity.RunOnUiThread(() => { btnSJ.SetImageResource(Resource.Drawable.kreisred); }); }
-            SBSMinutes = await TickToMinutes(Convert.ToInt64(SBSTick));
-            // Above 10 minutes it turns yellow, above 15 minutes red.
-            if (SBSMinutes > 10) { Activity.RunOnUiThread(() => { btnSBS.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnSBS.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (SBSMinutes > 15) { Activity.RunOnUiThread(() => { btnSBS.SetImageResource(Resource.Drawable.kreisred); }); }
-            WPMinutes = await TickToMinutes(Convert.ToInt64(WebJobTick));
-            // Above 60 minutes it turns yellow, above 70 minutes red.
-            if (WPMinutes > 60) { Activity.RunOnUiThread(() => { btnWP.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnWP.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (WPMinutes > 70) { Activity.RunOnUiThread(() => { btnWP.SetImageResource(Resource.Drawable.kreisred); }); }
-            TMMinutes = await TickToMinutes(Convert.ToInt64(WebToastTick));
-            // Above 30 minutes it turns yellow, above 60 minutes red.
-            if (TMMinutes > 30) { Activity.RunOnUiThread(() => { btnTM.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnTM.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (TMMinutes > 60) { Activity.RunOnUiThread(() => { btnTM.SetImageResource(Resource.Drawable.kreisred); }); }
+            try
+            {
+                // Each tick value is a UTC DateTime tick count saved as text by the monitored part.
+                // Convert.ToInt64 throws on non-numeric text, and a null Activity after detach throws
+                // too. The catch below ends these lights' check until the next tick of the timer.
+                LCSMinutes = await TickToMinutes(Convert.ToInt64(LCSTick));
+                // Thresholds are in minutes: above 0.2 (12 s) the light turns yellow, and above 0.4
+                // (24 s) the later call overrides it with red. The red check runs after the
+                // yellow/green branch, so it has to stay last.
+                if (LCSMinutes > 0.2) { Activity.RunOnUiThread(() => { btnLCS.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnLCS.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (LCSMinutes > 0.4) { Activity.RunOnUiThread(() => { btnLCS.SetImageResource(Resource.Drawable.kreisred); }); }
+                SJMinutes = await TickToMinutes(Convert.ToInt64(SJTick));
+                // Above 15.25 minutes it turns yellow, above 17.5 minutes red.
+                if (SJMinutes > 15.25) { Activity.RunOnUiThread(() => { btnSJ.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnSJ.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (SJMinutes > 17.5) { Activity.RunOnUiThread(() => { btnSJ.SetImageResource(Resource.Drawable.kreisred); }); }
+                SBSMinutes = await TickToMinutes(Convert.ToInt64(SBSTick));
+                // Above 10 minutes it turns yellow, above 15 minutes red.
+                if (SBSMinutes > 10) { Activity.RunOnUiThread(() => { btnSBS.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnSBS.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (SBSMinutes > 15) { Activity.RunOnUiThread(() => { btnSBS.SetImageResource(Resource.Drawable.kreisred); }); }
+                WPMinutes = await TickToMinutes(Convert.ToInt64(WebJobTick));
+                // Above 60 minutes it turns yellow, above 70 minutes red.
+                if (WPMinutes > 60) { Activity.RunOnUiThread(() => { btnWP.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnWP.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (WPMinutes > 70) { Activity.RunOnUiThread(() => { btnWP.SetImageResource(Resource.Drawable.kreisred); }); }
+                TMMinutes = await TickToMinutes(Convert.ToInt64(WebToastTick));
+                // Above 30 minutes it turns yellow, above 60 minutes red.
+                if (TMMinutes > 30) { Activity.RunOnUiThread(() => { btnTM.SetImageResource(Resource.Drawable.kreiswgelb); }); } else { Activity.RunOnUiThread(() => { btnTM.SetImageResource(Resource.Drawable.kreisgruen); }); }; if (TMMinutes > 60) { Activity.RunOnUiThread(() => { btnTM.SetImageResource(Resource.Drawable.kreisred); }); }
+            }
+            catch { }
 
             // A running SensorService process always shows green whatever its tick age. Only when
             // none is listed does the tick age decide yellow (over 10 minutes) or red (over 20).
@@ -995,7 +1002,7 @@ namespace AlvaVel.Fragments
                 NoSend = true;
             }
             bool PermissionResult = false;
-            if (NoReceive == false || NoSend == false)
+            if (NoReceive == false && NoSend == false)
             {
                 PermissionResult = true;
             }
@@ -1055,10 +1062,10 @@ namespace AlvaVel.Fragments
                 {
 
                     // Any earlier registration is removed first so that receivers do not stack.
-                    // Because a new instance is created each time, that unregister call throws,
-                    // and the throw is ignored.
+                    // The one receiver is kept for every instance; when it is not registered with
+                    // this activity, the unregister call throws, and the throw is ignored.
                     IntentFilter filter = new IntentFilter();
-                    SMSBroadcastReceiver receiver = new SMSBroadcastReceiver();
+                    receiver ??= new SMSBroadcastReceiver();
                     try
                     {
                         Activity.UnregisterReceiver(receiver);

@@ -401,7 +401,7 @@ namespace AlvaVel.Helpers
             // other.
             string _VARerrorFile = "VAR-" + DeviceUDIDLocal + "-" + DateTime.UtcNow.Ticks.ToString() + ".log";
 
-            string _VARerrorText = "VAR-" + DeviceUDIDLocal + "-" + DateTime.UtcNow.Ticks.ToString();
+            string _VARerrorText = System.IO.Path.GetFileNameWithoutExtension(_VARerrorFile);
 
 
             // copy file to a name with the DeviceID
@@ -423,8 +423,8 @@ namespace AlvaVel.Helpers
              * Upload file to webservice
              */
             int ErrCodeMobil = 0;
-            // Failures here are ignored; VARFSResult stays "unknown" and the original log is then
-            // kept.
+            // A failure here leaves VARFSResult "unknown", so the original log is kept, and counts
+            // as an HTTP error, so the per-device copy is kept too and the result is false.
             try
             {
                 string RemoteURI = "https://www.portal.example:443/AppSender/upload/upload.aspx";
@@ -437,6 +437,7 @@ namespace AlvaVel.Helpers
             }
             catch
             {
+                ErrCodeMobil = 1;
             }
 
 
@@ -450,7 +451,7 @@ namespace AlvaVel.Helpers
 
                 baseUri = baseUri + "?ErrorText=" + _VARerrorText;
 
-                HttpClient httpClient = new HttpClient
+                using HttpClient httpClient = new HttpClient
                 {
                     DefaultRequestHeaders =
                     {
@@ -1115,19 +1116,20 @@ namespace AlvaVel.Helpers
 
 
         /// <summary>
-        /// GeoSearchMe must exist or ToString on null throws.
+        /// GeoSearchMe, GeoLalitude, GeoLongitude and the two counts must exist or ToString on null
+        /// throws; a missing time reads as DateTime.MinValue.
         /// </summary>
         public async Task<bool> ReadGeoSettings()
         {
 
             VariablenPublic.GeoSearchMe = (await Vretrieveset("GeoSearchMe")).ToString();
-            VariablenPublic.GeoLalitude = (Vretrieveset("GeoLalitude")).ToString();
-            VariablenPublic.GeoLongitude = (Vretrieveset("GeoLongitude")).ToString();
-            VariablenPublic.GeoLastRun = Convert.ToDateTime(Vretrieveset("GeoLastRun"));
-            VariablenPublic.GeoLastStore = Convert.ToDateTime(Vretrieveset("GeoLastStore"));
+            VariablenPublic.GeoLalitude = (await Vretrieveset("GeoLalitude")).ToString();
+            VariablenPublic.GeoLongitude = (await Vretrieveset("GeoLongitude")).ToString();
+            VariablenPublic.GeoLastRun = Convert.ToDateTime(await Vretrieveset("GeoLastRun"));
+            VariablenPublic.GeoLastStore = Convert.ToDateTime(await Vretrieveset("GeoLastStore"));
 
-            VariablenPublic.GeoStoreCount = Convert.ToInt32(Vretrieveset("GeoStoreCount").ToString());
-            VariablenPublic.GeoStoreCountSum = Convert.ToInt32(Vretrieveset("GeoStoreCountSum").ToString());
+            VariablenPublic.GeoStoreCount = Convert.ToInt32((await Vretrieveset("GeoStoreCount")).ToString());
+            VariablenPublic.GeoStoreCountSum = Convert.ToInt32((await Vretrieveset("GeoStoreCountSum")).ToString());
 
             await Task.Delay(1);
 

@@ -96,6 +96,43 @@ namespace AlvaVel.Tests
             for (int i = 0; i < fileExtra; i++) Assert.Equal("l" + i, Stored("Lost" + i));
         }
 
+        /// <summary>The partner's number is read from the documents folder (here HOME/Documents), under the device ID stored for the name.</summary>
+        [Fact]
+        public void PartnerSmsNumberIsThatOfTheWholeDeviceId()
+        {
+            string home = Environment.GetEnvironmentVariable("HOME");
+            Environment.SetEnvironmentVariable("HOME", DataDir);
+            Directory.CreateDirectory(Path.Combine(DataDir, "Documents"));
+            try
+            {
+                using (var db = new SQLite.SQLiteConnection(Path.Combine(DataDir, "LocationDB.db")))
+                {
+                    db.CreateTable<LocationDB>();
+                    db.Insert(new LocationDB { Name = "Anna", DeviceID = "AB12" });
+                }
+                using (var db = new SQLite.SQLiteConnection(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "SMSPartnerPDB.db")))
+                {
+                    db.CreateTable<SMSDB>();
+                    db.Insert(new SMSDB { DeviceID = "XAB12", Phone = "+4930111" });
+                    db.Insert(new SMSDB { DeviceID = "AB12", Phone = "+4930222" });
+                }
+                Assert.Equal("+4930222", new DB_Partner().SearchSMSDeviceByName("Anna").Result);
+            }
+            finally { Environment.SetEnvironmentVariable("HOME", home); }
+        }
+
+        [Fact]
+        public void GeoSettingsAreReadFromTheStore()
+        {
+            Store(("GeoSearchMe", "1"), ("GeoLalitude", "48.137"), ("GeoLongitude", "11.575"), ("GeoStoreCount", "2"), ("GeoStoreCountSum", "5"));
+
+            Assert.True(new utilitys().ReadGeoSettings().Result);
+
+            Assert.Equal(("48.137", "11.575"), (VariablenPublic.GeoLalitude, VariablenPublic.GeoLongitude));
+            Assert.Equal((2, 5), (VariablenPublic.GeoStoreCount, VariablenPublic.GeoStoreCountSum));
+            Assert.Equal(DateTime.MinValue, VariablenPublic.GeoLastRun);
+        }
+
         [Theory]
         [InlineData("<x/><a> hi </a>", "hi")]
         [InlineData("x<a>1</a><a>2</a>", "1")]

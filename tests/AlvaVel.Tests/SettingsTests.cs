@@ -106,6 +106,33 @@ namespace AlvaVel.Tests
             Assert.Equal("1", Stored("SetLocationEnabled"));
             Assert.Equal(started + 1, Printed("service").Count(s => s == "started LocationUpdateService"));
             Assert.Contains(Printed("dialog"), d => d.StartsWith("Wichtiger Hinweis! | Neustart der App empfohlen"));
+
+            // On a second time, one alarm SMS is still noticed once by search and once by the location service.
+            int stopped = Printed("service").Count(s => s == "stopped SimpleUpdateService");
+            Device.Tap("tglbtnSetting");
+            Assert.True(WaitFor(() => Printed("service").Count(s => s == "stopped SimpleUpdateService") > stopped, 10));
+            Device.Tap("tglbtnSetting");
+            Device.Idle();
+            Device.ReceiveSms("+4917012345678", "Hilfe!\r\nLalitude : 48.137\r\nLongitude : 11.575\r\n");
+            Device.Idle(10);
+            Assert.Equal(2, Printed("notification").Count(n => n.StartsWith("3 | ")));
+        }
+
+        [Fact]
+        public void MichFindenWithOnlyOneSmsPermissionShowsThePermissionNoticeAndStaysOff()
+        {
+            Grant("ACCESS_FINE_LOCATION", "SEND_SMS");
+            Device.PermissionAnswer = false;
+            OpenSettings();
+            Device.Tap("tglbtnSetting");
+            Assert.True(WaitFor(() => Printed("service").Contains("stopped SimpleUpdateService"), 10));
+            Device.Idle();
+
+            Device.Tap("tglbtnSetting");
+            Device.Idle();
+            Assert.Contains(Printed("dialog"), d => d.StartsWith("Hinweis zu Berechtigungen | "));
+            Assert.Equal("0", Stored("GeoSearchMe"));
+            Assert.False(Device.Find<Switch>("tglbtnSetting").Checked);
         }
 
         [Fact]
@@ -185,6 +212,24 @@ namespace AlvaVel.Tests
             using (var db = new SQLiteConnection(Db("RSSOfflineDB.db"))) Assert.Equal(0, db.Table<RSSView.RSSOfflineDB>().Count());
             using (var db = new SQLiteConnection(Db("BRSSOfflineDB.db"))) Assert.Equal(0, db.Table<RSSView.RSSOfflineDB>().Count());
             Assert.False(File.Exists(Db("MRSSOfflineDB.db")));
+        }
+
+        [Fact]
+        public void DebugOnWithANonNumericTickLeavesThatLightAndKeepsTheAppRunning()
+        {
+            Grant("ACCESS_FINE_LOCATION", "SEND_SMS", "RECEIVE_SMS");
+            File.WriteAllText(Path.Combine(DataDir, "config.xml"), "<DualSIM>0</DualSIM>");
+            Store(("DualSIM", "0"), ("GeoSearchMe", "0"), ("ADMLicense", "0"), ("ViewSetting", "2"), ("WebToastTick", "x"));
+            StartApp();
+            Device.Tap("navSettings");
+            Device.Idle();
+            Assert.True(Device.Tap("tglbtn"));
+            Assert.True(WaitFor(() => LastImage("btnWP") == "kreisgruen", 15));
+            Thread.Sleep(1000);
+            Assert.Equal("kreisgelb", LastImage("btnTM"));
+            Assert.True(Device.Tap("tglbtn"));
+            Device.Idle();
+            Assert.Equal("0", Stored("DebugSwitch"));
         }
 
         /// <summary>
