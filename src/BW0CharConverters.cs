@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using Android.Graphics;
 using System.Net;
@@ -103,8 +104,12 @@ namespace AlvaVel
                     return withDot;
                 }
             }
-            // Reached when no variant matches and none keeps a fraction, such as "1.000" read as
-            // 1000.
+            // Reached when no variant matches and none keeps a fraction, such as "1.000" or "3,0":
+            // the separator is then read as the decimal point.
+            if (haveDotAtthebeginning)
+            {
+                return Convert.ToDouble(InputString.Replace(",", "."), CultureInfo.InvariantCulture);
+            }
             return 0;
         }
 

@@ -13,11 +13,12 @@ namespace AlvaVel
             string ssearch = "<" + SearchText + ">";
             string efind = "</" + SearchText + ">";
             string Result = "";
-            istart = ParsingText.IndexOf(ssearch, 1) + ssearch.Length;
+            istart = ParsingText.IndexOf(ssearch);
             istop = ParsingText.IndexOf(efind, 1);
             try
             {
-                Result = ParsingText.Substring(istart, istop - istart).Trim();
+                // A missing opening tag gives "" as well.
+                Result = istart < 0 ? "" : ParsingText.Substring(istart + ssearch.Length, istop - istart - ssearch.Length).Trim();
             }
             catch (System.ArgumentOutOfRangeException)
             {

@@ -1,5 +1,6 @@
 using System.Text.RegularExpressions;
 using System;
+using System.Globalization;
 using System.Net;
 using System.Threading.Tasks;
 using Android.Graphics;
@@ -110,8 +111,12 @@ namespace AlvaVel.Services
                 }
             }
 
-            // Reached for whole numbers written with a separator that the culture reads as
-            // grouping, e.g. "1.000" where '.' groups.
+            // Reached when the fraction is zero, e.g. "3.0" or "1.000" (no variant prints a
+            // separator then): the separator is read as the decimal point.
+            if (WithDecimalValue)
+            {
+                return Convert.ToDouble(InputString.Replace(",", "."), CultureInfo.InvariantCulture);
+            }
             return 0.0;
         }
 

@@ -14,16 +14,15 @@ namespace AlvaVel.Services
             string Start = "<" + SearchText + ">";
             string End = "</" + SearchText + ">";
 
-            // The search starts at index 1, so a tag at position 0 is not found; a missing start
-            // tag leaves startIndex at Start.Length - 1.
-            startIndex = (ParsingText.IndexOf(Start, 1) + Start.Length);
+            // The start tag is searched from index 0; a missing start tag gives an empty string.
+            startIndex = ParsingText.IndexOf(Start);
             endIndex = ParsingText.IndexOf(End, 1);
 
             try
             {
                 // For "x<a> hi </a>" and "a" this gives "hi"; a missing or misplaced end tag gives
                 // an empty string.
-                RetValue = ParsingText.Substring(startIndex, (endIndex - startIndex)).Trim();
+                RetValue = (startIndex < 0) ? "" : ParsingText.Substring(startIndex + Start.Length, (endIndex - startIndex - Start.Length)).Trim();
             }
             catch (ArgumentOutOfRangeException aor)
             {

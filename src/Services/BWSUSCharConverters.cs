@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -89,6 +90,12 @@ namespace AlvaVel.Services
                 {
                     return convtodouble3;
                 }
+            }
+            // No variant prints a separator when the fraction is zero, e.g. "3.0": the separator
+            // is then read as the decimal point.
+            if (floatcount)
+            {
+                return Convert.ToDouble(InputString.Replace(",", "."), CultureInfo.InvariantCulture);
             }
             return 0;
         }

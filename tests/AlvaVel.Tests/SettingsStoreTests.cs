@@ -102,12 +102,15 @@ namespace AlvaVel.Tests
         [InlineData("x<a>1", "")]
         [InlineData("x<b>1</b>", "")]
         [InlineData("x</a>1<a>", "")]
+        [InlineData("<a>1</a>", "1")]
+        [InlineData("xyz1</a>", "")]
         public void TagParsingReturnsTheFirstTrimmedValueOrEmpty(string text, string expected)
         {
             Assert.Equal(expected, new BW0StringParsing().Parsing(text, "a"));
+            Assert.Equal(expected, new AlvaVel.Services.BRALAFENStringParsing().Parsing(text, "a"));
         }
 
-        /// <summary>Either separator is read as the decimal point, whatever the device's language; "1.000" gives 0.</summary>
+        /// <summary>Either separator is read as the decimal point, whatever the device's language, also before a zero fraction.</summary>
         [Theory]
         [InlineData("", 0)]
         [InlineData("2", 2)]
@@ -115,7 +118,8 @@ namespace AlvaVel.Tests
         [InlineData("2,5", 2.5)]
         [InlineData("10.50", 10.5)]
         [InlineData("34.761347", 34.761347)]
-        [InlineData("1.000", 0)]
+        [InlineData("1.000", 1)]
+        [InlineData("3,0", 3)]
         public void DecimalConversionAcceptsPointOrComma(string text, double expected)
         {
             var before = CultureInfo.CurrentCulture;
@@ -125,6 +129,8 @@ namespace AlvaVel.Tests
                 {
                     CultureInfo.CurrentCulture = new CultureInfo(culture);
                     Assert.Equal(expected, new BW0CharConverters().ConvertToDouble(text), 9);
+                    Assert.Equal(expected, new AlvaVel.Services.BWSUSCharConverters().ConvertToDouble(text), 9);
+                    Assert.Equal(expected, new AlvaVel.Services.BRALAFENCharConverters().ConvertToDouble(text), 9);
                 }
             }
             finally { CultureInfo.CurrentCulture = before; }
