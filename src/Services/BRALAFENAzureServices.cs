@@ -30,8 +30,8 @@ namespace AlvaVel.Services
         public string SharedAccessKey { get; set; }
 
         /// <summary>
-        /// Always returns true, whether the message was sent, skipped by the debug switch, or
-        /// failed inside the catch blocks.
+        /// Returns true when the message was sent or skipped by the debug switch, and false when
+        /// the send failed or was rejected.
         /// </summary>
         public async Task<bool> CreateServiceBusMSG(string IncommingMSG, string QueueName)
         {
@@ -46,6 +46,8 @@ namespace AlvaVel.Services
             //Debug the application
             if (QueueName.Contains("debug"))
             {
+                connectionString = _connectionString;
+                serviceNameSpace = "newsportalbus";
                 // If either setting is missing, SendSwitch stays true and the debug message goes
                 // out without the SRNummer prefix.
                 if (SRNummer != null && DebugSwitch != null)
@@ -66,8 +68,8 @@ namespace AlvaVel.Services
             }
             else
             {
-                // These fields belong to the instance, so after one non-debug call a later debug
-                // call on the same object still uses this namespace and key.
+                // These fields belong to the instance; a later debug call sets them back to the
+                // debug namespace and key.
                 connectionString = "Endpoint=sb://newsportaltopic.servicebus.windows.net/;SharedAccessKeyName=SenderListner;SharedAccessKey=YOUR_SHARED_ACCESS_KEY;EntityPath=geo1";
                 serviceNameSpace = "newsportaltopic";
             }
@@ -130,15 +132,16 @@ namespace AlvaVel.Services
                     var response = await httpClient.PostAsync(URI, content);
 
                     var result = await response.Content.ReadAsStringAsync();
+                    response.EnsureSuccessStatusCode();
 
                 }
                 catch (HttpRequestException e)
                 {
-                    //do nothing
+                    return false;
                 }
                 catch (Exception e)
                 {
-                    //do nothing
+                    return false;
                 }
             }
 
@@ -173,7 +176,7 @@ namespace AlvaVel.Services
             // Unix seconds, e.g. 20 minutes after 1970-01-01 00:00 UTC gives 1200.
             var expiry = (Int32)(DateTime.UtcNow.AddMinutes(expireInMinutes) - new DateTime(1970, 1, 1)).TotalSeconds;
 
-            var encodedSignature = GetSignature(resourceUri, SharedAccessKey);
+            var encodedSignature = GetSignature(resourceUri, SharedAccessKey, expiry);
 
             // skn is not URL-encoded, so the key name has to stay within URL-safe characters.
             return $"SharedAccessSignature sr={WebUtility.UrlEncode(resourceUri)}&sig={WebUtility.UrlEncode(encodedSignature)}&se={expiry}&skn={SharedAccessKeyName}";
@@ -184,12 +187,11 @@ namespace AlvaVel.Services
         /// </summary>
         /// <param name="url"></param>
         /// <param name="key">A SHA256 key</param>
+        /// <param name="expiry">The se value of the token (20 minutes ahead), so the signature verifies</param>
         /// <returns></returns>
-        private static string GetSignature(string url, string key)
+        private static string GetSignature(string url, string key, Int32 expiry)
         {
 
-            var expireInMinutes = 20; ////the client token will expieres in 20 minutes
-            var expiry = (Int32)(DateTime.UtcNow.AddMinutes(expireInMinutes) - new DateTime(1970, 1, 1)).TotalSeconds;
             // The signed text is the URL-encoded resource URI, a newline, and the expiry in Unix
             // seconds.
             var stringToSign = WebUtility.UrlEncode(url) + "\n" + expiry;

@@ -7,6 +7,9 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Encodings.Web;
+using System.Text.Json;
+using System.Text.Unicode;
 using System.Threading.Tasks;
 
 namespace AlvaVel.Services
@@ -32,9 +35,9 @@ namespace AlvaVel.Services
         HttpClient httpClient;
 
         /// <summary>
-        /// Always returns true: send failures are swallowed. Queue names containing "debug" are
-        /// sent only when the DebugSwitch setting contains "1", and are then prefixed with
-        /// SRNummer. Other names go to the topic namespace.
+        /// False when the send fails or is rejected; true when it is sent or skipped. Queue names
+        /// containing "debug" are sent only when the DebugSwitch setting contains "1", and are then
+        /// prefixed with SRNummer. Other names go to the topic namespace.
         /// </summary>
         public async Task<bool> CreateServiceBusMSG(string IncommingMSG, string QueueName)
         {
@@ -116,12 +119,15 @@ namespace AlvaVel.Services
                     var httpContent = new StringContent(outmsg, Encoding.UTF8);
                     var msgResponse = await httpClient.PostAsync(msgUri, httpContent);
                     var msgResponseContent = await msgResponse.Content.ReadAsStringAsync();
+                    msgResponse.EnsureSuccessStatusCode();
                 }
                 catch (HttpRequestException e)
                 {
+                    return false;
                 }
                 catch
                 {
+                    return false;
                 }
             }
             return true;
@@ -147,7 +153,7 @@ namespace AlvaVel.Services
             // Expiry is a Unix time in seconds, 20 minutes from now; Service Bus rejects the token
             // after that.
             var expiry = (int)DateTime.UtcNow.AddMinutes(20).Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
-            var mySignature = GetSignature(url, SharedAccessKey);
+            var mySignature = GetSignature(url, SharedAccessKey, expiry);
 
             return string.Format("SharedAccessSignature sr={0}&sig={1}&se={2}&skn={3}",
             WebUtility.UrlEncode(url), WebUtility.UrlEncode(mySignature), expiry, SharedAccessKeyName);
@@ -155,13 +161,12 @@ namespace AlvaVel.Services
 
         /// <summary>
         /// Signs "URL-encoded resource URI\nexpiry" with HMAC-SHA256, keyed by the UTF-8 bytes of
-        /// the key, and returns the hash in base64. The expiry is computed again here and must
-        /// equal the se value in the token for the signature to verify.
+        /// the key, and returns the hash in base64. The expiry is the se value of the token, so the
+        /// signature verifies.
         /// </summary>
-        static string GetSignature(string url, string key)
+        static string GetSignature(string url, string key, int expiry)
         {
 
-            var expiry = (int)DateTime.UtcNow.AddMinutes(20).Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
             string stringToSign = WebUtility.UrlEncode(url) + "\n" + expiry;
             UTF8Encoding encoding = new UTF8Encoding();
             byte[] keyByte = encoding.GetBytes(key);
@@ -185,12 +190,22 @@ namespace AlvaVel.Services
             string tempConnString = "Endpoint=sb://sample-hub.servicebus.example/;SharedAccessKeyName=Listen2018;SharedAccessKey=<your-shared-access-key>";
             var hub3 = new Microsoft.Azure.NotificationHubs.NotificationHubClient(tempConnString, tempappname);
 
-            // The toast text is inserted into the FCM v1 JSON body without escaping.
-            var f1 = "{ 'message': { 'notification': { 'body' : '" + toast + "'} } }";
+            // The serializer escapes the toast text for the FCM v1 JSON body; letters such as "Ö"
+            // stay as they are.
+            var jsonOptions = new JsonSerializerOptions { Encoder = JavaScriptEncoder.Create(UnicodeRanges.All) };
+            var f1 = JsonSerializer.Serialize(new { message = new { notification = new { body = toast } } }, jsonOptions);
 
-            await hub3.SendFcmV1NativeNotificationAsync(f1);
-            var notification = "{ 'message': { 'notification': { 'body' : '" + toast + "'} } }";
-            await hub.SendFcmV1NativeNotificationAsync(notification);
+            // A failed push send reports false, as the news sends below do.
+            try
+            {
+                await hub3.SendFcmV1NativeNotificationAsync(f1);
+                var notification = JsonSerializer.Serialize(new { message = new { notification = new { body = toast } } }, jsonOptions);
+                await hub.SendFcmV1NativeNotificationAsync(notification);
+            }
+            catch
+            {
+                return false;
+            }
 
             var connStrf = "Endpoint=sb://sample-news-free.servicebus.example/;SharedAccessKeyName=ListenundSend;SharedAccessKey=<your-shared-access-key>";
             var connectionStringUtilityf = new BWSUSConnectionStringUtility(connStrf);
@@ -224,6 +239,7 @@ namespace AlvaVel.Services
 
                 HttpResponseMessage response = await httpClient.SendAsync(request);
                 string msgResponseContent = await response.Content.ReadAsStringAsync();
+                response.EnsureSuccessStatusCode();
 
                 if (response == null)
                 {
@@ -235,13 +251,13 @@ namespace AlvaVel.Services
                 errFlag = true;
             }
 
-            // False if either news send threw. HTTP error statuses do not set the flag.
+            // False if either news send threw or was rejected.
             if (errFlag)
             { return false; }
             return true;
         }
 
-        // The premium news send alone; false when it throws.
+        // The premium news send alone; false when it throws or is rejected.
         public async Task<bool> SendRawNotificationPremiumAsync(string toast)
         {
             var connStr = "Endpoint=sb://sample-news-premium.servicebus.example/;SharedAccessKeyName=ListUndSend2018;SharedAccessKey=<your-shared-access-key>";
@@ -272,6 +288,7 @@ namespace AlvaVel.Services
 
                 HttpResponseMessage response = await httpClient.SendAsync(request);
                 string msgResponseContent = await response.Content.ReadAsStringAsync();
+                response.EnsureSuccessStatusCode();
 
                 if (response == null)
                 {

@@ -31,5 +31,26 @@ namespace AlvaVel.Tests
             Assert.Equal(sent ? 1 : 0, got.Length);
             Assert.All(got, m => Assert.EndsWith(":" + sr + ": " + text, m));
         }
+
+        [Fact]
+        public void SendsThatFailReportFalse()
+        {
+            Device.SetNetwork(false, false);
+
+            Assert.False(new BWSUSAzureServices().CreateServiceBusMSG("x", "geo1").Result);
+            Assert.False(new BWSUSAzureServices().SendRawNotificationAsync("x").Result);
+            Assert.False(new BRALAFENAzureServices().CreateServiceBusMSG("x", "geo1").Result);
+        }
+
+        [Fact]
+        public void PushCarriesTheTextAsJson()
+        {
+            string id = Guid.NewGuid().ToString("N"), text = "Bin gleich da, it's \"" + id + "\"";
+
+            Assert.True(new BWSUSAzureServices().SendRawNotificationAsync(text).Result);
+
+            var sent = Received("sample-hub.servicebus.example", "sample-hub").Single(m => m.Contains(id));
+            Assert.Equal(text, System.Text.Json.JsonDocument.Parse(sent).RootElement.GetProperty("message").GetProperty("notification").GetProperty("body").GetString());
+        }
     }
 }
