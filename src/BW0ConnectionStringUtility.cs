@@ -22,10 +22,8 @@ namespace AlvaVel
                 {
                     SasKeyName = Splitterstring[i].Substring(20);
                 }
-                // "SharedAccessKeyName" also starts with "SharedAccessKey", but its value never
-                // begins with '=' at index 15, so Substring(16) on it is overwritten only if that
-                // segment comes last.
-                if (Splitterstring[i].StartsWith("SharedAccessKey"))
+                // The '=' keeps the "SharedAccessKeyName" segment out of this one.
+                if (Splitterstring[i].StartsWith("SharedAccessKey="))
                 {
                     SasKeyValue = Splitterstring[i].Substring(16);
                 }

@@ -17,9 +17,8 @@ namespace AlvaVel.Services
 					Endpoint = "https" + (values[i].Substring(11));
 				if (values[i].StartsWith("SharedAccessKeyName"))
 					SasKeyName = values[i].Substring(20);
-				// A SharedAccessKeyName entry also matches this prefix, so SasKeyValue holds
-				// whichever of the two entries comes last.
-				if (values[i].StartsWith("SharedAccessKey"))
+				// The '=' keeps a SharedAccessKeyName entry out of this one.
+				if (values[i].StartsWith("SharedAccessKey="))
 					SasKeyValue = values[i].Substring(16);
 			}
 		}

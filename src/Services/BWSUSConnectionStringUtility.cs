@@ -35,9 +35,8 @@ namespace AlvaVel.Services
                 {
                     this.SasKeyName = parts[i].Substring(20);
                 }
-                // The key-name part also starts with this prefix, so it first sets SasKeyValue to
-                // "Name=..."; the real key part must come later in the string to overwrite it.
-                if (parts[i].StartsWith("SharedAccessKey"))
+                // The '=' keeps the key-name part out of this one, whatever their order.
+                if (parts[i].StartsWith("SharedAccessKey="))
                 {
                     this.SasKeyValue = parts[i].Substring(16);
                 }
