@@ -11,7 +11,7 @@ namespace AlvaVel
 {
     /// <summary>
     /// Handles a reply typed or spoken into a notification. It forwards the reply through the push
-    /// hub, then shows a local "sent" notice.
+    /// hub, then shows a local "sent" notice once the hub has taken it.
     /// </summary>
     [Service(Exported = false, Name = ("com.wNachrichtenSchwerbehinderungCo_5660707.DirectReplyIntent"))]
     public class DirectReplyIntent : IntentService
@@ -20,8 +20,8 @@ namespace AlvaVel
         public static string KEY_NOTIFY_ID = "key_notify_id";
         private string remoteInputResultKey;
         /// <summary>
-        /// Waits for the reply's work, so the service is not stopped before it is sent and noticed; a
-        /// send that fails (e.g. offline) is logged instead of crashing the app.
+        /// Waits for the reply's work, so the service is not stopped before it is sent and noticed; an
+        /// error it throws is logged instead of crashing the app.
         /// </summary>
         protected override void OnHandleIntent(Intent intent)
         {
@@ -77,7 +77,8 @@ namespace AlvaVel
             {
                 // The payload is colon-separated, e.g. receiver "R1", device "D9" and text "ok"
                 // give "DIRECTMSG:R1:D9:ok". A reply that itself contains ':' adds extra fields.
-                await _Azure.SendRawNotificationAsync("DIRECTMSG:" + ReceiverID + ":"+DeviceID+":" +Result);
+                // A send that fails (e.g. offline) shows no notice.
+                if (!await _Azure.SendRawNotificationAsync("DIRECTMSG:" + ReceiverID + ":"+DeviceID+":" +Result)) return;
                 NotificationManager notificationManager = NotificationManager.FromContext(this);
                 // From API 26, a notice must name a channel. Re-creating a channel with an
                 // existing id does not reset settings the user has changed, so this call can run
@@ -121,7 +122,7 @@ namespace AlvaVel
             {
                 // This sends the same payload format as the typed reply; only the notice title
                 // differs, to mark a wearable or voice answer.
-                await _Azure.SendRawNotificationAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":" +VResult);
+                if (!await _Azure.SendRawNotificationAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":" +VResult)) return;
                 NotificationManager notificationManager = NotificationManager.FromContext(this);
                 if ((int)VERSION.SdkInt >= 26)
                 {
@@ -189,8 +190,8 @@ namespace AlvaVel
             ICharSequence name = new String(incoming);
             Services.BWSUSAzureServices _Azure = new Services.BWSUSAzureServices();
             // Sends, for example, "PARTNERDEV:R1:D9:SUCCESS". The notice is shown only after this
-            // await completes.
-            await _Azure.SendRawNotificationPremiumAsync("PARTNERDEV:"+ReceiverID+":"+DeviceID+":SUCCESS");
+            // await completes, and only when the send succeeded.
+            if (!await _Azure.SendRawNotificationPremiumAsync("PARTNERDEV:"+ReceiverID+":"+DeviceID+":SUCCESS")) return;
             NotificationManager notificationManager = NotificationManager.FromContext(this);
                 // The channel id and name match the reply services, so all of these notices share
                 // one channel.
@@ -258,7 +259,7 @@ namespace AlvaVel
             Services.BWSUSAzureServices _Azure = new Services.BWSUSAzureServices();
             // Sends, for example, "PARTNERDEV:R1:D9:DENY". The receiver tells approve from deny
             // only by this last field.
-            await _Azure.SendRawNotificationPremiumAsync("PARTNERDEV:" + ReceiverID + ":" + DeviceID + ":DENY");
+            if (!await _Azure.SendRawNotificationPremiumAsync("PARTNERDEV:" + ReceiverID + ":" + DeviceID + ":DENY")) return;
             NotificationManager notificationManager = NotificationManager.FromContext(this);
             // The channel is required from API 26; the older path builds the notice without one.
             if ((int)VERSION.SdkInt >= 26)

@@ -969,8 +969,9 @@ namespace AlvaVel.Services
             try
             {
                 // A missing end tag gives EndIndex -1 and a negative length, which the catch turns
-                // into an empty result.
-                TParsed = ParsingText.Substring(StartIndex, EndIndex - StartIndex).Trim();
+                // into an empty result; a missing start tag leaves StartIndex below the tag's
+                // length and gives an empty result too.
+                TParsed = StartIndex < newStartPath.Length ? "" : ParsingText.Substring(StartIndex, EndIndex - StartIndex).Trim();
             }
             catch (ArgumentOutOfRangeException)
             {

@@ -91,7 +91,7 @@ namespace AlvaVel.Tests
             Device.Idle(30);
 
             Assert.True(PrintedBeforeStop("[notification] " + n + " | Gesendet! | Ihre Nachricht an den Absender wurde gesendet. | ", "DirectReplyIntent"));
-            Assert.Contains(Received(HubHost, "sample-hub"), m => m.Contains("'DIRECTMSG:Anna:" + id + ":Bin gleich da'"));
+            Assert.Contains(Received(HubHost, "sample-hub"), m => m.Contains("\"DIRECTMSG:Anna:" + id + ":Bin gleich da\""));
             Assert.Contains("DIRECTMSG:Anna:" + id + ":Bin gleich da", Received(PremiumHost, "sample-news-premium"));
         }
 
