@@ -1211,8 +1211,8 @@ namespace AlvaVel.Services
                 return System.Convert.ToDouble(InputString);
             }
             // When no round trip matched, the first reading whose printed form still shows a
-            // decimal separator is used, else (a whole number such as "1.0") the reading that
-            // takes the separator as the culture's decimal separator. Text with no separator
+            // decimal separator is used, else (a whole number such as "1.0") the separator is
+            // read as the decimal point. Text with no separator
             // that failed the round trip falls through to 0.
             if (DecimalFound)
             {
@@ -1234,7 +1234,7 @@ namespace AlvaVel.Services
                 {
                     return OutputDouble1;
                 }
-                return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? OutputDouble : OutputDouble1;
+                return System.Convert.ToDouble(InputString.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
             }
             return 0;
         }

@@ -1070,7 +1070,7 @@ namespace AlvaVel.Services
                 {
                     return CC;
                 }
-                return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? CB : CC;
+                return System.Convert.ToDouble(InputString.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
             }
 
 

@@ -257,8 +257,8 @@ namespace AlvaVel.Services
             { return Convert.ToDouble(InputString); }
 
             // Reached only when no round-trip matched. The first variant whose text still shows a
-            // decimal separator wins. Integer-valued results, such as that of "1.0", take the
-            // variant that reads the separator as the culture's decimal separator.
+            // decimal separator wins. For integer-valued results, such as that of "1.0", the
+            // separator is read as the decimal point.
             if (floatcount)
             {
                 if (convtodouble.ToString().Contains(".") || convtodouble.ToString().Contains(","))
@@ -279,7 +279,7 @@ namespace AlvaVel.Services
                 {
                     return convtodouble3;
                 }
-                return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? convtodouble2 : convtodouble3;
+                return System.Convert.ToDouble(InputString.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
             }
             return 0;
         }
