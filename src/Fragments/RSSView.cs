@@ -47,8 +47,8 @@ namespace AlvaVel.Fragments
 
 
         GridView gridview;
-        WebPageToastExpress Xwebpagetoast;
-        Spinner spinner2;
+        WebPageToastExpress webPageToast;
+        Spinner topicSpinner;
         Bitmap myBitmap;
 
         ProgressBar progressbar;
@@ -121,8 +121,7 @@ namespace AlvaVel.Fragments
 
         public static RSSView NewInstance()
         {
-            var frag1 = new RSSView { Arguments = new Bundle() };
-            return frag1;
+            return new RSSView { Arguments = new Bundle() };
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -192,10 +191,10 @@ namespace AlvaVel.Fragments
 
             // A stored "1" under "FromBroker" opens the short-news feed once. The setting is
             // written back to "0", so the following start uses the normal topic again.
-            string bload = await _utility.Vretrieveset("FromBroker");
-            if (bload != null)
+            string brokerSetting = await _utility.Vretrieveset("FromBroker");
+            if (brokerSetting != null)
             {
-                if (bload.Contains("1")) { FromBroker = true; }
+                if (brokerSetting.Contains("1")) { FromBroker = true; }
             }
 
             if (FromBroker)
@@ -214,11 +213,11 @@ namespace AlvaVel.Fragments
             // When no SpeachOn setting is stored yet, voice output defaults to on and that default
             // is persisted. A stored value without "1" leaves SpeachOn unchanged instead of
             // turning it off.
-            string speachorn = await _utility.Vretrieveset("SpeachOn");
+            string speachSetting = await _utility.Vretrieveset("SpeachOn");
 
-            if (speachorn != null)
+            if (speachSetting != null)
             {
-                if (speachorn.Contains("1")) { SpeachOn = true; }
+                if (speachSetting.Contains("1")) { SpeachOn = true; }
             }
             else
             {
@@ -229,7 +228,7 @@ namespace AlvaVel.Fragments
             try
             {
                 gridview = View.FindViewById<GridView>(Resource.Id.RSSViewGrid);
-                spinner2 = View.FindViewById<Spinner>(Resource.Id.MainApp);
+                topicSpinner = View.FindViewById<Spinner>(Resource.Id.MainApp);
                 progressbar = View.FindViewById<ProgressBar>(Resource.Id.progressbarartikel);
                 imageStatus = View.FindViewById<ImageView>(Resource.Id.imageStatus);
                 swipeContainer = View.FindViewById<SwipeRefreshLayout>(Resource.Id.swipeContainer);
@@ -242,9 +241,9 @@ namespace AlvaVel.Fragments
             {
                 swipeContainer.SetColorSchemeResources(global::Android.Resource.Color.HoloBlueLight, global::Android.Resource.Color.HoloBlueDark);
             }
-            catch (Exception exe)
+            catch (Exception ex)
             {
-                Android.Util.Log.Info("RSSViewFragmentArtikelRSSVies Swipe Container: ", exe.ToString());
+                Android.Util.Log.Info("RSSViewFragmentArtikelRSSVies Swipe Container: ", ex.ToString());
             }
 
             try
@@ -252,9 +251,9 @@ namespace AlvaVel.Fragments
                 swipeContainer.Refresh += SwipeContainer_Refresh;
             }
 
-            catch (Exception exr)
+            catch (Exception ex)
             {
-                Android.Util.Log.Info("RSSViewFragmentArtikelRSSVies Swipe Container-Listner: ", exr.ToString());
+                Android.Util.Log.Info("RSSViewFragmentArtikelRSSVies Swipe Container-Listner: ", ex.ToString());
             }
 
 
@@ -274,13 +273,13 @@ namespace AlvaVel.Fragments
 
             if (!isOnline)
             {
-                string texs = "Ihr Gerät ist zur Zeit nicht online. Daher werden unter Umständen nicht die aktuellsten Artikel angezeigt.";
+                string offlineMessage = "Ihr Gerät ist zur Zeit nicht online. Daher werden unter Umständen nicht die aktuellsten Artikel angezeigt.";
 
-                AlertDialog.Builder builderi = new AlertDialog.Builder(Context);
-                builderi.SetPositiveButton("OK", OK_True);
-                builderi.SetMessage(texs);
-                builderi.SetTitle("Hinweis !");
-                builderi.Show();
+                AlertDialog.Builder offlineDialogBuilder = new AlertDialog.Builder(Context);
+                offlineDialogBuilder.SetPositiveButton("OK", OK_True);
+                offlineDialogBuilder.SetMessage(offlineMessage);
+                offlineDialogBuilder.SetTitle("Hinweis !");
+                offlineDialogBuilder.Show();
 
                 if (SpeachOn)
                 {
@@ -306,8 +305,6 @@ namespace AlvaVel.Fragments
                 catch { }
             }
 
-
-            utilitys Iutilitys = new utilitys();
 
             string Filename = "RSSOfflineDB.db";
 
@@ -344,27 +341,27 @@ namespace AlvaVel.Fragments
             // status icon to 70 by 70 pixels with a left margin of 50 and a top margin of 10.
             if (VariablenPublic.WebURL.Contains("feeds.feedburner"))
             {
-                try { spinner2.ItemSelected += spinner2_ItemSelected; } catch { }
+                try { topicSpinner.ItemSelected += topicSpinner_ItemSelected; } catch { }
 
                 if (Context != null)
                 {
                     var list = ArrayAdapter.CreateFromResource(Context, Resource.Array.tpc_array, Android.Resource.Layout.SimpleSpinnerItem);
                     list.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
-                    spinner2.Adapter = list;
-                    spinner2.Visibility = ViewStates.Visible;
+                    topicSpinner.Adapter = list;
+                    topicSpinner.Visibility = ViewStates.Visible;
                 }
             }
             else
             {
-                spinner2.ItemSelected -= spinner2_ItemSelected;
-                spinner2.Visibility = ViewStates.Invisible;
-                var laypar = new LinearLayout.LayoutParams
+                topicSpinner.ItemSelected -= topicSpinner_ItemSelected;
+                topicSpinner.Visibility = ViewStates.Invisible;
+                var statusParams = new LinearLayout.LayoutParams
                     (LinearLayout.LayoutParams.WrapContent,
                     LinearLayout.LayoutParams.WrapContent);
-                laypar.SetMargins(50, 10, 0, 0);
-                laypar.Height = 70;
-                laypar.Width = 70;
-                imageStatus.LayoutParameters = laypar;
+                statusParams.SetMargins(50, 10, 0, 0);
+                statusParams.Height = 70;
+                statusParams.Width = 70;
+                imageStatus.LayoutParameters = statusParams;
             }
 
             var path = FileSystem.AppDataDirectory;
@@ -384,7 +381,7 @@ namespace AlvaVel.Fragments
             try
             {
                 SQLiteConnection Artikeldb = new SQLiteConnection(System.IO.Path.Combine(path, Filename), true);
-                int t = Artikeldb.Table<RSSOfflineDB>().Count();
+                Artikeldb.Table<RSSOfflineDB>().Count();
                 Artikeldb.Close();
             }
             catch
@@ -464,13 +461,13 @@ namespace AlvaVel.Fragments
                             }
                         }
 
-                        RSSOfflineDB Items = new RSSOfflineDB
+                        RSSOfflineDB offlineItem = new RSSOfflineDB
                         {
                             Title = item.Title,
                             Link = item.Link,
                             PictureLink = item.PictureLink,
                             Image = imageData,
-                            PubDate = (DateTime)item.PubDate,
+                            PubDate = item.PubDate,
                             Creator = item.Creator,
                             Category = item.Category,
                             Description = item.Description,
@@ -479,7 +476,7 @@ namespace AlvaVel.Fragments
 
                         if (insert)
                         {
-                            RSSdb.Insert(Items);
+                            RSSdb.Insert(offlineItem);
                         }
 
                     }
@@ -532,8 +529,6 @@ namespace AlvaVel.Fragments
                 }
             }
 
-            FrameLayout.LayoutParams lp = new FrameLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
-
             // An automatic refresh is considered in two cases. The first is a later load
             // (firstload already true) during app initialization while no update is running. The
             // second is the first load of this instance when the file name still contains
@@ -541,13 +536,13 @@ namespace AlvaVel.Fragments
             // MRSSOfflineDB.db, PRSSOfflineDB.db and HRSSOfflineDB.db, but not UNBSOfflineDB.db.
             if ((UpdateLock == false && MainActivity.InitializeApp && firstload) || (firstload == false && Filename.Contains("RSSOffline")))
             {
-                string zFirst = await _utility.Vretrieveset("AutoUpdate");
+                string autoUpdate = await _utility.Vretrieveset("AutoUpdate");
 
                 imageStatus.Visibility = ViewStates.Visible;
 
-                if (zFirst != null)
+                if (autoUpdate != null)
                 {
-                    if (zFirst.ToString().Contains("1") && OnBackPressed == false)
+                    if (autoUpdate.Contains("1") && OnBackPressed == false)
                     {
                         imageStatus.SetImageResource(Resource.Drawable.pending);
                     }
@@ -563,7 +558,7 @@ namespace AlvaVel.Fragments
                     // The refresh runs when the stored AutoUpdate setting contains "1" or when a
                     // topic or broker switch requested it through SpinnerUpdate. It never runs
                     // after a back navigation.
-                    if (zFirst.ToString().Contains("1") || SpinnerUpdate == true)
+                    if (autoUpdate.Contains("1") || SpinnerUpdate == true)
                     {
 
                         if (OnBackPressed == false)
@@ -605,31 +600,31 @@ namespace AlvaVel.Fragments
 
             gridview.ItemClick += gridview_click;
             gridview.Scroll += gridview_scroll;
-            gridview.ScrollStateChanged += gridview_down;
+            gridview.ScrollStateChanged += gridview_scrollStateChanged;
 
             if (SpeachOn == true && MainSpeachOn == true)
             {
                 if (RSSOutput != null || RSSOutputDB != null)
                 {
-                    TextToSpeechImplementation Speach = new TextToSpeechImplementation();
+                    TextToSpeechImplementation speech = new TextToSpeechImplementation();
 
                     if (RSSOutput != null)
                     {
                         if (RSSOutput.Count > 0)
                         {
-                            Speach.Speak(Context, "Unsere neusten Artikel");
+                            speech.Speak(Context, "Unsere neusten Artikel");
                             await Task.Delay(3000);
                             int i = 0;
                             int j;
-                            string tex;
+                            string announcement;
                             // At most two headlines are read aloud, titles 0 and 1, announced as
                             // "Artikel 1" and "Artikel 2" five seconds apart. Only RSSOutput is
                             // read, so a screen filled from the cache announces nothing here.
                             do
                             {
                                 j = i + 1;
-                                tex = "Artikel " + j.ToString() + " : ";
-                                Speach.Speak(Context, tex + RSSOutput[i].Title);
+                                announcement = "Artikel " + j.ToString() + " : ";
+                                speech.Speak(Context, announcement + RSSOutput[i].Title);
                                 await Task.Delay(5000);
                                 i = i + 1;
                             }
@@ -663,7 +658,7 @@ namespace AlvaVel.Fragments
 
             (sender as SwipeRefreshLayout).Refreshing = false;
             // The swipe gesture is disabled after every refresh. The only place that turns it back
-            // on is gridview_down, after a scroll comes to rest.
+            // on is gridview_scrollStateChanged, after a scroll comes to rest.
             swipeContainer.Enabled = false;
         }
 
@@ -682,7 +677,7 @@ namespace AlvaVel.Fragments
         /// Idle, for example an over-pull at the top or bottom edge. It needs UpdateLock to be
         /// clear and the device to be online.
         /// </summary>
-        private async void gridview_down(object sender, AbsListView.ScrollStateChangedEventArgs args)
+        private async void gridview_scrollStateChanged(object sender, AbsListView.ScrollStateChangedEventArgs args)
         {
 
             var StateNow = args.ScrollState.ToString();
@@ -852,13 +847,13 @@ namespace AlvaVel.Fragments
 
                         }
 
-                        RSSOfflineDB Items = new RSSOfflineDB
+                        RSSOfflineDB offlineItem = new RSSOfflineDB
                         {
                             Title = item.Title,
                             Link = item.Link,
                             PictureLink = item.PictureLink,
                             Image = imageAsBytes,
-                            PubDate = (DateTime)item.PubDate,
+                            PubDate = item.PubDate,
                             Creator = item.Creator,
                             Category = item.Category,
                             Description = item.Description,
@@ -867,7 +862,7 @@ namespace AlvaVel.Fragments
 
                         if (insert)
                         {
-                            RSSdb.Insert(Items);
+                            RSSdb.Insert(offlineItem);
                         }
                     }
 
@@ -976,13 +971,13 @@ namespace AlvaVel.Fragments
                             imageAsBytes = null;
                         }
 
-                        RSSOfflineDB Items = new RSSOfflineDB
+                        RSSOfflineDB offlineItem = new RSSOfflineDB
                         {
                             Title = item.Title,
                             Link = item.Link,
                             PictureLink = item.PictureLink,
                             Image = imageAsBytes,
-                            PubDate = (DateTime)item.PubDate,
+                            PubDate = item.PubDate,
                             Creator = item.Creator,
                             Category = item.Category,
                             Description = item.Description,
@@ -991,7 +986,7 @@ namespace AlvaVel.Fragments
 
                         if (insert)
                         {
-                            RSSdb.Insert(Items);
+                            RSSdb.Insert(offlineItem);
                         }
 
                     }
@@ -1020,7 +1015,7 @@ namespace AlvaVel.Fragments
             return true;
         }
 
-        private async void spinner2_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
+        private async void topicSpinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
         {
 
             // A null argument only resets the URL to the default topic feed, without loading
@@ -1298,7 +1293,7 @@ namespace AlvaVel.Fragments
 
                     string htmlContent = RSSOutput[args.Position].Content;
 
-                    Xwebpagetoast = new WebPageToastExpress();
+                    webPageToast = new WebPageToastExpress();
 
                     VariablenPublic.ArtLink = RSSOutput[args.Position].Link;
 
@@ -1324,7 +1319,7 @@ namespace AlvaVel.Fragments
                 {
                     string htmlContent = RSSOutputDB[args.Position].Content;
 
-                    Xwebpagetoast = new WebPageToastExpress();
+                    webPageToast = new WebPageToastExpress();
 
                     VariablenPublic.ArtLink = RSSOutputDB[args.Position].Link;
 
@@ -1350,7 +1345,7 @@ namespace AlvaVel.Fragments
             {
                 string htmlContent = RSSOutput[args.Position].Content;
 
-                Xwebpagetoast = new WebPageToastExpress();
+                webPageToast = new WebPageToastExpress();
 
                 VariablenPublic.ArtLink = RSSOutput[args.Position].Link;
 
@@ -1551,17 +1546,16 @@ namespace AlvaVel.Fragments
                 ImageView ArticleView = convertView.FindViewById<ImageView>(Resource.Id.RSSArticleImage);
                 ArticleText.Text = rSSOutput[position].Title;
 
-                byte[] bitmap;
-                bitmap = rSSOutput[position].Image;
+                byte[] imageBytes = rSSOutput[position].Image;
 
                 // A missing image and bytes that fail to decode both fall back to the app icon, so
                 // every cell always shows a picture.
-                if (bitmap != null)
+                if (imageBytes != null)
                 {
-                    var bit = BitmapFactory.DecodeByteArray(bitmap, 0, bitmap.Length);
-                    if (bit != null)
+                    var bitmap = BitmapFactory.DecodeByteArray(imageBytes, 0, imageBytes.Length);
+                    if (bitmap != null)
                     {
-                        ArticleView.SetImageBitmap(bit);
+                        ArticleView.SetImageBitmap(bitmap);
                     }
 
                     else
@@ -1614,8 +1608,6 @@ namespace AlvaVel.Fragments
         /// </summary>
         void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
         {
-            var access = e.NetworkAccess;
-            var profiles = e.ConnectionProfiles;
             var current = Connectivity.NetworkAccess;
             isOnline = false;
             if (current == Xamarin.Essentials.NetworkAccess.Internet)
