@@ -112,11 +112,10 @@ namespace AlvaVel.Helpers
                     // picture.
                     string WholeText = item.Description ?? "";
                     int startIndex = 0;
-                    int endIndex = 0;
                     string http = "http";
                     string PictureExtension = "";
                     string TextFinal = "";
-                    string rettext = "";
+                    string pictureLink = "";
                     bool isCapital = false;
 
                     //suche die Bild-Extension heraus
@@ -146,54 +145,47 @@ namespace AlvaVel.Helpers
                     //Suche den Namen und die Extension des Bilder dier nund setze es zum Link zusammen
                     if (PictureExtension.Length > 0)
                     {
-                        int httpLength = http.Length;
-
-
-
                         // 4 is the length of every extension above, so startIndex points just
                         // after the first occurrence of the extension.
                         startIndex = WholeText.IndexOf(PictureExtension, 1) + 4;
 
                         TextFinal = WholeText.Substring(0, startIndex);
 
-                        int startIndex2 = TextFinal.IndexOf(http, 1);
+                        int urlStart = startIndex - 1;
 
-
-                        int aindex = startIndex - 1;
-
-                        string rtxt = "";
+                        string imageUrl = "";
                         do
                         {
-                            rtxt = TextFinal.Substring(aindex, (startIndex - aindex)).Trim();
-                            aindex--;
+                            imageUrl = TextFinal.Substring(urlStart, (startIndex - urlStart)).Trim();
+                            urlStart--;
                         }
-                        while (!rtxt.Contains(http) && aindex >= 0);
+                        while (!imageUrl.Contains(http) && urlStart >= 0);
 
                         // Upper-case extensions are rewritten to lower case in the link.
                         if (isCapital)
                         {
-                            if (rtxt.Contains(".JPG"))
+                            if (imageUrl.Contains(".JPG"))
                             {
-                                rtxt = Regex.Replace(rtxt, ".JPG", ".jpg");
+                                imageUrl = Regex.Replace(imageUrl, ".JPG", ".jpg");
                             }
 
-                            if (rtxt.Contains(".PNG"))
+                            if (imageUrl.Contains(".PNG"))
                             {
-                                rtxt = Regex.Replace(rtxt, ".PNG", ".png");
+                                imageUrl = Regex.Replace(imageUrl, ".PNG", ".png");
                             }
 
                             isCapital = false;
                         }
 
 
-                        rettext = rtxt;
+                        pictureLink = imageUrl;
                     }
                     else
                     {
                         // Items without a recognised image get this fixed placeholder.
-                        rettext = "https://www.newsportal.example/images/NoPicture.png";
+                        pictureLink = "https://www.newsportal.example/images/NoPicture.png";
                     }
-                    item.PictureLink = rettext;
+                    item.PictureLink = pictureLink;
                     items.Add(item);
                 }
             }
