@@ -17,14 +17,14 @@ namespace AlvaVel.Helpers
         public async void CreateDB()
         {
 
-            string DBFilename = $"OfflineDB.db";
+            string DBFilename = "OfflineDB.db";
             string dbPath = FileSystem.AppDataDirectory;
             // Must be checked before a connection is opened, because opening a connection creates
             // the file.
-            var dbifExist = File.Exists(dbPath + "/" + DBFilename);
+            var dbExists = File.Exists(dbPath + "/" + DBFilename);
 
 
-            if (!dbifExist)
+            if (!dbExists)
             {
                 try
                 {
@@ -47,14 +47,14 @@ namespace AlvaVel.Helpers
         /// </summary>
         public async Task<bool> ArtikelExist(string Artikel)
         {
-            string DBFilename = $"OfflineDB.db";
+            string DBFilename = "OfflineDB.db";
             string dbPath = FileSystem.AppDataDirectory;
-            var dbifExist = File.Exists(dbPath + "/" + DBFilename);
+            var dbExists = File.Exists(dbPath + "/" + DBFilename);
 
             var db = new SQLiteConnection(Path.Combine(dbPath, DBFilename), true);
 
             // Creates the table only when the file was new; the query below needs it to exist.
-            if (!dbifExist)
+            if (!dbExists)
             {
                 try
                 {
@@ -90,7 +90,7 @@ namespace AlvaVel.Helpers
         /// </summary>
         public async Task<bool> SaveToDB(string Artikel, string Link, string content)
         {
-            string DBFilename = $"OfflineDB.db";
+            string DBFilename = "OfflineDB.db";
             string dbPath = FileSystem.AppDataDirectory;
 
             var db = new SQLiteConnection(Path.Combine(dbPath, DBFilename), true);
@@ -121,7 +121,7 @@ namespace AlvaVel.Helpers
         {
 
 
-            string DBFilename = $"OfflineDB.db";
+            string DBFilename = "OfflineDB.db";
             string dbPath = FileSystem.AppDataDirectory;
 
             var db = new SQLiteConnection(Path.Combine(dbPath, DBFilename), true);
