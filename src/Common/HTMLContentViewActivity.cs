@@ -72,8 +72,6 @@ namespace AlvaVel.Common
             }
 
 
-            utilitys util = new utilitys();
-
             SetContentView(Resource.Layout.JoomlaContentPage);
 
             _OfflineDB = new DB_OfflineDB();
@@ -101,13 +99,13 @@ namespace AlvaVel.Common
 
             // Every occurrence of .jpg followed by a quote gets a width of 300 inserted after it.
             // For example, src="a.jpg" becomes src="a.jpg" width='300'.
-            string altTag = ".jpg\"";
+            string jpgEnd = ".jpg\"";
 
             string replace = ".jpg" + "\"" + " width='300'";
 
             // The shared global stays as it was handed over, so an activity recreated or opened
             // again on the same content adds the width insert and the author line only once.
-            string PageContent = HttpContent.Replace(altTag, replace);
+            string PageContent = HttpContent.Replace(jpgEnd, replace);
 
             string AddAuthor = "<p><span style='font - size: 7pt; '>Autor: " + ArtAuthor + "</span></p>";
 
@@ -149,10 +147,10 @@ namespace AlvaVel.Common
                 {
                     
 
-                    Joomla db = new Joomla();
+                    Joomla joomla = new Joomla();
 
                     // The text to speak comes from the page shown, so it includes the author line.
-                    string text = db.RemoveJoomlaExtensionsVoice(PageContent);
+                    string text = joomla.RemoveJoomlaExtensionsVoice(PageContent);
 
                     var speech = new TextToSpeechImplementation();
 
