@@ -88,7 +88,7 @@ namespace AlvaVel.Common
 		/// </summary>
 		private async void GPSBarChanged(object sender, SeekBar.ProgressChangedEventArgs e)
 		{
-			double Progress= Convert.ToDouble( e.Progress.ToString() );
+			double Progress= e.Progress;
 			double ProgressSec = 0;
 			double calcMin = 0;
 			double calcSec = 0;
@@ -146,7 +146,7 @@ namespace AlvaVel.Common
 			var _ViewSetting = await _util.Vretrieveset( "ViewSetting" );
 			if ( _ViewSetting != null )
 			{
-				ViewSetting = _ViewSetting.ToString();
+				ViewSetting = _ViewSetting;
 			}
 			else
 			{
@@ -183,7 +183,7 @@ namespace AlvaVel.Common
 			var DeviceSetting = await _util.Vretrieveset( "UpdateIntervalInMilliseconds" );
 			if ( DeviceSetting != null )
 			{
-				_UpdateIntervalInMilliseconds =  DeviceSetting.ToString();
+				_UpdateIntervalInMilliseconds =  DeviceSetting;
 			}
 			else
 			{
@@ -196,11 +196,11 @@ namespace AlvaVel.Common
 			// The 60000 default only applies if the stored value is missing, but the else branch
 			// above always fills it. A stored value that is not numeric makes Convert.ToInt32
 			// throw.
-			int deviceSettingsTempHome = 60000;
+			int storedInterval = 60000;
 
 			if ( DeviceSetting != null )
 			{
-				deviceSettingsTempHome = Convert.ToInt32 ( _UpdateIntervalInMilliseconds );
+				storedInterval = Convert.ToInt32 ( _UpdateIntervalInMilliseconds );
 			}
 			else
 			{
@@ -210,10 +210,10 @@ namespace AlvaVel.Common
             
 			// This is the inverse of the slider formula using integer division. 720000 gives
 			// (720000 - 30000) / 6900 = 100, and values that fall between steps round down.
-			int Progress2 = ( deviceSettingsTempHome - 30000 ) / 6900;
+			int sliderStep = ( storedInterval - 30000 ) / 6900;
 
-			Progress = (double)deviceSettingsTempHome;
-			if(deviceSettingsTempHome > 59999) {
+			Progress = storedInterval;
+			if(storedInterval > 59999) {
                 
 				UTime = " Minuten";
 				calcMin = ( Progress / 1000 / 60 );
@@ -234,7 +234,7 @@ namespace AlvaVel.Common
 				min_sec = Convert.ToInt32( calcSec ).ToString() + UTime;
 			}
             
-			seekBarGPS.Progress = Convert.ToInt32(Progress2);
+			seekBarGPS.Progress = sliderStep;
 			GPSSec.Text = min_sec;
 
 			return true;
