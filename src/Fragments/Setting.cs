@@ -132,8 +132,7 @@ namespace AlvaVel.Fragments
         /// </summary>
         public static Setting NewInstance()
         {
-            var frag5 = new Setting { Arguments = new Bundle() };
-            return frag5;
+            return new Setting { Arguments = new Bundle() };
         }
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
@@ -257,8 +256,8 @@ namespace AlvaVel.Fragments
                 // from this process remains.
                 if (ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted)
                 {
-                    UserNotice _cls = new UserNotice();
-                    _cls.DialogMessageLocation(Activity);
+                    UserNotice userNotice = new UserNotice();
+                    userNotice.DialogMessageLocation(Activity);
                     await _utility.Vsaveset("AllowFineLocation", "0");
                 }
                 else
@@ -395,19 +394,19 @@ namespace AlvaVel.Fragments
                 // cancels, so the button roles are reversed relative to their usual meaning.
                 tbDelbtnDB.Click += (object b, EventArgs c) =>
                 {
-                    AlertDialog.Builder connectionChecker = new AlertDialog.Builder(Activity);
-                    string buy = "Bitte wählen sie aus, welche Daten gelöscht werden sollen.";
+                    AlertDialog.Builder deleteDialog = new AlertDialog.Builder(Activity);
+                    string question = "Bitte wählen sie aus, welche Daten gelöscht werden sollen.";
                     if (SpeachOn == true)
                     {
                         TextToSpeechImplementation Speacher = new TextToSpeechImplementation();
-                        Speacher.Speak(Activity, buy + " Bitte beachten sie. Das Löschen von Daten kann nicht rückgängig gemacht werden.");
+                        Speacher.Speak(Activity, question + " Bitte beachten sie. Das Löschen von Daten kann nicht rückgängig gemacht werden.");
                     }
-                    connectionChecker.SetMessage(buy);
-                    connectionChecker.SetTitle("Daten löschen");
-                    connectionChecker.SetCancelable(true);
-                    connectionChecker.SetNegativeButton("Inhalte", tbDelbtnDB_click);
-                    connectionChecker.SetPositiveButton("abbrechen", DEl_Cancel);
-                    connectionChecker.Show();
+                    deleteDialog.SetMessage(question);
+                    deleteDialog.SetTitle("Daten löschen");
+                    deleteDialog.SetCancelable(true);
+                    deleteDialog.SetNegativeButton("Inhalte", tbDelbtnDB_click);
+                    deleteDialog.SetPositiveButton("abbrechen", DEl_Cancel);
+                    deleteDialog.Show();
                 };
             }
         }
@@ -579,10 +578,10 @@ namespace AlvaVel.Fragments
             {
                 LCSTick = DateTime.UtcNow.Ticks.ToString();
             }
-            string _SensorSJTick = await _Utils.Vretrieveset("SensorTick");
-            if (_SensorSJTick != null)
+            string _SensorTick = await _Utils.Vretrieveset("SensorTick");
+            if (_SensorTick != null)
             {
-                SSTick = _SensorSJTick.ToString();
+                SSTick = _SensorTick.ToString();
             }
             else
             {
@@ -597,10 +596,10 @@ namespace AlvaVel.Fragments
             {
                 SJTick = DateTime.UtcNow.Ticks.ToString();
             }
-            string _ServiceBinderS = await _Utils.Vretrieveset("SBSTick");
-            if (_ServiceBinderS != null)
+            string _SBSTick = await _Utils.Vretrieveset("SBSTick");
+            if (_SBSTick != null)
             {
-                SBSTick = _ServiceBinderS.ToString();
+                SBSTick = _SBSTick.ToString();
             }
             else
             {
@@ -1011,17 +1010,17 @@ namespace AlvaVel.Fragments
                 tglbtnSetting.Checked = false;
                 TextToSpeechImplementation Speacher = new TextToSpeechImplementation();
                 RSSView.MainSpeachOn = false;
-                string nobuy = "\n \nDie Nutzung der Search & Rescue funktion, erfolgt aus Sicherheitsgründen über eine verschlüsselte SMS. Damit die Search & Rescue Funktion funktionieren kann, müssen daher bestimmte Brechtigungen vorhanden sein, die der App das Lesen von SMS- Nachrichten ermöglicht.";
-                string nobuytts = "Die Nutzung der Search & Rescue funktion, erfolgt aus Sicherheitsgründen über eine verschlüsselte SMS. Damit die Search & Rescue Funktion funktionieren kann, müssen daher bestimmte Brechtigungen vorhanden sein, die der App das Lesen von SMS- Nachrichten ermöglicht.";
+                string notice = "\n \nDie Nutzung der Search & Rescue funktion, erfolgt aus Sicherheitsgründen über eine verschlüsselte SMS. Damit die Search & Rescue Funktion funktionieren kann, müssen daher bestimmte Brechtigungen vorhanden sein, die der App das Lesen von SMS- Nachrichten ermöglicht.";
+                string noticeSpoken = "Die Nutzung der Search & Rescue funktion, erfolgt aus Sicherheitsgründen über eine verschlüsselte SMS. Damit die Search & Rescue Funktion funktionieren kann, müssen daher bestimmte Brechtigungen vorhanden sein, die der App das Lesen von SMS- Nachrichten ermöglicht.";
                 if (MainActivity.HardwareSMSR == false)
                 {
-                    nobuy = "\n \nDie Nutzung der Search & Rescue funktion wurde eingeschränkt. Somit können hilfesuchende zwar noch eine Alarm SMS senden, aber ggf. kann die helfende Person nicht die entsprechenden Maßnahmen zur Hilfe einleiten. Es besteht auch die Möglichkeit, dass die helfende Person auf den Alarm nicht aufmerksam wird.";
-                    nobuytts = "Die Nutzung der Search & Rescue funktion wurde eingeschränkt. Somit können hilfesuchende zwar noch eine Alarm SMS senden, aber ggf. kann die helfende Person nicht die entsprechenden Maßnahmen zur Hilfe einleiten. Es besteht auch die Möglichkeit, dass die helfende Person auf den Alarm nicht aufmerksam wird.";
+                    notice = "\n \nDie Nutzung der Search & Rescue funktion wurde eingeschränkt. Somit können hilfesuchende zwar noch eine Alarm SMS senden, aber ggf. kann die helfende Person nicht die entsprechenden Maßnahmen zur Hilfe einleiten. Es besteht auch die Möglichkeit, dass die helfende Person auf den Alarm nicht aufmerksam wird.";
+                    noticeSpoken = "Die Nutzung der Search & Rescue funktion wurde eingeschränkt. Somit können hilfesuchende zwar noch eine Alarm SMS senden, aber ggf. kann die helfende Person nicht die entsprechenden Maßnahmen zur Hilfe einleiten. Es besteht auch die Möglichkeit, dass die helfende Person auf den Alarm nicht aufmerksam wird.";
                 }
-                new AlertDialog.Builder(Activity).SetPositiveButton("OK", (s3, e3) => SMSPerOK_True(s3, e3)).SetMessage(nobuy).SetTitle("Hinweis zu Berechtigungen").Show();
+                new AlertDialog.Builder(Activity).SetPositiveButton("OK", (s3, e3) => SMSPerOK_True(s3, e3)).SetMessage(notice).SetTitle("Hinweis zu Berechtigungen").Show();
                 if (SpeachOn == true)
                 {
-                    Speacher.Speak(Android.App.Application.Context, nobuytts);
+                    Speacher.Speak(Android.App.Application.Context, noticeSpoken);
                 }
             }
             if (ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted)
@@ -1029,8 +1028,8 @@ namespace AlvaVel.Fragments
                 // Resetting "Show_LocationNotice" to "0" comes before the notice dialog is shown
                 // for the location permission.
                 await Util.Vsaveset("Show_LocationNotice", "0");
-                UserNotice _cls = new UserNotice();
-                _cls.DialogMessageLocation(Activity);
+                UserNotice userNotice = new UserNotice();
+                userNotice.DialogMessageLocation(Activity);
                 await Util.Vsaveset("AllowFineLocation", "0");
                 AllowFineLocation = false;
             }
@@ -1093,20 +1092,20 @@ namespace AlvaVel.Fragments
             }
             try
             {
-                string deinfo = "";
-                string deinfo1 = "";
+                string content = "";
+                string title = "";
                 if (MainActivity.IMUI.Contains("de") || MainActivity.IMUI.Contains("DE"))
                 {
-                    deinfo = "Neustart der App empfohlen, damit die Standortdienste im Hintergrund gestartet werden können.";
-                    deinfo1 = "Wichtiger Hinweis!";
+                    content = "Neustart der App empfohlen, damit die Standortdienste im Hintergrund gestartet werden können.";
+                    title = "Wichtiger Hinweis!";
                 }
                 else
                 {
-                    deinfo = "We recommend restarting the app so that location services can start in the background.";
-                    deinfo1 = "ATTENTION !!!";
+                    content = "We recommend restarting the app so that location services can start in the background.";
+                    title = "ATTENTION !!!";
                 }
                 // The restart hint is shown whether or not enabling succeeded.
-                new AlertDialog.Builder(Context).SetPositiveButton("OK", (s3, e3) => AVR_True(s3, e3)).SetMessage(deinfo).SetTitle(deinfo1).Show();
+                new AlertDialog.Builder(Context).SetPositiveButton("OK", (s3, e3) => AVR_True(s3, e3)).SetMessage(content).SetTitle(title).Show();
             }
             catch { }
         }
@@ -1286,10 +1285,10 @@ namespace AlvaVel.Fragments
                     CheckInit = true;
                 }
             } while (CheckInit == false);
-            string Status = await Util.Vretrieveset("DebugSwitch");
-            string Text = await Util.Vretrieveset("SRNummer");
+            string DebugStatus = await Util.Vretrieveset("DebugSwitch");
+            string SRNummer = await Util.Vretrieveset("SRNummer");
             string SetGeo = await Util.Vretrieveset("GeoSearchMe");
-            string GGO = await Util.Vretrieveset("TrackingOn");
+            string TrackingOn = await Util.Vretrieveset("TrackingOn");
             string AutoRestart = await Util.Vretrieveset("AutoRestart");
             string AUStatus = await Util.Vretrieveset("AutoUpdate");
             string ARotate = await Util.Vretrieveset("Rotate");
@@ -1341,9 +1340,9 @@ namespace AlvaVel.Fragments
             // The alert SMS text is overwritten with this fixed sentence every time the screen
             // loads, so any other stored value does not survive.
             await _util.Vsaveset("AlertSMSText", "Der Panik- Button wurde ausgelöst - Bitte kontaktieren sie den Absender.");
-            if (Text != null)
+            if (SRNummer != null)
             {
-                tDB.Text = Text.ToString();
+                tDB.Text = SRNummer.ToString();
             }
 
             if (ARotate != null)
@@ -1368,9 +1367,9 @@ namespace AlvaVel.Fragments
                     AutoUpdate.Checked = false;
                 }
             }
-            if (Status != null)
+            if (DebugStatus != null)
             {
-                if (Status.ToString().Contains("1"))
+                if (DebugStatus.ToString().Contains("1"))
                 {
                     tglbtn.Checked = true;
                     tglbtn.Visibility = ViewStates.Visible;
