@@ -279,7 +279,7 @@ namespace AlvaVel.Fragments
                         string data = await _utility.Vretrieveset("LCSError");
                         if (data != null)
                         {
-                            if (data.ToString().Contains("1"))
+                            if (data.Contains("1"))
                             {
                                 LCSError = true;
                             }
@@ -431,7 +431,7 @@ namespace AlvaVel.Fragments
             if (SMS1.Text.Contains("+"))
             {
                 await _util.Vsaveset("AlertSMS1", SMS1.Text);
-                VariablenPublic.AlertSMS1 = SMS1.Text.ToString();
+                VariablenPublic.AlertSMS1 = SMS1.Text;
             }
             else
             {
@@ -572,7 +572,7 @@ namespace AlvaVel.Fragments
             string _LCSTick = await _Utils.Vretrieveset("LCSTick");
             if (_LCSTick != null)
             {
-                LCSTick = _LCSTick.ToString();
+                LCSTick = _LCSTick;
             }
             else
             {
@@ -581,7 +581,7 @@ namespace AlvaVel.Fragments
             string _SensorTick = await _Utils.Vretrieveset("SensorTick");
             if (_SensorTick != null)
             {
-                SSTick = _SensorTick.ToString();
+                SSTick = _SensorTick;
             }
             else
             {
@@ -590,7 +590,7 @@ namespace AlvaVel.Fragments
             string _ServiceJobTick = await _Utils.Vretrieveset("SJTick");
             if (_ServiceJobTick != null)
             {
-                SJTick = _ServiceJobTick.ToString();
+                SJTick = _ServiceJobTick;
             }
             else
             {
@@ -599,7 +599,7 @@ namespace AlvaVel.Fragments
             string _SBSTick = await _Utils.Vretrieveset("SBSTick");
             if (_SBSTick != null)
             {
-                SBSTick = _SBSTick.ToString();
+                SBSTick = _SBSTick;
             }
             else
             {
@@ -608,7 +608,7 @@ namespace AlvaVel.Fragments
             string _WebJobTick = await _Utils.Vretrieveset("WebJobTick");
             if (_WebJobTick != null)
             {
-                WebJobTick = _WebJobTick.ToString();
+                WebJobTick = _WebJobTick;
             }
             else
             {
@@ -617,7 +617,7 @@ namespace AlvaVel.Fragments
             string _WebToastTick = await _Utils.Vretrieveset("WebToastTick");
             if (_WebToastTick != null)
             {
-                WebToastTick = _WebToastTick.ToString();
+                WebToastTick = _WebToastTick;
             }
             else
             {
@@ -951,7 +951,7 @@ namespace AlvaVel.Fragments
             }
             DebugSwitch = true;
             var content = "Bei der Aktivierung der Debugfunktion kann es zu zusätzlichen Kosten bei ihrer Datenverbindung kommen. Die Anwendung wird mit aktivierter Debug Funktion etwas langsamer laufen und es kann zu erhöhtem Akku- Verbrauch kommen.";
-            new AlertDialog.Builder(context).SetPositiveButton("OK", (s3, e3) => AVR_True(s3, e3)).SetMessage(content).SetTitle("Hinweis !").Show();
+            new AlertDialog.Builder(context).SetPositiveButton("OK", AVR_True).SetMessage(content).SetTitle("Hinweis !").Show();
             FragmentManager.BeginTransaction().Detach(this).Commit();
             FragmentManager.BeginTransaction().Attach(this).Commit();
         }
@@ -1017,7 +1017,7 @@ namespace AlvaVel.Fragments
                     notice = "\n \nDie Nutzung der Search & Rescue funktion wurde eingeschränkt. Somit können hilfesuchende zwar noch eine Alarm SMS senden, aber ggf. kann die helfende Person nicht die entsprechenden Maßnahmen zur Hilfe einleiten. Es besteht auch die Möglichkeit, dass die helfende Person auf den Alarm nicht aufmerksam wird.";
                     noticeSpoken = "Die Nutzung der Search & Rescue funktion wurde eingeschränkt. Somit können hilfesuchende zwar noch eine Alarm SMS senden, aber ggf. kann die helfende Person nicht die entsprechenden Maßnahmen zur Hilfe einleiten. Es besteht auch die Möglichkeit, dass die helfende Person auf den Alarm nicht aufmerksam wird.";
                 }
-                new AlertDialog.Builder(Activity).SetPositiveButton("OK", (s3, e3) => SMSPerOK_True(s3, e3)).SetMessage(notice).SetTitle("Hinweis zu Berechtigungen").Show();
+                new AlertDialog.Builder(Activity).SetPositiveButton("OK", SMSPerOK_True).SetMessage(notice).SetTitle("Hinweis zu Berechtigungen").Show();
                 if (SpeachOn == true)
                 {
                     Speacher.Speak(Android.App.Application.Context, noticeSpoken);
@@ -1063,7 +1063,6 @@ namespace AlvaVel.Fragments
                     // Any earlier registration is removed first so that receivers do not stack.
                     // The one receiver is kept for every instance; when it is not registered with
                     // this activity, the unregister call throws, and the throw is ignored.
-                    IntentFilter filter = new IntentFilter();
                     receiver ??= new SMSBroadcastReceiver();
                     try
                     {
@@ -1105,7 +1104,7 @@ namespace AlvaVel.Fragments
                     title = "ATTENTION !!!";
                 }
                 // The restart hint is shown whether or not enabling succeeded.
-                new AlertDialog.Builder(Context).SetPositiveButton("OK", (s3, e3) => AVR_True(s3, e3)).SetMessage(content).SetTitle(title).Show();
+                new AlertDialog.Builder(Context).SetPositiveButton("OK", AVR_True).SetMessage(content).SetTitle(title).Show();
             }
             catch { }
         }
@@ -1153,7 +1152,7 @@ namespace AlvaVel.Fragments
                     content = "By deactivating this function, the location data may be incorrect when using the alarm function and the alarm receiver will not be able to locate you. PLEASE RESTART YOUR APP";
                     title = "ATTENTION !!!";
                 }
-                new AlertDialog.Builder(Context).SetPositiveButton("OK", (s3, e3) => AVR_True(s3, e3)).SetMessage(content).SetTitle(title).Show();
+                new AlertDialog.Builder(Context).SetPositiveButton("OK", AVR_True).SetMessage(content).SetTitle(title).Show();
             }
             catch { }
             try
@@ -1231,7 +1230,7 @@ namespace AlvaVel.Fragments
             }
             var content = "Sie haben die Autostart Option deaktiviert. Dadurch kann es zu Funktionsbeeinträchtigungen in der Anwendung kommen. Grundfunktionen wie Push- und Toastbenachrichtigungen, können davon betroffen sein. Wenn ihr Gerät als Partnergerät bei einem anderen App- Anwender registriert ist, kann es auch hier zu Einschränkungen kommen.";
             content = content + "Wir empfeheln daher, die Anwendung minimiert im Hintergrund weiter laufen zu lassen und diese Funktion nicht zu deaktivieren. Nähere Informationen entnehmen sie bitte dem Hilfebereich.";
-            new AlertDialog.Builder(context).SetPositiveButton("OK", (s3, e3) => AVR_True(s3, e3)).SetMessage(content).SetTitle("Hinweis !").Show();
+            new AlertDialog.Builder(context).SetPositiveButton("OK", AVR_True).SetMessage(content).SetTitle("Hinweis !").Show();
         }
 
         /// <summary>
@@ -1313,7 +1312,7 @@ namespace AlvaVel.Fragments
             string SMS1Prevus = await _util.Vretrieveset("AlertSMS1");
             if (SMS1Prevus != null)
             {
-                SMS1.Text = SMS1Prevus.ToString();
+                SMS1.Text = SMS1Prevus;
             }
             else
             {
@@ -1322,7 +1321,7 @@ namespace AlvaVel.Fragments
             string SetButtonGUI = await _util.Vretrieveset("ButtonGUI");
             if (SetButtonGUI != null)
             {
-                if (SetButtonGUI.ToString().Contains("1"))
+                if (SetButtonGUI.Contains("1"))
                 {
                     ButtonGUI.Checked = true;
                 }
@@ -1342,12 +1341,12 @@ namespace AlvaVel.Fragments
             await _util.Vsaveset("AlertSMSText", "Der Panik- Button wurde ausgelöst - Bitte kontaktieren sie den Absender.");
             if (SRNummer != null)
             {
-                tDB.Text = SRNummer.ToString();
+                tDB.Text = SRNummer;
             }
 
             if (ARotate != null)
             {
-                if (ARotate.ToString().Contains("1"))
+                if (ARotate.Contains("1"))
                 {
                     tglRotate.Checked = true;
                 }
@@ -1358,7 +1357,7 @@ namespace AlvaVel.Fragments
             }
             if (AUStatus != null)
             {
-                if (AUStatus.ToString().Contains("1"))
+                if (AUStatus.Contains("1"))
                 {
                     AutoUpdate.Checked = true;
                 }
@@ -1369,7 +1368,7 @@ namespace AlvaVel.Fragments
             }
             if (DebugStatus != null)
             {
-                if (DebugStatus.ToString().Contains("1"))
+                if (DebugStatus.Contains("1"))
                 {
                     tglbtn.Checked = true;
                     tglbtn.Visibility = ViewStates.Visible;
@@ -1391,7 +1390,7 @@ namespace AlvaVel.Fragments
             // checked.
             if (SetGeo != null)
             {
-                if (SetGeo.ToString().Contains("1"))
+                if (SetGeo.Contains("1"))
                 {
                     bool NoReceive = false;
                     bool NoSend = false;
@@ -1433,7 +1432,7 @@ namespace AlvaVel.Fragments
             }
             if (AutoRestart != null)
             {
-                if (AutoRestart.ToString().Contains("1"))
+                if (AutoRestart.Contains("1"))
                 {
                     tglAS.Checked = true;
                     textViewAS.SetTextColor(Color.Black);
@@ -1463,7 +1462,7 @@ namespace AlvaVel.Fragments
             // always true after a click.
             if (SetLCS != null)
             {
-                if (SetLCS.ToString().Contains("1"))
+                if (SetLCS.Contains("1"))
                 {
                     LCS.Checked = true;
                     tglLCS = true;
@@ -1475,7 +1474,7 @@ namespace AlvaVel.Fragments
             }
             if (SetSS != null)
             {
-                if (SetSS.ToString().Contains("1"))
+                if (SetSS.Contains("1"))
                 {
                     SS.Checked = true;
                     tglSS = true;
@@ -1487,7 +1486,7 @@ namespace AlvaVel.Fragments
             }
             if (SetSJ != null)
             {
-                if (SetSJ.ToString().Contains("1"))
+                if (SetSJ.Contains("1"))
                 {
                     SJ.Checked = true;
                     tglSJ = true;
@@ -1499,7 +1498,7 @@ namespace AlvaVel.Fragments
             }
             if (SetSBS != null)
             {
-                if (SetSBS.ToString().Contains("1"))
+                if (SetSBS.Contains("1"))
                 {
                     SBS.Checked = true;
                     tglSBS = true;
@@ -1511,7 +1510,7 @@ namespace AlvaVel.Fragments
             }
             if (SetBTF != null)
             {
-                if (SetBTF.ToString().Contains("1"))
+                if (SetBTF.Contains("1"))
                 {
                     BTF.Checked = true;
                     tglBTF = true;
