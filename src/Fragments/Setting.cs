@@ -132,8 +132,7 @@ namespace AlvaVel.Fragments
         /// </summary>
         public static Setting NewInstance()
         {
-            var frag5 = new Setting { Arguments = new Bundle() };
-            return frag5;
+            return new Setting { Arguments = new Bundle() };
         }
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
@@ -257,8 +256,8 @@ namespace AlvaVel.Fragments
                 // from this process remains.
                 if (ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted)
                 {
-                    UserNotice _cls = new UserNotice();
-                    _cls.DialogMessageLocation(Activity);
+                    UserNotice userNotice = new UserNotice();
+                    userNotice.DialogMessageLocation(Activity);
                     await _utility.Vsaveset("AllowFineLocation", "0");
                 }
                 else
@@ -280,7 +279,7 @@ namespace AlvaVel.Fragments
                         string data = await _utility.Vretrieveset("LCSError");
                         if (data != null)
                         {
-                            if (data.ToString().Contains("1"))
+                            if (data.Contains("1"))
                             {
                                 LCSError = true;
                             }
@@ -395,19 +394,19 @@ namespace AlvaVel.Fragments
                 // cancels, so the button roles are reversed relative to their usual meaning.
                 tbDelbtnDB.Click += (object b, EventArgs c) =>
                 {
-                    AlertDialog.Builder connectionChecker = new AlertDialog.Builder(Activity);
-                    string buy = "Bitte wählen sie aus, welche Daten gelöscht werden sollen.";
+                    AlertDialog.Builder deleteDialog = new AlertDialog.Builder(Activity);
+                    string question = "Bitte wählen sie aus, welche Daten gelöscht werden sollen.";
                     if (SpeachOn == true)
                     {
                         TextToSpeechImplementation Speacher = new TextToSpeechImplementation();
-                        Speacher.Speak(Activity, buy + " Bitte beachten sie. Das Löschen von Daten kann nicht rückgängig gemacht werden.");
+                        Speacher.Speak(Activity, question + " Bitte beachten sie. Das Löschen von Daten kann nicht rückgängig gemacht werden.");
                     }
-                    connectionChecker.SetMessage(buy);
-                    connectionChecker.SetTitle("Daten löschen");
-                    connectionChecker.SetCancelable(true);
-                    connectionChecker.SetNegativeButton("Inhalte", tbDelbtnDB_click);
-                    connectionChecker.SetPositiveButton("abbrechen", DEl_Cancel);
-                    connectionChecker.Show();
+                    deleteDialog.SetMessage(question);
+                    deleteDialog.SetTitle("Daten löschen");
+                    deleteDialog.SetCancelable(true);
+                    deleteDialog.SetNegativeButton("Inhalte", tbDelbtnDB_click);
+                    deleteDialog.SetPositiveButton("abbrechen", DEl_Cancel);
+                    deleteDialog.Show();
                 };
             }
         }
@@ -432,7 +431,7 @@ namespace AlvaVel.Fragments
             if (SMS1.Text.Contains("+"))
             {
                 await _util.Vsaveset("AlertSMS1", SMS1.Text);
-                VariablenPublic.AlertSMS1 = SMS1.Text.ToString();
+                VariablenPublic.AlertSMS1 = SMS1.Text;
             }
             else
             {
@@ -573,16 +572,16 @@ namespace AlvaVel.Fragments
             string _LCSTick = await _Utils.Vretrieveset("LCSTick");
             if (_LCSTick != null)
             {
-                LCSTick = _LCSTick.ToString();
+                LCSTick = _LCSTick;
             }
             else
             {
                 LCSTick = DateTime.UtcNow.Ticks.ToString();
             }
-            string _SensorSJTick = await _Utils.Vretrieveset("SensorTick");
-            if (_SensorSJTick != null)
+            string _SensorTick = await _Utils.Vretrieveset("SensorTick");
+            if (_SensorTick != null)
             {
-                SSTick = _SensorSJTick.ToString();
+                SSTick = _SensorTick;
             }
             else
             {
@@ -591,16 +590,16 @@ namespace AlvaVel.Fragments
             string _ServiceJobTick = await _Utils.Vretrieveset("SJTick");
             if (_ServiceJobTick != null)
             {
-                SJTick = _ServiceJobTick.ToString();
+                SJTick = _ServiceJobTick;
             }
             else
             {
                 SJTick = DateTime.UtcNow.Ticks.ToString();
             }
-            string _ServiceBinderS = await _Utils.Vretrieveset("SBSTick");
-            if (_ServiceBinderS != null)
+            string _SBSTick = await _Utils.Vretrieveset("SBSTick");
+            if (_SBSTick != null)
             {
-                SBSTick = _ServiceBinderS.ToString();
+                SBSTick = _SBSTick;
             }
             else
             {
@@ -609,7 +608,7 @@ namespace AlvaVel.Fragments
             string _WebJobTick = await _Utils.Vretrieveset("WebJobTick");
             if (_WebJobTick != null)
             {
-                WebJobTick = _WebJobTick.ToString();
+                WebJobTick = _WebJobTick;
             }
             else
             {
@@ -618,7 +617,7 @@ namespace AlvaVel.Fragments
             string _WebToastTick = await _Utils.Vretrieveset("WebToastTick");
             if (_WebToastTick != null)
             {
-                WebToastTick = _WebToastTick.ToString();
+                WebToastTick = _WebToastTick;
             }
             else
             {
@@ -952,7 +951,7 @@ namespace AlvaVel.Fragments
             }
             DebugSwitch = true;
             var content = "Bei der Aktivierung der Debugfunktion kann es zu zusätzlichen Kosten bei ihrer Datenverbindung kommen. Die Anwendung wird mit aktivierter Debug Funktion etwas langsamer laufen und es kann zu erhöhtem Akku- Verbrauch kommen.";
-            new AlertDialog.Builder(context).SetPositiveButton("OK", (s3, e3) => AVR_True(s3, e3)).SetMessage(content).SetTitle("Hinweis !").Show();
+            new AlertDialog.Builder(context).SetPositiveButton("OK", AVR_True).SetMessage(content).SetTitle("Hinweis !").Show();
             FragmentManager.BeginTransaction().Detach(this).Commit();
             FragmentManager.BeginTransaction().Attach(this).Commit();
         }
@@ -1011,17 +1010,17 @@ namespace AlvaVel.Fragments
                 tglbtnSetting.Checked = false;
                 TextToSpeechImplementation Speacher = new TextToSpeechImplementation();
                 RSSView.MainSpeachOn = false;
-                string nobuy = "\n \nDie Nutzung der Search & Rescue funktion, erfolgt aus Sicherheitsgründen über eine verschlüsselte SMS. Damit die Search & Rescue Funktion funktionieren kann, müssen daher bestimmte Brechtigungen vorhanden sein, die der App das Lesen von SMS- Nachrichten ermöglicht.";
-                string nobuytts = "Die Nutzung der Search & Rescue funktion, erfolgt aus Sicherheitsgründen über eine verschlüsselte SMS. Damit die Search & Rescue Funktion funktionieren kann, müssen daher bestimmte Brechtigungen vorhanden sein, die der App das Lesen von SMS- Nachrichten ermöglicht.";
+                string notice = "\n \nDie Nutzung der Search & Rescue funktion, erfolgt aus Sicherheitsgründen über eine verschlüsselte SMS. Damit die Search & Rescue Funktion funktionieren kann, müssen daher bestimmte Brechtigungen vorhanden sein, die der App das Lesen von SMS- Nachrichten ermöglicht.";
+                string noticeSpoken = "Die Nutzung der Search & Rescue funktion, erfolgt aus Sicherheitsgründen über eine verschlüsselte SMS. Damit die Search & Rescue Funktion funktionieren kann, müssen daher bestimmte Brechtigungen vorhanden sein, die der App das Lesen von SMS- Nachrichten ermöglicht.";
                 if (MainActivity.HardwareSMSR == false)
                 {
-                    nobuy = "\n \nDie Nutzung der Search & Rescue funktion wurde eingeschränkt. Somit können hilfesuchende zwar noch eine Alarm SMS senden, aber ggf. kann die helfende Person nicht die entsprechenden Maßnahmen zur Hilfe einleiten. Es besteht auch die Möglichkeit, dass die helfende Person auf den Alarm nicht aufmerksam wird.";
-                    nobuytts = "Die Nutzung der Search & Rescue funktion wurde eingeschränkt. Somit können hilfesuchende zwar noch eine Alarm SMS senden, aber ggf. kann die helfende Person nicht die entsprechenden Maßnahmen zur Hilfe einleiten. Es besteht auch die Möglichkeit, dass die helfende Person auf den Alarm nicht aufmerksam wird.";
+                    notice = "\n \nDie Nutzung der Search & Rescue funktion wurde eingeschränkt. Somit können hilfesuchende zwar noch eine Alarm SMS senden, aber ggf. kann die helfende Person nicht die entsprechenden Maßnahmen zur Hilfe einleiten. Es besteht auch die Möglichkeit, dass die helfende Person auf den Alarm nicht aufmerksam wird.";
+                    noticeSpoken = "Die Nutzung der Search & Rescue funktion wurde eingeschränkt. Somit können hilfesuchende zwar noch eine Alarm SMS senden, aber ggf. kann die helfende Person nicht die entsprechenden Maßnahmen zur Hilfe einleiten. Es besteht auch die Möglichkeit, dass die helfende Person auf den Alarm nicht aufmerksam wird.";
                 }
-                new AlertDialog.Builder(Activity).SetPositiveButton("OK", (s3, e3) => SMSPerOK_True(s3, e3)).SetMessage(nobuy).SetTitle("Hinweis zu Berechtigungen").Show();
+                new AlertDialog.Builder(Activity).SetPositiveButton("OK", SMSPerOK_True).SetMessage(notice).SetTitle("Hinweis zu Berechtigungen").Show();
                 if (SpeachOn == true)
                 {
-                    Speacher.Speak(Android.App.Application.Context, nobuytts);
+                    Speacher.Speak(Android.App.Application.Context, noticeSpoken);
                 }
             }
             if (ContextCompat.CheckSelfPermission(Activity, Android.Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted)
@@ -1029,8 +1028,8 @@ namespace AlvaVel.Fragments
                 // Resetting "Show_LocationNotice" to "0" comes before the notice dialog is shown
                 // for the location permission.
                 await Util.Vsaveset("Show_LocationNotice", "0");
-                UserNotice _cls = new UserNotice();
-                _cls.DialogMessageLocation(Activity);
+                UserNotice userNotice = new UserNotice();
+                userNotice.DialogMessageLocation(Activity);
                 await Util.Vsaveset("AllowFineLocation", "0");
                 AllowFineLocation = false;
             }
@@ -1064,7 +1063,6 @@ namespace AlvaVel.Fragments
                     // Any earlier registration is removed first so that receivers do not stack.
                     // The one receiver is kept for every instance; when it is not registered with
                     // this activity, the unregister call throws, and the throw is ignored.
-                    IntentFilter filter = new IntentFilter();
                     receiver ??= new SMSBroadcastReceiver();
                     try
                     {
@@ -1093,20 +1091,20 @@ namespace AlvaVel.Fragments
             }
             try
             {
-                string deinfo = "";
-                string deinfo1 = "";
+                string content = "";
+                string title = "";
                 if (MainActivity.IMUI.Contains("de") || MainActivity.IMUI.Contains("DE"))
                 {
-                    deinfo = "Neustart der App empfohlen, damit die Standortdienste im Hintergrund gestartet werden können.";
-                    deinfo1 = "Wichtiger Hinweis!";
+                    content = "Neustart der App empfohlen, damit die Standortdienste im Hintergrund gestartet werden können.";
+                    title = "Wichtiger Hinweis!";
                 }
                 else
                 {
-                    deinfo = "We recommend restarting the app so that location services can start in the background.";
-                    deinfo1 = "ATTENTION !!!";
+                    content = "We recommend restarting the app so that location services can start in the background.";
+                    title = "ATTENTION !!!";
                 }
                 // The restart hint is shown whether or not enabling succeeded.
-                new AlertDialog.Builder(Context).SetPositiveButton("OK", (s3, e3) => AVR_True(s3, e3)).SetMessage(deinfo).SetTitle(deinfo1).Show();
+                new AlertDialog.Builder(Context).SetPositiveButton("OK", AVR_True).SetMessage(content).SetTitle(title).Show();
             }
             catch { }
         }
@@ -1154,7 +1152,7 @@ namespace AlvaVel.Fragments
                     content = "By deactivating this function, the location data may be incorrect when using the alarm function and the alarm receiver will not be able to locate you. PLEASE RESTART YOUR APP";
                     title = "ATTENTION !!!";
                 }
-                new AlertDialog.Builder(Context).SetPositiveButton("OK", (s3, e3) => AVR_True(s3, e3)).SetMessage(content).SetTitle(title).Show();
+                new AlertDialog.Builder(Context).SetPositiveButton("OK", AVR_True).SetMessage(content).SetTitle(title).Show();
             }
             catch { }
             try
@@ -1232,7 +1230,7 @@ namespace AlvaVel.Fragments
             }
             var content = "Sie haben die Autostart Option deaktiviert. Dadurch kann es zu Funktionsbeeinträchtigungen in der Anwendung kommen. Grundfunktionen wie Push- und Toastbenachrichtigungen, können davon betroffen sein. Wenn ihr Gerät als Partnergerät bei einem anderen App- Anwender registriert ist, kann es auch hier zu Einschränkungen kommen.";
             content = content + "Wir empfeheln daher, die Anwendung minimiert im Hintergrund weiter laufen zu lassen und diese Funktion nicht zu deaktivieren. Nähere Informationen entnehmen sie bitte dem Hilfebereich.";
-            new AlertDialog.Builder(context).SetPositiveButton("OK", (s3, e3) => AVR_True(s3, e3)).SetMessage(content).SetTitle("Hinweis !").Show();
+            new AlertDialog.Builder(context).SetPositiveButton("OK", AVR_True).SetMessage(content).SetTitle("Hinweis !").Show();
         }
 
         /// <summary>
@@ -1286,10 +1284,10 @@ namespace AlvaVel.Fragments
                     CheckInit = true;
                 }
             } while (CheckInit == false);
-            string Status = await Util.Vretrieveset("DebugSwitch");
-            string Text = await Util.Vretrieveset("SRNummer");
+            string DebugStatus = await Util.Vretrieveset("DebugSwitch");
+            string SRNummer = await Util.Vretrieveset("SRNummer");
             string SetGeo = await Util.Vretrieveset("GeoSearchMe");
-            string GGO = await Util.Vretrieveset("TrackingOn");
+            string TrackingOn = await Util.Vretrieveset("TrackingOn");
             string AutoRestart = await Util.Vretrieveset("AutoRestart");
             string AUStatus = await Util.Vretrieveset("AutoUpdate");
             string ARotate = await Util.Vretrieveset("Rotate");
@@ -1314,7 +1312,7 @@ namespace AlvaVel.Fragments
             string SMS1Prevus = await _util.Vretrieveset("AlertSMS1");
             if (SMS1Prevus != null)
             {
-                SMS1.Text = SMS1Prevus.ToString();
+                SMS1.Text = SMS1Prevus;
             }
             else
             {
@@ -1323,7 +1321,7 @@ namespace AlvaVel.Fragments
             string SetButtonGUI = await _util.Vretrieveset("ButtonGUI");
             if (SetButtonGUI != null)
             {
-                if (SetButtonGUI.ToString().Contains("1"))
+                if (SetButtonGUI.Contains("1"))
                 {
                     ButtonGUI.Checked = true;
                 }
@@ -1341,14 +1339,14 @@ namespace AlvaVel.Fragments
             // The alert SMS text is overwritten with this fixed sentence every time the screen
             // loads, so any other stored value does not survive.
             await _util.Vsaveset("AlertSMSText", "Der Panik- Button wurde ausgelöst - Bitte kontaktieren sie den Absender.");
-            if (Text != null)
+            if (SRNummer != null)
             {
-                tDB.Text = Text.ToString();
+                tDB.Text = SRNummer;
             }
 
             if (ARotate != null)
             {
-                if (ARotate.ToString().Contains("1"))
+                if (ARotate.Contains("1"))
                 {
                     tglRotate.Checked = true;
                 }
@@ -1359,7 +1357,7 @@ namespace AlvaVel.Fragments
             }
             if (AUStatus != null)
             {
-                if (AUStatus.ToString().Contains("1"))
+                if (AUStatus.Contains("1"))
                 {
                     AutoUpdate.Checked = true;
                 }
@@ -1368,9 +1366,9 @@ namespace AlvaVel.Fragments
                     AutoUpdate.Checked = false;
                 }
             }
-            if (Status != null)
+            if (DebugStatus != null)
             {
-                if (Status.ToString().Contains("1"))
+                if (DebugStatus.Contains("1"))
                 {
                     tglbtn.Checked = true;
                     tglbtn.Visibility = ViewStates.Visible;
@@ -1392,7 +1390,7 @@ namespace AlvaVel.Fragments
             // checked.
             if (SetGeo != null)
             {
-                if (SetGeo.ToString().Contains("1"))
+                if (SetGeo.Contains("1"))
                 {
                     bool NoReceive = false;
                     bool NoSend = false;
@@ -1434,7 +1432,7 @@ namespace AlvaVel.Fragments
             }
             if (AutoRestart != null)
             {
-                if (AutoRestart.ToString().Contains("1"))
+                if (AutoRestart.Contains("1"))
                 {
                     tglAS.Checked = true;
                     textViewAS.SetTextColor(Color.Black);
@@ -1464,7 +1462,7 @@ namespace AlvaVel.Fragments
             // always true after a click.
             if (SetLCS != null)
             {
-                if (SetLCS.ToString().Contains("1"))
+                if (SetLCS.Contains("1"))
                 {
                     LCS.Checked = true;
                     tglLCS = true;
@@ -1476,7 +1474,7 @@ namespace AlvaVel.Fragments
             }
             if (SetSS != null)
             {
-                if (SetSS.ToString().Contains("1"))
+                if (SetSS.Contains("1"))
                 {
                     SS.Checked = true;
                     tglSS = true;
@@ -1488,7 +1486,7 @@ namespace AlvaVel.Fragments
             }
             if (SetSJ != null)
             {
-                if (SetSJ.ToString().Contains("1"))
+                if (SetSJ.Contains("1"))
                 {
                     SJ.Checked = true;
                     tglSJ = true;
@@ -1500,7 +1498,7 @@ namespace AlvaVel.Fragments
             }
             if (SetSBS != null)
             {
-                if (SetSBS.ToString().Contains("1"))
+                if (SetSBS.Contains("1"))
                 {
                     SBS.Checked = true;
                     tglSBS = true;
@@ -1512,7 +1510,7 @@ namespace AlvaVel.Fragments
             }
             if (SetBTF != null)
             {
-                if (SetBTF.ToString().Contains("1"))
+                if (SetBTF.Contains("1"))
                 {
                     BTF.Checked = true;
                     tglBTF = true;
