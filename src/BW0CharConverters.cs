@@ -10,43 +10,41 @@ namespace AlvaVel
 {
     public class BW0CharConverters
     {
-        Bitmap myBitmap;
-
-        public string ConverterToUTF8(string CRequester)
+        public string ConverterToUTF8(string text)
         {
-            CRequester = Regex.Replace(CRequester, "Ã„", "Ä");
-            CRequester = Regex.Replace(CRequester, "Ã–", "Ö");
-            CRequester = Regex.Replace(CRequester, "Ãœ", "Ü");
-            CRequester = Regex.Replace(CRequester, "Ã¤", "ä");
-            CRequester = Regex.Replace(CRequester, "Ã¶", "ö");
-            CRequester = Regex.Replace(CRequester, "Ã¼", "ü");
-            CRequester = Regex.Replace(CRequester, "Â§", "§");
-            CRequester = Regex.Replace(CRequester, "ÃŸ", "ß");
+            text = Regex.Replace(text, "Ã„", "Ä");
+            text = Regex.Replace(text, "Ã–", "Ö");
+            text = Regex.Replace(text, "Ãœ", "Ü");
+            text = Regex.Replace(text, "Ã¤", "ä");
+            text = Regex.Replace(text, "Ã¶", "ö");
+            text = Regex.Replace(text, "Ã¼", "ü");
+            text = Regex.Replace(text, "Â§", "§");
+            text = Regex.Replace(text, "ÃŸ", "ß");
             // Must run after the two-character "Ã" patterns above, otherwise their leading "Ã"
             // would already be replaced.
-            CRequester = Regex.Replace(CRequester, "Ã", "ß");
-            CRequester = Regex.Replace(CRequester, "â", "'");
+            text = Regex.Replace(text, "Ã", "ß");
+            text = Regex.Replace(text, "â", "'");
 
-            return CRequester;
+            return text;
         }
 
         /// <summary>
         /// Reverses ConverterToUTF8 except for the lone "Ã" rule, so a round trip is not guaranteed
         /// for every input.
         /// </summary>
-        public string ConverterFromUTF8(string CRequester)
+        public string ConverterFromUTF8(string text)
         {
-            CRequester = Regex.Replace(CRequester, "Ä", "Ã„");
-            CRequester = Regex.Replace(CRequester, "Ö", "Ã–");
-            CRequester = Regex.Replace(CRequester, "Ü", "Ãœ");
-            CRequester = Regex.Replace(CRequester, "ä", "Ã¤");
-            CRequester = Regex.Replace(CRequester, "ö", "Ã¶");
-            CRequester = Regex.Replace(CRequester, "ü", "Ã¼");
-            CRequester = Regex.Replace(CRequester, "§", "Â§");
-            CRequester = Regex.Replace(CRequester, "ß", "ÃŸ");
-            CRequester = Regex.Replace(CRequester, "'", "â");
+            text = Regex.Replace(text, "Ä", "Ã„");
+            text = Regex.Replace(text, "Ö", "Ã–");
+            text = Regex.Replace(text, "Ü", "Ãœ");
+            text = Regex.Replace(text, "ä", "Ã¤");
+            text = Regex.Replace(text, "ö", "Ã¶");
+            text = Regex.Replace(text, "ü", "Ã¼");
+            text = Regex.Replace(text, "§", "Â§");
+            text = Regex.Replace(text, "ß", "ÃŸ");
+            text = Regex.Replace(text, "'", "â");
 
-            return CRequester;
+            return text;
         }
         public double ConvertToDouble(string InputString)
         {
@@ -58,10 +56,10 @@ namespace AlvaVel
                 return 0;
             }
 
-            bool haveDotAtthebeginning = false;
+            bool hasSeparator = false;
             if (InputString.Contains(".") || InputString.Contains(","))
             {
-                haveDotAtthebeginning = true;
+                hasSeparator = true;
             }
             double asIs = Convert.ToDouble(InputString);
             double withComma = Convert.ToDouble(InputString.Replace(".", ","));
@@ -83,21 +81,21 @@ namespace AlvaVel
 
             // Otherwise a variant that kept a decimal separator is preferred, so a separator read
             // as a thousands group is passed over.
-            if (haveDotAtthebeginning)
+            if (hasSeparator)
             {
                 if (asIs.ToString().Contains(".") || asIs.ToString().Contains(","))
                 {
                     return asIs;
                 }
             }
-            if (haveDotAtthebeginning)
+            if (hasSeparator)
             {
                 if (withComma.ToString().Contains(".") || withComma.ToString().Contains(","))
                 {
                     return withComma;
                 }
             }
-            if (haveDotAtthebeginning)
+            if (hasSeparator)
             {
                 if (withDot.ToString().Contains(".") || withDot.ToString().Contains(","))
                 {
@@ -106,7 +104,7 @@ namespace AlvaVel
             }
             // Reached when no variant matches and none keeps a fraction, such as "1.000" or "3,0":
             // the separator is then read as the decimal point.
-            if (haveDotAtthebeginning)
+            if (hasSeparator)
             {
                 return Convert.ToDouble(InputString.Replace(",", "."), CultureInfo.InvariantCulture);
             }

@@ -11,21 +11,21 @@ namespace AlvaVel
         {
             // Segments without a known prefix are ignored; properties stay null when their key is
             // absent.
-            string[] Splitterstring = connectionString.Split(';');
-            for (int i = 0; i < Splitterstring.Length; i++)
+            string[] segments = connectionString.Split(';');
+            for (int i = 0; i < segments.Length; i++)
             {
-                if (Splitterstring[i].StartsWith("Endpoint"))
+                if (segments[i].StartsWith("Endpoint"))
                 {
-                    Endpoint = "https" + Splitterstring[i].Substring(11);
+                    Endpoint = "https" + segments[i].Substring(11);
                 }
-                if (Splitterstring[i].StartsWith("SharedAccessKeyName"))
+                if (segments[i].StartsWith("SharedAccessKeyName"))
                 {
-                    SasKeyName = Splitterstring[i].Substring(20);
+                    SasKeyName = segments[i].Substring(20);
                 }
                 // The '=' keeps the "SharedAccessKeyName" segment out of this one.
-                if (Splitterstring[i].StartsWith("SharedAccessKey="))
+                if (segments[i].StartsWith("SharedAccessKey="))
                 {
-                    SasKeyValue = Splitterstring[i].Substring(16);
+                    SasKeyValue = segments[i].Substring(16);
                 }
             }
         }

@@ -10,15 +10,15 @@ namespace AlvaVel
         public string Parsing(string ParsingText, string SearchText) {
             int istart = 0;
             int istop = 0;
-            string ssearch = "<" + SearchText + ">";
-            string efind = "</" + SearchText + ">";
+            string startTag = "<" + SearchText + ">";
+            string endTag = "</" + SearchText + ">";
             string Result = "";
-            istart = ParsingText.IndexOf(ssearch);
-            istop = ParsingText.IndexOf(efind, 1);
+            istart = ParsingText.IndexOf(startTag);
+            istop = ParsingText.IndexOf(endTag, 1);
             try
             {
                 // A missing opening tag gives "" as well.
-                Result = istart < 0 ? "" : ParsingText.Substring(istart + ssearch.Length, istop - istart - ssearch.Length).Trim();
+                Result = istart < 0 ? "" : ParsingText.Substring(istart + startTag.Length, istop - istart - startTag.Length).Trim();
             }
             catch (System.ArgumentOutOfRangeException)
             {

@@ -32,9 +32,7 @@ namespace AlvaVel
         {
             return await Task.Run(() => {
                 // Returns null when the key has never been saved.
-                string value = Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess).GetString(VarName, null);
-
-                return value;
+                return Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess).GetString(VarName, null);
             });
         }
     }

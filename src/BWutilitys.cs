@@ -31,13 +31,13 @@ namespace AlvaVel
             {
                 lock (thisLock)
                 {
-                    ISharedPreferencesEditor preference = Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess).Edit();
-                    preference.PutString(VarName, value);
+                    ISharedPreferencesEditor editor = Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess).Edit();
+                    editor.PutString(VarName, value);
                     // Apply queues an asynchronous write; Commit then writes synchronously on the
                     // worker thread.
-                    preference.Apply();
-                    preference.Commit();
-                    preference.Dispose();
+                    editor.Apply();
+                    editor.Commit();
+                    editor.Dispose();
 
                     return true;
                 }
