@@ -18,7 +18,7 @@ namespace AlvaVel.Helpers
         public async Task<bool> CreateDB()
         {
 
-            string Filename = $"LocationDB.db";
+            string Filename = "LocationDB.db";
             string dbPath = FileSystem.AppDataDirectory;
             bool ifExist = File.Exists(dbPath + "/" + Filename);
             // From Xamarin.Essentials
@@ -53,7 +53,7 @@ namespace AlvaVel.Helpers
         public async Task<string> SearchSMSDeviceByName(string Name)
         {
 
-            string Filename = $"LocationDB.db";
+            string Filename = "LocationDB.db";
             string dbPath = FileSystem.AppDataDirectory;
             // Checked before opening the connection, since opening it would create an empty file.
             bool ifExist = File.Exists(dbPath + "/" + Filename);
@@ -65,36 +65,36 @@ namespace AlvaVel.Helpers
 
             var db = new SQLiteConnection(Path.Combine(dbPath, Filename), true);
             // Partial match on the name; only the first hit is used.
-            LocationDB ReturnDB = db.Query<LocationDB>("select * from LocationDB where Name Like ?", "%" + Name + "%").FirstOrDefault();
+            LocationDB Match = db.Query<LocationDB>("select * from LocationDB where Name Like ?", "%" + Name + "%").FirstOrDefault();
 
 
-            if (ReturnDB != null)
+            if (Match != null)
             {
-                string DeviceID = ReturnDB.DeviceID;
+                string DeviceID = Match.DeviceID;
                 db.Close();
                 //die Telefonnummer als zweiste Datei auslesen
-                string Filename2 = $"SMSPartnerPDB.db";
+                string SMSFilename = "SMSPartnerPDB.db";
                 // The phone numbers live in the documents folder, not in the app data folder used
                 // for LocationDB.
-                string dbPath2 = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
-                bool ifExist2 = File.Exists(dbPath2 + "/" + Filename2);
+                string SMSdbPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments);
+                bool SMSifExist = File.Exists(SMSdbPath + "/" + SMSFilename);
 
 
-                if (!ifExist2)
+                if (!SMSifExist)
                 {
                     return "NF";
                 }
 
 
-                var db2 = new SQLiteConnection(Path.Combine(dbPath2, Filename2), true);
+                var SMSdb = new SQLiteConnection(Path.Combine(SMSdbPath, SMSFilename), true);
 
                 // DeviceID is matched whole, so an ID that contains another returns only its own partner.
-                SMSDB ReturnDB2 = db2.Query<SMSDB>("select * from SMSDB where DeviceID = ?", DeviceID).FirstOrDefault();
-                db2.Close();
+                SMSDB Partner = SMSdb.Query<SMSDB>("select * from SMSDB where DeviceID = ?", DeviceID).FirstOrDefault();
+                SMSdb.Close();
 
-                if (ReturnDB2 != null)
+                if (Partner != null)
                 {
-                    return (ReturnDB2.Phone);
+                    return Partner.Phone;
                 }
                 else
                 {
@@ -121,7 +121,7 @@ namespace AlvaVel.Helpers
         /// </summary>
         public async Task<bool> NameExist(string Name)
         {
-            string DBFilename = $"LocationDB.db";
+            string DBFilename = "LocationDB.db";
             string dbPath = FileSystem.AppDataDirectory;
             var dbifExist = File.Exists(dbPath + "/" + DBFilename);
 
@@ -140,10 +140,10 @@ namespace AlvaVel.Helpers
 
             }
 
-            var ReturnDB = db.Query<LocationDB>("select * from LocationDB where Name Like ?", "%" + Name + "%");
+            var Matches = db.Query<LocationDB>("select * from LocationDB where Name Like ?", "%" + Name + "%");
             db.Close();
 
-            if (ReturnDB.Count > 0)
+            if (Matches.Count > 0)
             {
 
                 return true;
@@ -163,7 +163,7 @@ namespace AlvaVel.Helpers
         /// <returns></returns>
         public async Task<bool> SaveToDB(string Name, string DeviceID)
         {
-            string DBFilename = $"LocationDB.db";
+            string DBFilename = "LocationDB.db";
             string dbPath = FileSystem.AppDataDirectory;
 
             var db = new SQLiteConnection(Path.Combine(dbPath, DBFilename), true);
@@ -190,7 +190,7 @@ namespace AlvaVel.Helpers
         {
 
             var PartnerList = new List<LocationDB>();
-            string Filename = $"LocationDB.db";
+            string Filename = "LocationDB.db";
             string dbPath = FileSystem.AppDataDirectory;
             bool ifExist = File.Exists(dbPath + "/" + Filename);
 
@@ -232,7 +232,7 @@ namespace AlvaVel.Helpers
         {
 
             List<string> itemlist = new List<string>();
-            string Filename = $"LocationDB.db";
+            string Filename = "LocationDB.db";
             string dbPath = FileSystem.AppDataDirectory;
             bool ifExist = File.Exists(dbPath + "/" + Filename);
 
@@ -273,19 +273,19 @@ namespace AlvaVel.Helpers
         public async Task<string> SearchDeviceByName(string Name)
         {
 
-            string Filename = $"LocationDB.db";
+            string Filename = "LocationDB.db";
             string dbPath = FileSystem.AppDataDirectory;
             bool ifExist = File.Exists(dbPath + "/" + Filename);
 
 
             var db = new SQLiteConnection(Path.Combine(dbPath, Filename), true);
             // The table is not created here, so the query fails if the database was never set up.
-            var ReturnDB = db.Query<LocationDB>("select * from LocationDB where Name Like ?", "%" + Name + "%");
+            var Matches = db.Query<LocationDB>("select * from LocationDB where Name Like ?", "%" + Name + "%");
             PDBitemlist = new List<string>();
-            if (ReturnDB.Count > 0)
+            if (Matches.Count > 0)
             {
                 PDBitemlist.Clear();
-                foreach (var i in ReturnDB)
+                foreach (var i in Matches)
                 {
                     PDBitemlist.Add(i.DeviceID);
 
@@ -315,15 +315,15 @@ namespace AlvaVel.Helpers
         {
 
 
-            string DBFilename = $"LocationDB.db";
+            string DBFilename = "LocationDB.db";
             string dbPath = FileSystem.AppDataDirectory;
 
             var db = new SQLiteConnection(Path.Combine(dbPath, DBFilename), true);
-            var ReturnDB = db.Query<LocationDB>("select * from LocationDB where Name = ?", Name).FirstOrDefault();
-            if (ReturnDB != null)
+            var Match = db.Query<LocationDB>("select * from LocationDB where Name = ?", Name).FirstOrDefault();
+            if (Match != null)
             {
                 //Execute your Delete Query  
-                db.RunInTransaction(() => { db.Delete(ReturnDB); });
+                db.RunInTransaction(() => { db.Delete(Match); });
             }
 
             db.Close();
