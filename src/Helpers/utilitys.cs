@@ -100,8 +100,7 @@ namespace AlvaVel.Helpers
             return await Task.Run(() =>
             {
                 var prefs = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess);
-                var value = prefs.GetString(VarName, null);
-                return value;
+                return prefs.GetString(VarName, null);
             });
         }
 
@@ -114,9 +113,7 @@ namespace AlvaVel.Helpers
         public async Task<List<KeyValuePair<string, object>>> VretrievesetDMP()
         {
             var prefs = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess);
-            var valueDMP = prefs.All;
-            var DumpPrefs = valueDMP.ToList();
-            return DumpPrefs;
+            return prefs.All.ToList();
         }
 
 
@@ -133,7 +130,7 @@ namespace AlvaVel.Helpers
             {
                 foreach (KeyValuePair<string, object> entry in DumpPrefs)
                 {
-                    ConfigToDump = ConfigToDump + entry.Key.ToString() + " = " + entry.Value.ToString() + "\r\n";
+                    ConfigToDump = ConfigToDump + entry.Key + " = " + entry.Value.ToString() + "\r\n";
                 }
 
             }
@@ -144,7 +141,7 @@ namespace AlvaVel.Helpers
 
 
 
-            var DumpText = $"Time: {DateTime.Now}" + "\r\nError: Consistency\r\n" + ConfigToDump.ToString() + "";
+            var DumpText = $"Time: {DateTime.Now}" + "\r\nError: Consistency\r\n" + ConfigToDump;
 
             File.WriteAllText(VARerrorFilePath, DumpText);
 
@@ -169,8 +166,8 @@ namespace AlvaVel.Helpers
             // as missing and writes a fresh file.
             if(System.IO.File.Exists(ConfigFilePath))
             {
-                var FileSize = System.IO.File.ReadAllText(ConfigFilePath);
-                if(FileSize.Length > 20480)
+                var ConfigText = System.IO.File.ReadAllText(ConfigFilePath);
+                if(ConfigText.Length > 20480)
                 {
                     System.IO.File.Delete(ConfigFilePath);
                 }
@@ -188,12 +185,12 @@ namespace AlvaVel.Helpers
 
 
 
-                var TextField = File.ReadAllText(ConfigFilePath);
-                int TextFLeng = TextField.Length;
+                var ConfigText = File.ReadAllText(ConfigFilePath);
+                int ConfigLength = ConfigText.Length;
                 int Counter = 0;
-                int Celements = 0;
+                int ElementCount = 0;
 
-                System.Collections.Generic.List<string> Elements = new System.Collections.Generic.List<string>();
+                List<string> Elements = new List<string>();
 
 
 
@@ -201,31 +198,31 @@ namespace AlvaVel.Helpers
                 // Substring(Counter, 2) stays in range. A file shorter than 2 chars throws here.
                 do
                 {
-                    if (TextField.Substring(Counter, 2).Contains("</"))
+                    if (ConfigText.Substring(Counter, 2).Contains("</"))
                     {
-                        Celements = Celements + 1;
+                        ElementCount = ElementCount + 1;
                     }
 
                     Counter = Counter + 1;
-                } while (Counter <= TextFLeng - 2);
+                } while (Counter <= ConfigLength - 2);
 
 
 
                 // Consistent when preferences hold as many keys as the file has elements, or
                 // exactly one more. Example: 40 prefs and 40 or 39 elements pass; 40 prefs and 41
                 // or 38 elements fail.
-                if ((DumpPrefs.Count() >= Celements) && ((DumpPrefs.Count() - Celements) < 2))
+                if ((DumpPrefs.Count() >= ElementCount) && ((DumpPrefs.Count() - ElementCount) < 2))
                 {
                     if (saving)
                     {
-                        TextField = "";
+                        ConfigText = "";
                         if (DumpPrefs.Count() != 0)
                         {
                             // Each preference is written as <key>value</key> with no root element
                             // or separators.
                             foreach (KeyValuePair<string, object> entry in DumpPrefs)
                             {
-                                TextField = TextField + "<" + entry.Key.ToString() + ">" + entry.Value.ToString() + "</" + entry.Key.ToString() + ">";
+                                ConfigText = ConfigText + "<" + entry.Key + ">" + entry.Value.ToString() + "</" + entry.Key + ">";
                             }
 
 
@@ -233,7 +230,7 @@ namespace AlvaVel.Helpers
                             // Only rewritten when at least one preference exists, so an empty
                             // store never blanks the file.
                             File.Delete(ConfigFilePath);
-                            File.WriteAllText(ConfigFilePath, TextField);
+                            File.WriteAllText(ConfigFilePath, ConfigText);
                         }
                     }
 
@@ -243,7 +240,7 @@ namespace AlvaVel.Helpers
                 {
                     // DumpDiv stores elements minus prefs, so a negative value means the
                     // preferences hold more keys than the file.
-                    await Vsaveset("DumpDiv", (Celements - DumpPrefs.Count()).ToString());
+                    await Vsaveset("DumpDiv", (ElementCount - DumpPrefs.Count()).ToString());
                     await VwriteDumpFile();
 
                     Counter = 0;
@@ -252,28 +249,28 @@ namespace AlvaVel.Helpers
                     // ">". A "</" with no later ">" makes Substring throw.
                     do
                     {
-                        if (TextField.Substring(Counter, 2).Contains("</"))
+                        if (ConfigText.Substring(Counter, 2).Contains("</"))
                         {
                            
                             bool read = true;
-                            int posc = Counter;
-                            posc = posc + 2;
-                            string fullstring = "";
+                            int Pos = Counter;
+                            Pos = Pos + 2;
+                            string TagName = "";
                             // Reads one character at a time until ">" ends the tag name.
                             do
                             {
-                                string c2 = TextField.Substring(posc, 1);
-                                if (!c2.Contains(">"))
+                                string NextChar = ConfigText.Substring(Pos, 1);
+                                if (!NextChar.Contains(">"))
                                 {
-                                    fullstring = fullstring + c2;
+                                    TagName = TagName + NextChar;
                                 }
                                 else
                                 {
-                                    Elements.Add(fullstring);
+                                    Elements.Add(TagName);
                                     read = false;
                                 }
 
-                                posc++;
+                                Pos++;
                             } while (read);
 
                         }
@@ -281,7 +278,7 @@ namespace AlvaVel.Helpers
                         Counter = Counter + 1;
 
 
-                    } while (Counter <= TextFLeng - 2);
+                    } while (Counter <= ConfigLength - 2);
 
 
                     Counter = 0;
@@ -292,22 +289,22 @@ namespace AlvaVel.Helpers
                         // current item.
                         foreach (string item in Elements)
                         {
-                            string ElementV = Elements[Counter];
-                            string ContentV = Parser.Parsing(TextField, Elements[Counter]);
+                            string ElementName = Elements[Counter];
+                            string Content = Parser.Parsing(ConfigText, Elements[Counter]);
 
 
 
                             // Strips any ">" left in the parsed value before it is stored.
-                            if (ContentV.Contains(">"))
+                            if (Content.Contains(">"))
                             {
-                                ContentV = ContentV.Replace(">", "");
+                                Content = Content.Replace(">", "");
                             }
 
                                 // Only keys missing from preferences are restored from the file;
                                 // existing preference values always win.
-                                if (await Vretrieveset(ElementV) == null)
+                                if (await Vretrieveset(ElementName) == null)
                                 {
-                                    await Vsaveset(ElementV, ContentV);
+                                    await Vsaveset(ElementName, Content);
                                 }
 
 
@@ -334,7 +331,7 @@ namespace AlvaVel.Helpers
                 {
                     foreach (KeyValuePair<string, object> entry in DumpPrefs)
                     {
-                        ConfigToDump = ConfigToDump + "<" + entry.Key.ToString() + ">" + entry.Value.ToString() + "</" + entry.Key.ToString() + ">";
+                        ConfigToDump = ConfigToDump + "<" + entry.Key + ">" + entry.Value.ToString() + "</" + entry.Key + ">";
                     }
 
 
@@ -390,7 +387,7 @@ namespace AlvaVel.Helpers
 
             if (DeviceUDID != null)
             {
-                DeviceUDIDLocal = DeviceUDID.ToString();
+                DeviceUDIDLocal = DeviceUDID;
             }
             else
             {
@@ -399,16 +396,16 @@ namespace AlvaVel.Helpers
 
             // Ticks make the copy name unique per call, so repeated reports do not overwrite each
             // other.
-            string _VARerrorFile = "VAR-" + DeviceUDIDLocal + "-" + DateTime.UtcNow.Ticks.ToString() + ".log";
+            string CopyFileName = "VAR-" + DeviceUDIDLocal + "-" + DateTime.UtcNow.Ticks.ToString() + ".log";
 
-            string _VARerrorText = System.IO.Path.GetFileNameWithoutExtension(_VARerrorFile);
+            string ReportName = System.IO.Path.GetFileNameWithoutExtension(CopyFileName);
 
 
             // copy file to a name with the DeviceID
-            var VARNewerrorFilePath = System.IO.Path.Combine(libraryPath, _VARerrorFile);
+            var CopyFilePath = System.IO.Path.Combine(libraryPath, CopyFileName);
             // Overwrite is allowed, so a leftover copy with the same name does not stop the
             // upload.
-            File.Copy(VARerrorFilePath, VARNewerrorFilePath, true);
+            File.Copy(VARerrorFilePath, CopyFilePath, true);
 
 
 
@@ -416,14 +413,14 @@ namespace AlvaVel.Helpers
 
 
 
-            string VARFSResult = "unknown";
+            string UploadReply = "unknown";
 
 
             /*
              * Upload file to webservice
              */
             int ErrCodeMobil = 0;
-            // A failure here leaves VARFSResult "unknown", so the original log is kept, and counts
+            // A failure here leaves UploadReply "unknown", so the original log is kept, and counts
             // as an HTTP error, so the per-device copy is kept too and the result is false.
             try
             {
@@ -431,8 +428,8 @@ namespace AlvaVel.Helpers
                 using (WebClient client = new WebClient())
                 {
                     client.Credentials = new System.Net.NetworkCredential("<WEB_UPDATE_USER>", "<WEB_UPDATE_PASSWORD>");
-                    byte[] z = client.UploadFile(RemoteURI, "POST", VARNewerrorFilePath);
-                    VARFSResult = BitConverter.ToString(z);
+                    byte[] Reply = client.UploadFile(RemoteURI, "POST", CopyFilePath);
+                    UploadReply = BitConverter.ToString(Reply);
                 }
             }
             catch
@@ -449,7 +446,7 @@ namespace AlvaVel.Helpers
             {
                 string baseUri = "https://www.portal.example/AppSender/ErrReport.aspx";
 
-                baseUri = baseUri + "?ErrorText=" + _VARerrorText;
+                baseUri = baseUri + "?ErrorText=" + ReportName;
 
                 using HttpClient httpClient = new HttpClient
                 {
@@ -476,7 +473,7 @@ namespace AlvaVel.Helpers
 
                     // The original log is deleted only when the upload reply matches this exact
                     // byte sequence; otherwise it stays for the next run.
-                    if ((VARFSResult.Contains("0D-0A-3C-68-74-6D-6C-3E-0D-0A-3C-62-6F-64-79-3E-0D-0A-3C-70-3E-20-55-70-6C-6F-61-64-20-63-6F-6D-70-6C-65-74-65-2E-20-3C-2F-70-3E-0D-0A-3C-2F-62-6F-64-79-3E-0D-0A-3C-2F-68-74-6D-6C-3E")))
+                    if ((UploadReply.Contains("0D-0A-3C-68-74-6D-6C-3E-0D-0A-3C-62-6F-64-79-3E-0D-0A-3C-70-3E-20-55-70-6C-6F-61-64-20-63-6F-6D-70-6C-65-74-65-2E-20-3C-2F-70-3E-0D-0A-3C-2F-62-6F-64-79-3E-0D-0A-3C-2F-68-74-6D-6C-3E")))
                     {
 
                         File.Delete(VARerrorFilePath);
@@ -513,7 +510,7 @@ namespace AlvaVel.Helpers
                     await _Azure.CreateServiceBusMSG("ErrorReport:  Data not send - HTTP Request Exception", "debug");
                     return false;
                 default:
-                    File.Delete(VARNewerrorFilePath);
+                    File.Delete(CopyFilePath);
                     break;
 
             }
@@ -568,17 +565,17 @@ namespace AlvaVel.Helpers
 
                 // Every interface with a hardware address overwrites DeviceMac, so the last one
                 // wins.
-                foreach (Java.Net.NetworkInterface nics in list)
+                foreach (Java.Net.NetworkInterface nic in list)
                 {
-                    byte[] macAdress = nics.GetHardwareAddress();
+                    byte[] macAdress = nic.GetHardwareAddress();
                     if (macAdress != null)
                     {
-                        StringBuilder res1 = new StringBuilder();
+                        StringBuilder MacText = new StringBuilder();
                         foreach (byte b in macAdress)
                         {
-                            res1.Append((b & 0xFF).ToString("X2") + ":");
+                            MacText.Append((b & 0xFF).ToString("X2") + ":");
                         }
-                        DeviceMac = res1.ToString().Remove(res1.Length - 1);
+                        DeviceMac = MacText.ToString().Remove(MacText.Length - 1);
 
 
 
@@ -609,8 +606,8 @@ namespace AlvaVel.Helpers
 
 
             var UseDevName = false;
-            var StoredUDD = await Vretrieveset("DeviceID");
-            if (StoredUDD == null)
+            var StoredDeviceID = await Vretrieveset("DeviceID");
+            if (StoredDeviceID == null)
             {
                 UseDevName = false;
             }
@@ -627,11 +624,11 @@ namespace AlvaVel.Helpers
             // the same across starts.
             if (UseDevName)
             {
-                VariablenPublic.DeviceHardwareID = StoredUDD.ToString();
+                VariablenPublic.DeviceHardwareID = StoredDeviceID;
             }
             else
             {
-                VariablenPublic.DeviceHardwareID = DeviceMac + "-" + GetMacAddress().ToString().ToLower().ToUpper();
+                VariablenPublic.DeviceHardwareID = DeviceMac + "-" + GetMacAddress().ToUpper();
             }
 
 
@@ -713,8 +710,8 @@ namespace AlvaVel.Helpers
                 //
                 //===> Set Group Beacon ID number according to UDID
                 //
-                string TBTag = VariablenPublic.DeviceHardwareID.Substring(0, 5).Trim();
-                await Vsaveset("SRNummer", TBTag);
+                string BeaconNumber = VariablenPublic.DeviceHardwareID.Substring(0, 5).Trim();
+                await Vsaveset("SRNummer", BeaconNumber);
 
 
                 //
@@ -861,24 +858,24 @@ namespace AlvaVel.Helpers
                 await Vsaveset("GeoFenceAktiv", "0");
             }
 
-            string Poll = await Vretrieveset("PollTimer");
-            string OEnt = await Vretrieveset("LastEntfernung");
-            string Send = await Vretrieveset("SendAlarm");
-            string TMSG = await Vretrieveset("ToastMsgID");
+            string PollTimer = await Vretrieveset("PollTimer");
+            string LastEntfernung = await Vretrieveset("LastEntfernung");
+            string SendAlarm = await Vretrieveset("SendAlarm");
+            string ToastMsgID = await Vretrieveset("ToastMsgID");
             // Speech is switched off on every start, whatever was stored.
             await Vsaveset("SpeachOn", "0");
 
-            if (Poll == null)
+            if (PollTimer == null)
             {
                 await Vsaveset("PollTimer", "30000");
             }
 
-            if (OEnt == null)
+            if (LastEntfernung == null)
             {
                 await Vsaveset("LastEntfernung", "0");
             }
 
-            if (TMSG == null)
+            if (ToastMsgID == null)
             {
                 await Vsaveset("ToastMsgID", "0");
             }
@@ -928,10 +925,10 @@ namespace AlvaVel.Helpers
             }
 
 
-            var GSM = await Vretrieveset("GeoSearchMe");
-            if (GSM != null)
+            var StoredGeoSearchMe = await Vretrieveset("GeoSearchMe");
+            if (StoredGeoSearchMe != null)
             {
-                VariablenPublic.GeoSearchMe = GSM.ToString();
+                VariablenPublic.GeoSearchMe = StoredGeoSearchMe;
             }
 
 
@@ -1017,7 +1014,7 @@ namespace AlvaVel.Helpers
             var _AlertSMSText = await Vretrieveset("AlertSMSText");
             if (_AlertSMSText != null)
             {
-                VariablenPublic.AlertSMSText = _AlertSMSText.ToString();
+                VariablenPublic.AlertSMSText = _AlertSMSText;
             }
 
             var _AlertActive = await Vretrieveset("AlertActive");
@@ -1025,7 +1022,7 @@ namespace AlvaVel.Helpers
             {
 
 
-                if (_AlertActive.ToString().Contains("1")) { VariablenPublic.AlertActive = true; }
+                if (_AlertActive.Contains("1")) { VariablenPublic.AlertActive = true; }
             }
             else
             {
@@ -1039,7 +1036,7 @@ namespace AlvaVel.Helpers
             {
 
 
-                if (_AlertSendPos.ToString().Contains("1")) { VariablenPublic.AlertSendPos = true; }
+                if (_AlertSendPos.Contains("1")) { VariablenPublic.AlertSendPos = true; }
 
 
             }
@@ -1055,7 +1052,7 @@ namespace AlvaVel.Helpers
             {
 
 
-                if (_AlertSendID.ToString().Contains("1")) { VariablenPublic.AlertSendID = true; }
+                if (_AlertSendID.Contains("1")) { VariablenPublic.AlertSendID = true; }
 
 
             }
@@ -1069,31 +1066,31 @@ namespace AlvaVel.Helpers
             var _AlertSMS1 = await Vretrieveset("AlertSMS1");
             if (_AlertSMS1 != null)
             {
-                VariablenPublic.AlertSMS1 = _AlertSMS1.ToString();
+                VariablenPublic.AlertSMS1 = _AlertSMS1;
             }
 
             var _AlertSMS2 = await Vretrieveset("AlertSMS2");
             if (_AlertSMS2 != null)
             {
-                VariablenPublic.AlertSMS2 = _AlertSMS2.ToString();
+                VariablenPublic.AlertSMS2 = _AlertSMS2;
             }
 
             var _AlertSMS3 = await Vretrieveset("AlertSMS3");
             if (_AlertSMS3 != null)
             {
-                VariablenPublic.AlertSMS3 = _AlertSMS3.ToString();
+                VariablenPublic.AlertSMS3 = _AlertSMS3;
             }
 
             var _AlertSMS4 = await Vretrieveset("AlertSMS4");
             if (_AlertSMS4 != null)
             {
-                VariablenPublic.AlertSMS4 = _AlertSMS4.ToString();
+                VariablenPublic.AlertSMS4 = _AlertSMS4;
             }
 
             var _AlertSMS5 = await Vretrieveset("AlertSMS5");
             if (_AlertSMS5 != null)
             {
-                VariablenPublic.AlertSMS5 = _AlertSMS5.ToString();
+                VariablenPublic.AlertSMS5 = _AlertSMS5;
             }
 
             var _TwilioSMSLicense = await Vretrieveset("TwilioSMSLicense");
