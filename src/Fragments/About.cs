@@ -26,7 +26,7 @@ namespace AlvaVel.Fragments
 
   public class About : Fragment
   {
-    RSSView XHelpPage;
+    RSSView HelpPage;
     private TextView dsr;
     private TextView ver;
     private TextView dID;
@@ -73,18 +73,18 @@ namespace AlvaVel.Fragments
       {
         HelpStart = false;
         VariablenPublic.WebURL = "https://feeds.feedburner.com/TelriVio/tpxS";
-        FragmentTransaction HelpSeite = FragmentManager.BeginTransaction();
-        HelpSeite.Detach(XHelpPage);
-        HelpSeite.Hide(XHelpPage);
+        FragmentTransaction HelpTransaction = FragmentManager.BeginTransaction();
+        HelpTransaction.Detach(HelpPage);
+        HelpTransaction.Hide(HelpPage);
         try
         {
-          HelpSeite.Commit();
+          HelpTransaction.Commit();
         }
         catch
         {
           try
           {
-            HelpSeite.CommitAllowingStateLoss();
+            HelpTransaction.CommitAllowingStateLoss();
           }
           catch
           {
@@ -132,40 +132,40 @@ namespace AlvaVel.Fragments
       aws = View.FindViewById<Button>(Resource.Id.button_aws);
       utilitys _utils = new utilitys();
 
-      string DIED = VariablenPublic.DeviceHardwareID;
+      string ShownDeviceID = VariablenPublic.DeviceHardwareID;
       string FileID = "";
       var retrieve = await _utils.Vretrieveset("ClientRegistrationID");
       if (retrieve != null)
-        VariablenPublic.ClientRegistrationID = retrieve.ToString();
+        VariablenPublic.ClientRegistrationID = retrieve;
 
       retrieve = await _utils.Vretrieveset("DeviceID");
       // A stored "DeviceID" replaces the hardware ID for display only.
       if (retrieve != null)
-        DIED = retrieve.ToString();
+        ShownDeviceID = retrieve;
 
       retrieve = await _utils.Vretrieveset("FileMessageID");
       if (retrieve != null)
-        FileID = retrieve.ToString();
+        FileID = retrieve;
       ver.Text = "App Version: " + VariablenPublic.AppVersion;
-      dID.Text = "Geräte ID  : " + DIED;
+      dID.Text = "Geräte ID  : " + ShownDeviceID;
       cID.Text = "Client ID  : " + VariablenPublic.ClientRegistrationID + "--" + FileID;
-      string XID = "";
+      string TokenSource = "";
       // For IDs longer than 8 chars, the first three and three from five before the end are
       // joined. For example, "abcdefghij" gives "abc" + "fgh" = "abcfgh", and its six ASCII bytes
       // become 8 Base64 chars. The token always comes from DeviceHardwareID, even when a stored
       // DeviceID is shown above.
       if (VariablenPublic.DeviceHardwareID.Length > 8)
       {
-        XID = VariablenPublic.DeviceHardwareID.Substring(0, 3);
-        XID = XID + VariablenPublic.DeviceHardwareID.Substring((VariablenPublic.DeviceHardwareID.Length) - 5, 3);
+        TokenSource = VariablenPublic.DeviceHardwareID.Substring(0, 3);
+        TokenSource = TokenSource + VariablenPublic.DeviceHardwareID.Substring((VariablenPublic.DeviceHardwareID.Length) - 5, 3);
       }
       else
-        XID = VariablenPublic.DeviceHardwareID;
-      string AuthID = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(XID));
+        TokenSource = VariablenPublic.DeviceHardwareID;
+      string AuthID = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(TokenSource));
       tID.Text = "Auth-Token : " + AuthID;
 
       // API 24 added the flags overload; ModeLegacy keeps the older parsing used below it.
-      if ((int)Android.OS.Build.VERSION.SdkInt >= 24)
+      if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
       {
         dsr.TextFormatted = Html.FromHtml("<a href=\"http://privacy.app-vendor.example/\">Datenschutzrichtlinie</a>", FromHtmlOptions.ModeLegacy);
       }
@@ -190,26 +190,26 @@ namespace AlvaVel.Fragments
         tts.Speak(Context, "Bitte warten, die Hilfeseite wird aufgerufen");
       }
       VariablenPublic.WebURL = "https://hilfe.news-portal.example/feeds/posts/default?alt=rss";
-      XHelpPage = new RSSView();
+      HelpPage = new RSSView();
       RSSView.UserCall = true;
       HelpStart = true;
-      FragmentTransaction HelpSeite = FragmentManager.BeginTransaction();
+      FragmentTransaction HelpTransaction = FragmentManager.BeginTransaction();
       // The page is added hidden and then shown within one transaction, so it ends up visible.
       // HelpStart makes the next hidden change remove it.
-      HelpSeite.Add(Resource.Id.fragmentContainerBus, XHelpPage).Hide(XHelpPage);
-      HelpSeite.Show(XHelpPage).Commit();
+      HelpTransaction.Add(Resource.Id.fragmentContainerBus, HelpPage).Hide(HelpPage);
+      HelpTransaction.Show(HelpPage).Commit();
     }
     public async void SetToggle()
     {
       utilitys _utils = new utilitys();
-      bool BTNAWS = false;
+      bool AlexaLinked = false;
       var retrieve = await _utils.Vretrieveset("aws");
       // Any stored value containing "1" counts as linked, and a missing value counts as not
       // linked.
       if (retrieve != null && retrieve.Contains("1"))
-        BTNAWS = true;
+        AlexaLinked = true;
 
-      if (BTNAWS)
+      if (AlexaLinked)
       {
         aws.Text = "Alexa Skill deaktivieren";
       }
@@ -227,16 +227,16 @@ namespace AlvaVel.Fragments
 
     private async void AmazonDB(object sender, EventArgs e)
     {
-      bool BTNAWS = false;
+      bool AlexaLinked = false;
       utilitys _utils = new utilitys();
       var retrieve = await _utils.Vretrieveset("aws");
       if (retrieve != null && retrieve.Contains("1"))
-        BTNAWS = true;
+        AlexaLinked = true;
       string Hinweis = "";
       string title = "";
       string button1 = "";
       string button2 = "";
-      if (!BTNAWS)
+      if (!AlexaLinked)
       {
         // Any IMUI without "DE" or "de" gets English texts.
         if (MainActivity.IMUI.Contains("DE") || MainActivity.IMUI.Contains("de"))
@@ -259,8 +259,8 @@ namespace AlvaVel.Fragments
         AlertDialog.Builder alert = new AlertDialog.Builder(Activity);
         // OK starts the Amazon login; the other button does nothing. Since the dialog cannot be
         // cancelled, one of them must be pressed.
-        alert.SetPositiveButton("OK", IHA_True);
-        alert.SetNegativeButton(button1, IHA_False);
+        alert.SetPositiveButton("OK", LinkDialog_OK);
+        alert.SetNegativeButton(button1, LinkDialog_Cancel);
         alert.SetMessage(Hinweis);
         alert.SetTitle(title);
         alert.SetCancelable(false);
@@ -291,29 +291,25 @@ namespace AlvaVel.Fragments
 
         // OK deletes on the backend, the neutral button only forgets the link locally, and the
         // negative button does nothing.
-        AlertDialog.Builder blueNotify = new AlertDialog.Builder(Activity);
-        blueNotify.SetPositiveButton("OK", IHI_True);
-        blueNotify.SetNegativeButton(button2, IHI_False);
-        blueNotify.SetNeutralButton(button1, IHI_Register);
-        blueNotify.SetMessage(Hinweis);
-        blueNotify.SetTitle(title);
-        blueNotify.SetCancelable(false);
-        blueNotify.Show();
+        AlertDialog.Builder unlinkDialog = new AlertDialog.Builder(Activity);
+        unlinkDialog.SetPositiveButton("OK", UnlinkDialog_OK);
+        unlinkDialog.SetNegativeButton(button2, UnlinkDialog_Cancel);
+        unlinkDialog.SetNeutralButton(button1, UnlinkDialog_Other);
+        unlinkDialog.SetMessage(Hinweis);
+        unlinkDialog.SetTitle(title);
+        unlinkDialog.SetCancelable(false);
+        unlinkDialog.Show();
       }
     }
-    private async void IHA_True(object sender, DialogClickEventArgs e)
+    private async void LinkDialog_OK(object sender, DialogClickEventArgs e)
     {
-      Uri AmazonURL = new Uri("https://www.amazon.com/ap/oa");
-      Uri AmazonProfile = new Uri("https://api.amazon.com/user/profile");
-      Uri EUSB = new Uri("https://www.app-vendor.example/");
-      Uri TestRUri = new Uri("https://www.amazon.com/ap/oa?client_id=YOUR_AMAZON_CLIENT_ID&scope=profile&response_type=code&redirect_uri=https:%2F%2Fwww.app-vendor.example%2F");
-      Intent AWSInt = new Intent(Android.App.Application.Context, typeof(WebPageToastExpress));
-      AWSInt.AddFlags(ActivityFlags.ClearTop);
-      // Only TestRUri is passed to WebPageToastExpress, together with the "AmazonAuth" flag.
-      AWSInt.PutExtra("ToastURL", TestRUri.ToString());
-      AWSInt.PutExtra("AmazonAuth", "true");
-      StartActivityForResult(AWSInt, AmazonAuthRequest);
-      return;
+      Uri AmazonAuthUri = new Uri("https://www.amazon.com/ap/oa?client_id=YOUR_AMAZON_CLIENT_ID&scope=profile&response_type=code&redirect_uri=https:%2F%2Fwww.app-vendor.example%2F");
+      Intent AuthIntent = new Intent(Android.App.Application.Context, typeof(WebPageToastExpress));
+      AuthIntent.AddFlags(ActivityFlags.ClearTop);
+      // The sign-in URI is passed to WebPageToastExpress together with the "AmazonAuth" flag.
+      AuthIntent.PutExtra("ToastURL", AmazonAuthUri.ToString());
+      AuthIntent.PutExtra("AmazonAuth", "true");
+      StartActivityForResult(AuthIntent, AmazonAuthRequest);
     }
     const int AmazonAuthRequest = 7001;
 
@@ -328,22 +324,22 @@ namespace AlvaVel.Fragments
       isAuthenticated = resultCode == Result.Ok;
       CompletedAuth(data?.GetStringExtra("Account"));
     }
-    private void IHA_False(object sender, DialogClickEventArgs e)
+    private void LinkDialog_Cancel(object sender, DialogClickEventArgs e)
     {
     }
 
-    private async void IHI_True(object sender, DialogClickEventArgs e)
+    private async void UnlinkDialog_OK(object sender, DialogClickEventArgs e)
     {
       utilitys _utils = new utilitys();
 
       string DeviceID = "";
       var retrieve = await _utils.Vretrieveset("DeviceID");
       if (retrieve != null)
-        DeviceID = retrieve.ToString();
+        DeviceID = retrieve;
       string AmazonEMail = "";
       retrieve = await _utils.Vretrieveset("awsemail");
       if (retrieve != null)
-        AmazonEMail = retrieve.ToString();
+        AmazonEMail = retrieve;
       // Delete derives both values the same way as the Add in CompletedAuth, from the stored email
       // and DeviceID. The email is both the plaintext and part of the key.
       string CryptAWS = await Encrypt(AmazonEMail, AmazonEMail);
@@ -360,12 +356,12 @@ namespace AlvaVel.Fragments
         var authHeader = Convert.ToBase64String(Encoding.UTF8.GetBytes(authToken));
         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", authHeader);
         var PostContent = new StringContent("WebPush", Encoding.UTF8);
-        var WResponse = await client.PostAsync(serverUri, PostContent);
+        var PostResponse = await client.PostAsync(serverUri, PostContent);
         // EnsureSuccessStatusCode throws HttpRequestException on a non-2xx status and otherwise
         // returns the same response. Its ToString lists status and reason phrase, e.g.
         // "StatusCode: 200, ReasonPhrase: 'OK'", which is what the check below matches.
-        var RespTXT = WResponse.EnsureSuccessStatusCode();
-        if (RespTXT.ToString().Contains("Ok") || RespTXT.ToString().Contains("OK"))
+        var SuccessResponse = PostResponse.EnsureSuccessStatusCode();
+        if (SuccessResponse.ToString().Contains("Ok") || SuccessResponse.ToString().Contains("OK"))
         {
           await _utils.Vsaveset("aws", "0");
           await _utils.Vsaveset("awsemail", "");
@@ -384,10 +380,10 @@ namespace AlvaVel.Fragments
       }
 
     }
-    private void IHI_False(object sender, DialogClickEventArgs e)
+    private void UnlinkDialog_Cancel(object sender, DialogClickEventArgs e)
     {
     }
-    private async void IHI_Register(object sender, DialogClickEventArgs e)
+    private async void UnlinkDialog_Other(object sender, DialogClickEventArgs e)
     {
       utilitys _utils = new utilitys();
       // Resets the local link state without contacting the backend.
@@ -429,9 +425,9 @@ namespace AlvaVel.Fragments
           // The tokeninfo reply is split on commas and its second field is parsed but not kept. If
           // that field has no quoted value after ':', the exception stops the flow before the
           // profile request is made.
-          string[] Mdata = new StreamReader(datastream).ReadToEnd().Split(',');
+          string[] TokenInfoFields = new StreamReader(datastream).ReadToEnd().Split(',');
           response.Close();
-          AccountItem = Mdata[1].Split(':');
+          AccountItem = TokenInfoFields[1].Split(':');
           _ = AccountItem[1].Split('"')[1];
           url = "https://api.amazon.com/user/profile?access_token=" + access_token;
           var request = WebRequest.Create(url);
@@ -440,26 +436,26 @@ namespace AlvaVel.Fragments
           request.PreAuthenticate = true;
           response = request.GetResponse();
           datastream = response.GetResponseStream();
-          var MData = new StreamReader(datastream).ReadToEnd().Split(',');
+          var ProfileFields = new StreamReader(datastream).ReadToEnd().Split(',');
 
           bool isEmail = false;
-          int MDataEmail = 0;
-          int MDataCount = 0;
+          int EmailIndex = 0;
+          int FieldIndex = 0;
           // If several comma fields contain "email", the last one wins.
-          foreach (var MDdata in MData)
+          foreach (var Field in ProfileFields)
           {
-            if (MDdata.Contains("email"))
+            if (Field.Contains("email"))
             {
               isEmail = true;
-              MDataEmail = MDataCount;
+              EmailIndex = FieldIndex;
             }
-            MDataCount++;
+            FieldIndex++;
           }
 
           if (isEmail)
           {
-            string[] MAccount = MData[MDataEmail].Split(':');
-            string AmazonEMail = MAccount[1];
+            string[] EmailPair = ProfileFields[EmailIndex].Split(':');
+            string AmazonEMail = EmailPair[1];
             AmazonEMail = AmazonEMail.Replace('"', ' ');
             AmazonEMail = AmazonEMail.Replace("}", "");
             AmazonEMail = AmazonEMail.Replace(" ", "");
@@ -470,7 +466,7 @@ namespace AlvaVel.Fragments
             string DeviceID = "";
             var retrieve = await _utils.Vretrieveset("DeviceID");
             if (retrieve != null)
-              DeviceID = retrieve.ToString();
+              DeviceID = retrieve;
             string CryptAWS = await Encrypt(AmazonEMail, AmazonEMail);
             string CryptDID = await Encrypt(DeviceID, AmazonEMail);
             int ExceptionErr = 0;
@@ -485,9 +481,9 @@ namespace AlvaVel.Fragments
               var authHeader = Convert.ToBase64String(Encoding.UTF8.GetBytes(authToken));
               client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", authHeader);
               var PostContent = new StringContent("WebPush", Encoding.UTF8);
-              var WResponse = await client.PostAsync(serverUri, PostContent);
-              var RespTXT = WResponse.EnsureSuccessStatusCode();
-              if (RespTXT.ToString().Contains("Ok") || RespTXT.ToString().Contains("OK"))
+              var PostResponse = await client.PostAsync(serverUri, PostContent);
+              var SuccessResponse = PostResponse.EnsureSuccessStatusCode();
+              if (SuccessResponse.ToString().Contains("Ok") || SuccessResponse.ToString().Contains("OK"))
               {
                 await _utils.Vsaveset("aws", "1");
                 await _utils.Vsaveset("awsemail", AmazonEMail);
@@ -525,9 +521,9 @@ namespace AlvaVel.Fragments
     public async Task<string> Encrypt(string Message, string EMPassword)
     {
       string CryptPassword = CryptoKey + EMPassword;
-      string PWDsha256 = Crypto.Encrypt(CryptPassword, CryptPassword);
-      string EncryptMSG = Crypto.Encrypt(Message, PWDsha256);
-      EncryptMSG = Crypto.Encrypt(EncryptMSG, PWDsha256);
+      string DerivedKey = Crypto.Encrypt(CryptPassword, CryptPassword);
+      string EncryptMSG = Crypto.Encrypt(Message, DerivedKey);
+      EncryptMSG = Crypto.Encrypt(EncryptMSG, DerivedKey);
       await Task.Delay(1);
       return EncryptMSG;
     }
