@@ -60,7 +60,6 @@ namespace AlvaVel.Services
 
         Android.Locations.Location UpdatedLocation;
         protected Android.Locations.LocationManager LocMgr;
-        Android.Locations.LocationManager LocationLocMGR;
 
         IBinder binder;
         IFusedLocationProviderClient FusedLocationClient;
@@ -152,8 +151,8 @@ namespace AlvaVel.Services
                 IsNetworkEnabled = LocMgr.IsProviderEnabled(Android.Locations.LocationManager.NetworkProvider);
             }
 
-            BWSUSAzureServices AzureDB = new BWSUSAzureServices();
-            await AzureDB.CreateServiceBusMSG("Now sending location updates", "debug");
+            BWSUSAzureServices azure = new BWSUSAzureServices();
+            await azure.CreateServiceBusMSG("Now sending location updates", "debug");
         }
 
         List<double> distanceList = new List<double>();
@@ -165,9 +164,8 @@ namespace AlvaVel.Services
 
         public override IBinder OnBind(Intent intent)
         {
-            BWSUSAzureServices AzureDB = new BWSUSAzureServices();
-            BWSUSutilitys bWLUSutilitys = new BWSUSutilitys();
-            _ = AzureDB.CreateServiceBusMSG("LocationUpdate-Client now bound to service", "debug");
+            BWSUSAzureServices azure = new BWSUSAzureServices();
+            _ = azure.CreateServiceBusMSG("LocationUpdate-Client now bound to service", "debug");
             binder = new LocationUpdateServiceBinder(this);
             return binder;
         }
@@ -217,13 +215,13 @@ namespace AlvaVel.Services
                 notificationManager.CreateNotificationChannel(channel);
             }
 
-            var retBatt = await Vretrieveset("SetBackLocationAllways");
-            if(retBatt != null)
+            var RetBackLocationAllways = await Vretrieveset("SetBackLocationAllways");
+            if(RetBackLocationAllways != null)
             {
-                retBatt.Contains("1");
+                RetBackLocationAllways.Contains("1");
             }
 
-            bool runPosPerm = false;
+            bool foregroundFailed = false;
             try
             {
                 if (Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu)
@@ -244,12 +242,12 @@ namespace AlvaVel.Services
                 // Failing to enter the foreground is recorded as "0" under
                 // "SetBackLocationAllways", so the app can see that background location is not
                 // running.
-                runPosPerm = true;
+                foregroundFailed = true;
             }
 
-            if (runPosPerm)
+            if (foregroundFailed)
             {
-                runPosPerm = false;
+                foregroundFailed = false;
                 _ = Vsaveset("SetBackLocationAllways", "0");
             }
 
@@ -279,7 +277,7 @@ namespace AlvaVel.Services
             if (ts > 5 || ts == 0)
             {
                 await ReadGeofenceSettings();
-                GLUTimer = Convert.ToInt64(System.DateTime.UtcNow.Ticks.ToString());
+                GLUTimer = System.DateTime.UtcNow.Ticks;
             }
 
             await Vsaveset("LCSTick", System.DateTime.UtcNow.Ticks.ToString());
@@ -337,10 +335,10 @@ namespace AlvaVel.Services
                 await Vsaveset("StoreAltitude", string.Format("{0,5:0.00}", location.Altitude));
                 await Vsaveset("StoreSpeed", string.Format("{0,5:0.00}", location.Speed));
 
-                var ret = await Vretrieveset("LSUpdate");
-                if (ret != null)
+                var RetLSUpdate = await Vretrieveset("LSUpdate");
+                if (RetLSUpdate != null)
                 {
-                    if (ret.Contains("1"))
+                    if (RetLSUpdate.Contains("1"))
                     {
                         // "LSUpdate" containing "1" forces the stored geofence, device and
                         // interval values to be read again in this update.
@@ -351,10 +349,10 @@ namespace AlvaVel.Services
                 if (SRRestRead == true)
                 {
                     #region Loclist
-                    var RET = await Vretrieveset("GeoFenceLali1");
-                    if (RET != null)
+                    var RetGeoFenceLali1 = await Vretrieveset("GeoFenceLali1");
+                    if (RetGeoFenceLali1 != null)
                     {
-                        GeoFenceLali1 = RET.ToString();
+                        GeoFenceLali1 = RetGeoFenceLali1.ToString();
                     }
                     else
                     {
@@ -362,58 +360,58 @@ namespace AlvaVel.Services
                         // ReadGeofenceSettings. Keep both places in step.
                         GeoFenceLali1 = "34.761347";
                     }
-                    var RET1 = await Vretrieveset("GeoFenceLong1");
-                    if (RET1 != null)
+                    var RetGeoFenceLong1 = await Vretrieveset("GeoFenceLong1");
+                    if (RetGeoFenceLong1 != null)
                     {
-                        GeoFenceLong1 = RET1.ToString();
+                        GeoFenceLong1 = RetGeoFenceLong1.ToString();
                     }
                     else
                     {
                         GeoFenceLong1 = "-40.973976";
                     }
-                    var RET2 = await Vretrieveset("GeoFenceR1");
-                    if (RET2 != null)
+                    var RetGeoFenceR1 = await Vretrieveset("GeoFenceR1");
+                    if (RetGeoFenceR1 != null)
                     {
-                        GeoFenceR1 = RET2.ToString();
+                        GeoFenceR1 = RetGeoFenceR1.ToString();
                     }
                     else
                     {
                         GeoFenceR1 = "100";
                     }
-                    var RET3 = await Vretrieveset("GeoFenceR2");
-                    if (RET3 != null)
+                    var RetGeoFenceR2 = await Vretrieveset("GeoFenceR2");
+                    if (RetGeoFenceR2 != null)
                     {
-                        GeoFenceR2 = RET3.ToString();
+                        GeoFenceR2 = RetGeoFenceR2.ToString();
                     }
                     else
                     {
                         GeoFenceR2 = "500";
                     }
-                    var RET4 = await Vretrieveset("GeoFenceR3");
-                    if (RET4 != null)
+                    var RetGeoFenceR3 = await Vretrieveset("GeoFenceR3");
+                    if (RetGeoFenceR3 != null)
                     {
-                        GeoFenceR3 = RET4.ToString();
+                        GeoFenceR3 = RetGeoFenceR3.ToString();
                     }
                     else
                     {
                         GeoFenceR3 = "100";
                     }
-                    var RET5 = await Vretrieveset("DeviceID");
-                    if (RET5 != null)
+                    var RetDeviceID = await Vretrieveset("DeviceID");
+                    if (RetDeviceID != null)
                     {
-                        DeviceID = RET5.ToString();
+                        DeviceID = RetDeviceID.ToString();
                     }
-                    var RET6 = await Vretrieveset("GeoSearchMe");
-                    if (RET6 != null)
+                    var RetGeoSearchMe = await Vretrieveset("GeoSearchMe");
+                    if (RetGeoSearchMe != null)
                     {
-                        GeoSearchMe = RET6.ToString();
+                        GeoSearchMe = RetGeoSearchMe.ToString();
                     }
 
                     bool GPSUpdateReq = false;
-                    var RET7 = await Vretrieveset("GPSUpdate");
-                    if (RET7 != null)
+                    var RetGPSUpdate = await Vretrieveset("GPSUpdate");
+                    if (RetGPSUpdate != null)
                     {
-                        if(RET7.Contains("1"))
+                        if(RetGPSUpdate.Contains("1"))
                         {
                              GPSUpdateReq = true;
                         }
@@ -435,20 +433,20 @@ namespace AlvaVel.Services
                         RUpdateIntervalInMilliseconds = "";
                         RFastestUpdateIntervalInMilliseconds = "";
 
-                        var IUpdateIntervalInMilliseconds = await Vretrieveset("UpdateIntervalInMilliseconds");
-                        if (IUpdateIntervalInMilliseconds != null)
+                        var StoredUpdateInterval = await Vretrieveset("UpdateIntervalInMilliseconds");
+                        if (StoredUpdateInterval != null)
                         {
-                            RUpdateIntervalInMilliseconds = IUpdateIntervalInMilliseconds.ToString();
+                            RUpdateIntervalInMilliseconds = StoredUpdateInterval.ToString();
                         }
-                        var RetFastestUpdateIntervalInMilliseconds = await Vretrieveset("FastestUpdateIntervalInMilliseconds");
-                        if (RetFastestUpdateIntervalInMilliseconds != null)
+                        var StoredFastestUpdateInterval = await Vretrieveset("FastestUpdateIntervalInMilliseconds");
+                        if (StoredFastestUpdateInterval != null)
                         {
-                            RFastestUpdateIntervalInMilliseconds = RetFastestUpdateIntervalInMilliseconds.ToString();
+                            RFastestUpdateIntervalInMilliseconds = StoredFastestUpdateInterval.ToString();
                         }
                         
                         // Both keys must be present before either interval changes. A single
                         // stored value is ignored and the current fields are written back.
-                        if (IUpdateIntervalInMilliseconds != null && RetFastestUpdateIntervalInMilliseconds != null)
+                        if (StoredUpdateInterval != null && StoredFastestUpdateInterval != null)
                         {
                             // Truncating first lets values such as "720000.0" or "720000,0" parse
                             // as whole milliseconds. Int64.Parse would reject the fraction.
@@ -469,10 +467,10 @@ namespace AlvaVel.Services
                         LocationRequest.SetPriority(LocationRequest.PriorityHighAccuracy);
 
                         bool SetLocationEnabled = false;
-                        var ret3 = await Vretrieveset("SetLocationEnabled");
-                        if (ret3 != null)
+                        var RetSetLocationEnabled = await Vretrieveset("SetLocationEnabled");
+                        if (RetSetLocationEnabled != null)
                         {
-                            if (ret3.Contains("1"))
+                            if (RetSetLocationEnabled.Contains("1"))
                             {
                                 SetLocationEnabled = true;
                             }
@@ -501,18 +499,17 @@ namespace AlvaVel.Services
                         ServiceInitReady = true;
                     }
 
-                    var ret2 = await Vretrieveset("TrackingOn");
-                    TrackingOn = ret2;
+                    TrackingOn = await Vretrieveset("TrackingOn");
                     // "LSUpdate" is cleared after a full re-read. Another forced refresh needs
                     // someone to set it back to "1".
                     await Vsaveset("LSUpdate", "0");
                     #endregion
                 }
 
-                var ret4 = await Vretrieveset("LCS");
-                if (ret4 != null)
+                var RetLCS = await Vretrieveset("LCS");
+                if (RetLCS != null)
                 {
-                    if (ret4.Contains("0"))
+                    if (RetLCS.Contains("0"))
                     {
                         // This only lowers the flag. Nothing in this method sets ServiceStart back
                         // to true.
@@ -520,10 +517,8 @@ namespace AlvaVel.Services
                     }
                 }
 
-                var ret5 = await Vretrieveset("LTMODE");
-                LTMODE = ret5;
-                var ret6 = await Vretrieveset("CTMODE");
-                CTMODE = ret6;
+                LTMODE = await Vretrieveset("LTMODE");
+                CTMODE = await Vretrieveset("CTMODE");
 
                 // The inner radius has a 10 m margin. With R1 = "100", the alarm, SMS, toast and
                 // trigger flags are cleared only once the distance drops below 90 m. A stored value
@@ -537,7 +532,7 @@ namespace AlvaVel.Services
                     await Vsaveset("smsSend", "0");
                 }
 
-                bool PushSender = false;
+                bool PositionSent = false;
                 // A position report is considered only inside the ring between R1 and R2, and only
                 // when the distance has changed by more than 10 m since the last value stored in
                 // _Entfernung. _Entfernung is updated only inside this branch, so movement outside
@@ -551,29 +546,29 @@ namespace AlvaVel.Services
                     {
                         if (LTMODE.Contains("1"))
                         {
-                            string RetTrackTick2 = "0";
+                            string trackTick = "0";
 
                             var retTrackTick = await Vretrieveset("TrackTick");
                             if (retTrackTick != null)
                             {
-                                RetTrackTick2 = retTrackTick.ToString();
+                                trackTick = retTrackTick.ToString();
                             }
                             else
                             {
-                                RetTrackTick2 = System.DateTime.UtcNow.Ticks.ToString();
+                                trackTick = System.DateTime.UtcNow.Ticks.ToString();
                                 await Vsaveset("TrackTick", System.DateTime.UtcNow.Ticks.ToString());
                             }
 
-                            long ASTicks = System.DateTime.UtcNow.Ticks;
-                            long StickSBTicks = Convert.ToInt64(RetTrackTick2);
-                            long ScalculatedTicks = ASTicks - StickSBTicks;
-                            System.TimeSpan ScalTime = new System.TimeSpan(ScalculatedTicks);
+                            long nowTicks = System.DateTime.UtcNow.Ticks;
+                            long storedTicks = Convert.ToInt64(trackTick);
+                            long elapsedTicks = nowTicks - storedTicks;
+                            System.TimeSpan elapsed = new System.TimeSpan(elapsedTicks);
 
                             // Reports are throttled to at most one per minute using the stored
                             // tick value. One minute is 600,000,000 ticks, because a tick is 100
                             // ns. If "TrackTick" was missing, it was just seeded with the current
                             // time, so the first pass after seeding never sends.
-                            if (ScalTime.TotalMinutes > 1)
+                            if (elapsed.TotalMinutes > 1)
                             {
                                 // The message is a colon-separated record: device, latitude,
                                 // longitude, search flag. The coordinates use the current
@@ -583,7 +578,7 @@ namespace AlvaVel.Services
                                 await Vsaveset("TrackTick", System.DateTime.UtcNow.Ticks.ToString());
                                 // Marks that this update already reported, so the CTMODE block
                                 // below does not send a second message for the same fix.
-                                PushSender = true;
+                                PositionSent = true;
                             }
                         }
                     }
@@ -596,29 +591,29 @@ namespace AlvaVel.Services
                     string Longitude = location.Longitude.ToString();
 
                     // CTMODE and LTMODE share the "TrackTick" key. Together they send at most one
-                    // position message per minute, and PushSender stops a second send within a
+                    // position message per minute, and PositionSent stops a second send within a
                     // single update.
-                    if (CTMODE.Contains("1") && PushSender == false)
+                    if (CTMODE.Contains("1") && PositionSent == false)
                     {
-                        string RetTrackTick2 = "0";
+                        string trackTick = "0";
 
                         var retTrackTick = await Vretrieveset("TrackTick");
                         if (retTrackTick != null)
                         {
-                            RetTrackTick2 = retTrackTick.ToString();
+                            trackTick = retTrackTick.ToString();
                         }
                         else
                         {
-                            RetTrackTick2 = System.DateTime.UtcNow.Ticks.ToString();
+                            trackTick = System.DateTime.UtcNow.Ticks.ToString();
                             await Vsaveset("TrackTick", System.DateTime.UtcNow.Ticks.ToString());
                         }
 
-                        long ASTicks = System.DateTime.UtcNow.Ticks;
-                        long StickSBTicks = Convert.ToInt64(RetTrackTick2);
-                        long ScalculatedTicks = ASTicks - StickSBTicks;
-                        System.TimeSpan ScalTime = new System.TimeSpan(ScalculatedTicks);
+                        long nowTicks = System.DateTime.UtcNow.Ticks;
+                        long storedTicks = Convert.ToInt64(trackTick);
+                        long elapsedTicks = nowTicks - storedTicks;
+                        System.TimeSpan elapsed = new System.TimeSpan(elapsedTicks);
 
-                        if (ScalTime.TotalMinutes > 1)
+                        if (elapsed.TotalMinutes > 1)
                         {
                             await _Azure.CreateServiceBusMSG("POSITION:" + DeviceID + ":" + Lalitude + ":" + Longitude + ":" + GeoSearchMe, "geo1");
                             await Vsaveset("TrackTick", System.DateTime.UtcNow.Ticks.ToString());
@@ -709,25 +704,25 @@ namespace AlvaVel.Services
                         {
                             if (LTMODE.Contains("1"))
                             {
-                                string RetLTMTick = "0";
+                                string ltModeTick = "0";
 
                                 var retTimer = await Vretrieveset("LTMODETimer");
                                 if (retTimer != null)
                                 {
-                                    RetLTMTick = retTimer.ToString();
+                                    ltModeTick = retTimer.ToString();
                                 }
 
                                 // An LTMODETimer of 0 or a missing value means no time limit.
                                 // Otherwise LT mode switches itself off once 120 minutes have
                                 // passed since the stored tick value.
-                                if (Convert.ToInt64(RetLTMTick) != 0)
+                                if (Convert.ToInt64(ltModeTick) != 0)
                                 {
-                                    long LTASTicks = System.DateTime.UtcNow.Ticks;
-                                    long LTStickSBTicks = Convert.ToInt64(RetLTMTick);
-                                    long LTScalculatedTicks = LTASTicks - LTStickSBTicks;
-                                    System.TimeSpan LTScalTime = new System.TimeSpan(LTScalculatedTicks);
+                                    long ltNowTicks = System.DateTime.UtcNow.Ticks;
+                                    long ltStoredTicks = Convert.ToInt64(ltModeTick);
+                                    long ltElapsedTicks = ltNowTicks - ltStoredTicks;
+                                    System.TimeSpan ltElapsed = new System.TimeSpan(ltElapsedTicks);
 
-                                    if (LTScalTime.TotalMinutes > 120)
+                                    if (ltElapsed.TotalMinutes > 120)
                                     {
                                         await Vsaveset("LTMODETimer", "0");
                                         await Vsaveset("LTMODE", "0");
@@ -839,35 +834,35 @@ namespace AlvaVel.Services
         {
             if (SRRestRead == true)
             {
-                var ret1 = await Vretrieveset("GeoFenceAktiv");
-                if (ret1 != null)
+                var RetGeoFenceAktiv = await Vretrieveset("GeoFenceAktiv");
+                if (RetGeoFenceAktiv != null)
                 {
-                    GeoFenceAktiv = ret1.ToString();
+                    GeoFenceAktiv = RetGeoFenceAktiv.ToString();
                 }
                 else
                 {
                     GeoFenceAktiv = "0";
                 }
-                var ret2 = await Vretrieveset("TrackingOn");
-                if (ret2 != null)
+                var RetTrackingOn = await Vretrieveset("TrackingOn");
+                if (RetTrackingOn != null)
                 {
-                    TrackingOn = ret2.ToString();
+                    TrackingOn = RetTrackingOn.ToString();
                 }
                 else
                 {
                     TrackingOn = "0";
                 }
 
-                var ret3 = await Vretrieveset("DeviceID");
-                if (ret3 != null)
+                var RetDeviceID = await Vretrieveset("DeviceID");
+                if (RetDeviceID != null)
                 {
-                    DeviceID = ret3.ToString();
+                    DeviceID = RetDeviceID.ToString();
                 }
 
-                var ret4 = await Vretrieveset("GeoSearchMe");
-                if (ret4 != null)
+                var RetGeoSearchMe = await Vretrieveset("GeoSearchMe");
+                if (RetGeoSearchMe != null)
                 {
-                    GeoSearchMe = ret4.ToString();
+                    GeoSearchMe = RetGeoSearchMe.ToString();
                 }
                 else
                 {
@@ -880,43 +875,43 @@ namespace AlvaVel.Services
 
             if (GeoFenceAktiv.Contains("1"))
             {
-                string RetTrackTick = "0";
+                string gfsTick = "0";
 
-                var ret = await Vretrieveset("GFSTick");
-                if (ret != null)
+                var RetGFSTick = await Vretrieveset("GFSTick");
+                if (RetGFSTick != null)
                 {
-                    RetTrackTick = ret.ToString();
+                    gfsTick = RetGFSTick.ToString();
                 }
                 else
                 {
-                    RetTrackTick = System.DateTime.UtcNow.Ticks.ToString();
+                    gfsTick = System.DateTime.UtcNow.Ticks.ToString();
                 }
 
-                long ASTicks = System.DateTime.UtcNow.Ticks;
-                long StickSBTicks = Convert.ToInt64(RetTrackTick);
-                long ScalculatedTicks = ASTicks - StickSBTicks;
-                System.TimeSpan ScalTime = new System.TimeSpan(ScalculatedTicks);
+                long nowTicks = System.DateTime.UtcNow.Ticks;
+                long storedTicks = Convert.ToInt64(gfsTick);
+                long elapsedTicks = nowTicks - storedTicks;
+                System.TimeSpan elapsed = new System.TimeSpan(elapsedTicks);
             }
         }
 
         public async void StartServiceBinder()
         {
-            string RetTrackTick = "0";
+            string sbsTick = "0";
 
-            var ret = await Vretrieveset("SBSTick");
-            if (ret != null)
+            var RetSBSTick = await Vretrieveset("SBSTick");
+            if (RetSBSTick != null)
             {
-                RetTrackTick = ret.ToString();
+                sbsTick = RetSBSTick.ToString();
             }
             else
             {
-                RetTrackTick = System.DateTime.UtcNow.Ticks.ToString();
+                sbsTick = System.DateTime.UtcNow.Ticks.ToString();
             }
 
-            long ASTicks = System.DateTime.UtcNow.Ticks;
-            long StickSBTicks = Convert.ToInt64(RetTrackTick);
-            long ScalculatedTicks = ASTicks - StickSBTicks;
-            System.TimeSpan ScalTime = new System.TimeSpan(ScalculatedTicks);
+            long nowTicks = System.DateTime.UtcNow.Ticks;
+            long storedTicks = Convert.ToInt64(sbsTick);
+            long elapsedTicks = nowTicks - storedTicks;
+            System.TimeSpan elapsed = new System.TimeSpan(elapsedTicks);
         }
 
         // Returns the minutes elapsed since the given UTC tick value. The elapsed time is fixed
@@ -936,8 +931,8 @@ namespace AlvaVel.Services
         {
             // The first read only checks whether a geofence was ever stored. If "GeoFenceSet" is
             // absent, all geofence fields are reset to "0", regardless of SRRestRead.
-            var ret1 = await Vretrieveset("GeoFenceSet");
-            if (ret1 != null)
+            var StoredGeoFenceSet = await Vretrieveset("GeoFenceSet");
+            if (StoredGeoFenceSet != null)
             {
                 // Values are loaded only while SRRestRead is true. Clearing it at the end means
                 // later calls keep the cached fields until "LSUpdate" re-arms it.
@@ -1150,14 +1145,14 @@ namespace AlvaVel.Services
                     // The file is opened in MultiProcess mode so other processes of the app see
                     // the same "NEUSP" values. The lock serialises writers inside this instance
                     // only.
-                    var o = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess);
-                    var e = o.Edit();
-                    e.PutString(VarName, value);
+                    var preferences = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess);
+                    var editor = preferences.Edit();
+                    editor.PutString(VarName, value);
                     // Apply queues the write. Commit then writes synchronously, so the value is on
                     // disk when the task completes.
-                    e.Apply();
-                    e.Commit();
-                    e.Dispose();
+                    editor.Apply();
+                    editor.Commit();
+                    editor.Dispose();
                     return true;
                 }
             });
@@ -1166,11 +1161,10 @@ namespace AlvaVel.Services
         public async System.Threading.Tasks.Task<string> Vretrieveset(string VarName)
         {
             return await System.Threading.Tasks.Task.Run(() => {
-                var o = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess);
+                var preferences = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess);
                 // Returns null for a missing key. Callers throughout treat null as "not set" and
                 // then fall back to a default or leave the field unchanged.
-                var r = o.GetString(VarName, null);
-                return r;
+                return preferences.GetString(VarName, null);
             });
         }
         #endregion Android SQLite
@@ -1191,22 +1185,22 @@ namespace AlvaVel.Services
                 DecimalFound = true;
             }
 
-            double OutputDoublePoint = System.Convert.ToDouble(InputString);
-            double OutputDouble = System.Convert.ToDouble(InputString.Replace(".", ","));
-            double OutputDouble1 = System.Convert.ToDouble(InputString.Replace(",", "."));
+            double ParsedAsIs = System.Convert.ToDouble(InputString);
+            double ParsedWithComma = System.Convert.ToDouble(InputString.Replace(".", ","));
+            double ParsedWithPoint = System.Convert.ToDouble(InputString.Replace(",", "."));
 
             // A reading is accepted when printing it back reproduces the input text. Example:
             // under a culture that uses ",", "12,5" parses to 12.5, prints as "12,5" and is
             // returned.
-            if (OutputDoublePoint.ToString().Contains(InputString))
+            if (ParsedAsIs.ToString().Contains(InputString))
             {
                 return System.Convert.ToDouble(InputString);
             }
-            else if (OutputDouble.ToString().Contains(InputString))
+            else if (ParsedWithComma.ToString().Contains(InputString))
             {
                 return System.Convert.ToDouble(InputString);
             }
-            else if (OutputDouble1.ToString().Contains(InputString))
+            else if (ParsedWithPoint.ToString().Contains(InputString))
             {
                 return System.Convert.ToDouble(InputString);
             }
@@ -1216,23 +1210,23 @@ namespace AlvaVel.Services
             // that failed the round trip falls through to 0.
             if (DecimalFound)
             {
-                if (OutputDoublePoint.ToString().Contains(".") || OutputDoublePoint.ToString().Contains(","))
+                if (ParsedAsIs.ToString().Contains(".") || ParsedAsIs.ToString().Contains(","))
                 {
-                    return OutputDoublePoint;
+                    return ParsedAsIs;
                 }
             }
             if (DecimalFound)
             {
-                if (OutputDouble.ToString().Contains(".") || OutputDouble.ToString().Contains(","))
+                if (ParsedWithComma.ToString().Contains(".") || ParsedWithComma.ToString().Contains(","))
                 {
-                    return OutputDouble;
+                    return ParsedWithComma;
                 }
             }
             if (DecimalFound)
             {
-                if (OutputDouble1.ToString().Contains(",") || OutputDouble1.ToString().Contains("."))
+                if (ParsedWithPoint.ToString().Contains(",") || ParsedWithPoint.ToString().Contains("."))
                 {
-                    return OutputDouble1;
+                    return ParsedWithPoint;
                 }
                 return System.Convert.ToDouble(InputString.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
             }
@@ -1362,18 +1356,18 @@ namespace AlvaVel.Services
             string RetUpdateIntervalInMilliseconds = "";
             string RetFastestUpdateIntervalInMilliseconds = "";
 
-            var IUpdateIntervalInMilliseconds = await Vretrieveset("UpdateIntervalInMilliseconds");
-            if (IUpdateIntervalInMilliseconds != null)
+            var StoredUpdateInterval = await Vretrieveset("UpdateIntervalInMilliseconds");
+            if (StoredUpdateInterval != null)
             {
-                RetUpdateIntervalInMilliseconds = IUpdateIntervalInMilliseconds.ToString();
+                RetUpdateIntervalInMilliseconds = StoredUpdateInterval.ToString();
             }
-            var RetFastestUpdateIntervalInMillisecondsX = await Vretrieveset("FastestUpdateIntervalInMilliseconds");
-            if (RetFastestUpdateIntervalInMillisecondsX != null)
+            var StoredFastestUpdateInterval = await Vretrieveset("FastestUpdateIntervalInMilliseconds");
+            if (StoredFastestUpdateInterval != null)
             {
-                RetFastestUpdateIntervalInMilliseconds = RetFastestUpdateIntervalInMillisecondsX.ToString();
+                RetFastestUpdateIntervalInMilliseconds = StoredFastestUpdateInterval.ToString();
             }
 
-            if (IUpdateIntervalInMilliseconds != null && RetFastestUpdateIntervalInMillisecondsX != null)
+            if (StoredUpdateInterval != null && StoredFastestUpdateInterval != null)
             {
                 RetUpdateIntervalInMilliseconds = (System.Math.Truncate(ConvertToDouble(RetUpdateIntervalInMilliseconds))).ToString();
                 RetFastestUpdateIntervalInMilliseconds = (System.Math.Truncate(ConvertToDouble(RetFastestUpdateIntervalInMilliseconds))).ToString();
@@ -1393,10 +1387,10 @@ namespace AlvaVel.Services
             }
 
             bool SetLocationEnabled = false;
-            var ret3 = await Vretrieveset("SetLocationEnabled");
-            if (ret3 != null)
+            var RetSetLocationEnabled = await Vretrieveset("SetLocationEnabled");
+            if (RetSetLocationEnabled != null)
             {
-                if (ret3.Contains("1"))
+                if (RetSetLocationEnabled.Contains("1"))
                 {
                     SetLocationEnabled = true;
                 }
@@ -1448,18 +1442,18 @@ namespace AlvaVel.Services
                 if (ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.ReceiveSms) == (int)Android.Content.PM.Permission.Granted)
                 {
                     IntentFilter filter = new IntentFilter();
-                    SMSBroadcastReceiver PackageBroadcast = new SMSBroadcastReceiver();
+                    SMSBroadcastReceiver smsReceiver = new SMSBroadcastReceiver();
 
                     try
                     {
                         // A freshly created receiver was never registered, so this call throws,
                         // and the exception is swallowed.
-                        UnregisterReceiver(PackageBroadcast);
+                        UnregisterReceiver(smsReceiver);
                     }
                     catch
                     {
                     }
-                    RegisterReceiver(PackageBroadcast, new IntentFilter("android.provider.Telephony.SMS_RECEIVED"));
+                    RegisterReceiver(smsReceiver, new IntentFilter("android.provider.Telephony.SMS_RECEIVED"));
                 }
 
                 BWSUSAzureServices Azure = new BWSUSAzureServices();
@@ -1550,8 +1544,6 @@ namespace AlvaVel.Services
         // passed in. Another class whose name contains the same text also matches.
         public bool IsServiceRunning(System.Type ClassTypeof)
         {
-            var service_list = Application.Context.GetSystemService(Android.Content.Context.ActivityService).Class.GetClasses();
-
             var manager = (Android.App.ActivityManager)ApplicationContext.GetSystemService(Context.ActivityService);
 
             // GetRunningServices returns only this app's own services on API 26 and above.
