@@ -64,7 +64,6 @@ namespace AlvaVel.Services
         public override Android.OS.IBinder OnBind(Intent intent)
         {
             BWSUSAzureServices azure = new BWSUSAzureServices();
-            BWSUSutilitys _utils = new BWSUSutilitys();
             azure.CreateServiceBusMSG("SimpleUpdateService-Client now bound to service", "debug");
 
             binder = new SimpleUpdateServiceBinder(this);
@@ -98,14 +97,14 @@ namespace AlvaVel.Services
             const int ID_NOTIFICATION = 10;
 
             // Notification Channel name for O and above devices.
-            string appName = "ServiceChannel";
+            string channelName = "ServiceChannel";
 
             //The id of the channel.
             var NOTIFICATION_CHANNEL_ID = "Service_channel_01";
-            Java.Lang.ICharSequence cs = new Java.Lang.String(appName);
+            Java.Lang.ICharSequence cs = new Java.Lang.String(channelName);
 
             // For android O and above.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 notification = new Android.App.Notification.Builder(Android.App.Application.Context, NOTIFICATION_CHANNEL_ID)
                     .SetSmallIcon(Resource.Mipmap.eu_logo)
@@ -130,7 +129,7 @@ namespace AlvaVel.Services
             var notificationManager = Android.App.NotificationManager.FromContext(this);
 
             // Create the notification channel, but only on API 26+.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 var chan = new NotificationChannel(NOTIFICATION_CHANNEL_ID, cs, NotificationImportance.High);
                 chan.EnableLights(true);
@@ -139,7 +138,7 @@ namespace AlvaVel.Services
             }
 
             //For Android API >= 33 pass the foreground service type
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 33)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu)
             {
                 base.StartForeground(ID_NOTIFICATION, notification, ForegroundService.TypeSpecialUse);
             }
@@ -177,9 +176,9 @@ namespace AlvaVel.Services
             var rightnow = System.DateTime.UtcNow.Ticks;
 
             //our start time in ticks - finalt time in ticks is the amount of time spent waiting
-            var addedticks = Convert.ToInt64(savedticks);
-            var newticks = rightnow - addedticks;
-            var amounttime = new TimeSpan(newticks);
+            var startticks = Convert.ToInt64(savedticks);
+            var elapsedticks = rightnow - startticks;
+            var amounttime = new TimeSpan(elapsedticks);
             var newvalue = amounttime.TotalMinutes;
         }
 
@@ -190,8 +189,8 @@ namespace AlvaVel.Services
             var rightnow = System.DateTime.UtcNow.Ticks;
 
             //our start time in ticks - finalt time in ticks is the amount of time spent waiting
-            var addedticks = rightnow - Ticks;
-            var amounttime = new TimeSpan(addedticks);
+            var elapsedticks = rightnow - Ticks;
+            var amounttime = new TimeSpan(elapsedticks);
             return Task.Run(() => amounttime.TotalMinutes);
         }
 
@@ -220,9 +219,8 @@ namespace AlvaVel.Services
         {
             return await Task.Run(() =>
             {
-                ISharedPreferences _saveset = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess);
-                string _returnstring = _saveset.GetString(VarName, null);
-                return _returnstring;
+                ISharedPreferences preferences = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess);
+                return preferences.GetString(VarName, null);
             });
         }
 
@@ -239,45 +237,45 @@ namespace AlvaVel.Services
             {
                 return 0;
             }
-            bool floatcount = false;
+            bool separatorFound = false;
             if (InputString.Contains(".") || InputString.Contains(","))
-            { floatcount = true; }
+            { separatorFound = true; }
 
-            var convtodouble = Convert.ToDouble(InputString);
-            var convtodouble2 = Convert.ToDouble(InputString.Replace(".", ","));
-            var convtodouble3 = Convert.ToDouble(InputString.Replace(",", "."));
+            var parsedAsIs = Convert.ToDouble(InputString);
+            var parsedWithComma = Convert.ToDouble(InputString.Replace(".", ","));
+            var parsedWithPoint = Convert.ToDouble(InputString.Replace(",", "."));
 
             // Substring match: "5" returns as soon as the culture's text for the parsed value
             // contains the input.
-            if (convtodouble.ToString().Contains(InputString))
+            if (parsedAsIs.ToString().Contains(InputString))
             { return Convert.ToDouble(InputString); }
-            if (convtodouble2.ToString().Contains(InputString))
+            if (parsedWithComma.ToString().Contains(InputString))
             { return Convert.ToDouble(InputString); }
-            if (convtodouble3.ToString().Contains(InputString))
+            if (parsedWithPoint.ToString().Contains(InputString))
             { return Convert.ToDouble(InputString); }
 
             // Reached only when no round-trip matched. The first variant whose text still shows a
             // decimal separator wins. For integer-valued results, such as that of "1.0", the
             // separator is read as the decimal point.
-            if (floatcount)
+            if (separatorFound)
             {
-                if (convtodouble.ToString().Contains(".") || convtodouble.ToString().Contains(","))
+                if (parsedAsIs.ToString().Contains(".") || parsedAsIs.ToString().Contains(","))
                 {
-                    return convtodouble;
+                    return parsedAsIs;
                 }
             }
-            if (floatcount)
+            if (separatorFound)
             {
-                if (convtodouble2.ToString().Contains(".") || convtodouble2.ToString().Contains(","))
+                if (parsedWithComma.ToString().Contains(".") || parsedWithComma.ToString().Contains(","))
                 {
-                    return convtodouble2;
+                    return parsedWithComma;
                 }
             }
-            if (floatcount)
+            if (separatorFound)
             {
-                if (convtodouble3.ToString().Contains(".") || convtodouble3.ToString().Contains(","))
+                if (parsedWithPoint.ToString().Contains(".") || parsedWithPoint.ToString().Contains(","))
                 {
-                    return convtodouble3;
+                    return parsedWithPoint;
                 }
                 return System.Convert.ToDouble(InputString.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
             }
@@ -335,19 +333,19 @@ namespace AlvaVel.Services
             const int ID_NOTIFICATION = 10;
 
             // Notification Channel name for O and above devices.
-            string appName = "ServiceChannel";
+            string channelName = "ServiceChannel";
 
             //The id of the channel.
             var NOTIFICATION_CHANNEL_ID = "Service_channel_01";
-            Java.Lang.ICharSequence cs = new Java.Lang.String(appName);
+            Java.Lang.ICharSequence cs = new Java.Lang.String(channelName);
 
-            var intent2 = new Intent(this, typeof(MainActivity));
-            intent2.SetFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTask);
+            var notificationIntent = new Intent(this, typeof(MainActivity));
+            notificationIntent.SetFlags(ActivityFlags.SingleTop | ActivityFlags.ClearTask);
             // Immutable is required for PendingIntents on API 31+. Request code 0 with
             // UpdateCurrent reuses and refreshes one PendingIntent.
-            var pendingIntent = PendingIntent.GetActivity(this, 0, intent2, PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent);
+            var pendingIntent = PendingIntent.GetActivity(this, 0, notificationIntent, PendingIntentFlags.Immutable | PendingIntentFlags.UpdateCurrent);
             // For android O and above.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 notification = new Android.App.Notification.Builder(Android.App.Application.Context, NOTIFICATION_CHANNEL_ID)
                     .SetSmallIcon(Resource.Mipmap.eu_logo)
@@ -374,7 +372,7 @@ namespace AlvaVel.Services
             var notificationManager = Android.App.NotificationManager.FromContext(Android.App.Application.Context);
 
             // Create the notification channel, but only on API 26+.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 var chan = new NotificationChannel(NOTIFICATION_CHANNEL_ID, cs, NotificationImportance.High);
                 chan.EnableLights(true);
@@ -383,7 +381,7 @@ namespace AlvaVel.Services
             }
 
             //For Android API >= 33 pass the foreground service type
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 33)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu)
             {
                 base.StartForeground(ID_NOTIFICATION, notification, ForegroundService.TypeSpecialUse);
             }
@@ -404,13 +402,13 @@ namespace AlvaVel.Services
             thread.Quit();
 
             // Both settings are read, but neither changes the restart that follows.
-            var SaveSetAuto = await Task.Run(() => Vretrieveset("AutoRestart"));
-            if (SaveSetAuto != null) { if (SaveSetAuto.Contains("1")) { } }
-            var GeoAut0RestartSet = await Task.Run(() => Vretrieveset("GeoAutoRestart"));
+            var AutoRestartSet = await Task.Run(() => Vretrieveset("AutoRestart"));
+            if (AutoRestartSet != null) { if (AutoRestartSet.Contains("1")) { } }
+            var GeoAutoRestartSet = await Task.Run(() => Vretrieveset("GeoAutoRestart"));
 
-            if (GeoAut0RestartSet != null)
+            if (GeoAutoRestartSet != null)
             {
-                if (GeoAut0RestartSet.Contains("1")) { }
+                if (GeoAutoRestartSet.Contains("1")) { }
             }
 
             // The app stores "SetLocationEnabled" as "0" before it stops its background services,
