@@ -14,9 +14,9 @@ namespace AlvaVel.Helpers
         public async void CreateDB()
         {
 
-            string DBFilename = $"TrackDatabase.db";
+            string DBFilename = "TrackDatabase.db";
             string dbPath = FileSystem.AppDataDirectory;
-            var dbifExist = File.Exists(dbPath + "/" + DBFilename);
+            var dbExists = File.Exists(dbPath + "/" + DBFilename);
 
         }
 

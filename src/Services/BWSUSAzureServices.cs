@@ -96,10 +96,9 @@ namespace AlvaVel.Services
             {
                 try
                 {
-                    // Local time, not UTC, despite the variable name; receivers see the device's
-                    // clock and zone.
-                    var utcDate = System.DateTime.Now;
-                    var outmsg = utcDate + ":" + IncommingMSG;
+                    // Local time, not UTC; receivers see the device's clock and zone.
+                    var sendTime = System.DateTime.Now;
+                    var outmsg = sendTime + ":" + IncommingMSG;
                     // QueueName is used as the path segment and as the SAS resource, so both must
                     // name the same entity.
                     var msgUri = "https://" + serviceNameSpace + ".servicebus.windows.net/" + QueueName + "/messages?timeout=60";
@@ -193,12 +192,12 @@ namespace AlvaVel.Services
             // The serializer escapes the toast text for the FCM v1 JSON body; letters such as "Ö"
             // stay as they are.
             var jsonOptions = new JsonSerializerOptions { Encoder = JavaScriptEncoder.Create(UnicodeRanges.All) };
-            var f1 = JsonSerializer.Serialize(new { message = new { notification = new { body = toast } } }, jsonOptions);
+            var fcmPayload = JsonSerializer.Serialize(new { message = new { notification = new { body = toast } } }, jsonOptions);
 
             // A failed push send reports false, as the news sends below do.
             try
             {
-                await hub3.SendFcmV1NativeNotificationAsync(f1);
+                await hub3.SendFcmV1NativeNotificationAsync(fcmPayload);
                 var notification = JsonSerializer.Serialize(new { message = new { notification = new { body = toast } } }, jsonOptions);
                 await hub.SendFcmV1NativeNotificationAsync(notification);
             }
@@ -221,18 +220,18 @@ namespace AlvaVel.Services
             try
             {
                 using HttpClient httpClient = new HttpClient();
-                var tempConnString2 = connectionString;
-                string ServiceNameSpace2 = serviceNameSpace;
+                var savedConnectionString = connectionString;
+                string savedServiceNameSpace = serviceNameSpace;
                 connectionString = connStrf;
                 serviceNameSpace = "sample-news-free";
-                var SasToken4 = GetSasToken("sample-news-free");
-                serviceNameSpace = ServiceNameSpace2;
-                connectionString = tempConnString2;
+                var SasToken = GetSasToken("sample-news-free");
+                serviceNameSpace = savedServiceNameSpace;
+                connectionString = savedConnectionString;
 
                 HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, Furi);
 
                 request.Content = new StringContent(toast);
-                request.Headers.Add("Authorization", SasToken4);
+                request.Headers.Add("Authorization", SasToken);
                 request.Headers.Add("ServiceBusNotification-Format", "windows");
                 request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
                 request.Headers.Add("X-WNS-Type", "wns/raw");
@@ -268,19 +267,19 @@ namespace AlvaVel.Services
                 using HttpClient httpClient = new HttpClient();
                 // Saves the fields and restores them after GetSasToken, so this call does not
                 // change the namespace used by a later CreateServiceBusMSG on the same object.
-                var tempConnString2 = connectionString;
-                string ServiceNameSpace2 = serviceNameSpace;
+                var savedConnectionString = connectionString;
+                string savedServiceNameSpace = serviceNameSpace;
                 connectionString = connStr;
                 serviceNameSpace = "sample-news-premium";
-                var SasToken4 = GetSasToken("sample-news-premium");
-                serviceNameSpace = ServiceNameSpace2;
-                connectionString = tempConnString2;
+                var SasToken = GetSasToken("sample-news-premium");
+                serviceNameSpace = savedServiceNameSpace;
+                connectionString = savedConnectionString;
 
                 HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, newsuri);
                 
                 request.Content = new StringContent(toast);
 
-                request.Headers.Add("Authorization", SasToken4);
+                request.Headers.Add("Authorization", SasToken);
                 // Sent as a raw WNS payload: octet-stream content type, wns/raw type.
                 request.Headers.Add("ServiceBusNotification-Format", "windows");
                 request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");

@@ -55,45 +55,45 @@ namespace AlvaVel.Services
             {
                 return 0;
             }
-            bool floatcount = false;
+            bool separatorFound = false;
             if (InputString.Contains(".") || InputString.Contains(","))
-            { floatcount = true; }
+            { separatorFound = true; }
 
-            var convtodouble = Convert.ToDouble(InputString);
-            var convtodouble2 = Convert.ToDouble(InputString.Replace(".", ","));
-            var convtodouble3 = Convert.ToDouble(InputString.Replace(",", "."));
+            var parsedAsIs = Convert.ToDouble(InputString);
+            var parsedWithComma = Convert.ToDouble(InputString.Replace(".", ","));
+            var parsedWithPoint = Convert.ToDouble(InputString.Replace(",", "."));
 
-            if (convtodouble.ToString() == InputString)
+            if (parsedAsIs.ToString() == InputString)
             { return Convert.ToDouble(InputString); }
-            if (convtodouble2.ToString() == InputString)
+            if (parsedWithComma.ToString() == InputString)
             { return Convert.ToDouble(InputString); }
-            if (convtodouble3.ToString() == InputString)
+            if (parsedWithPoint.ToString() == InputString)
             { return Convert.ToDouble(InputString); }
 
-            if (floatcount)
+            if (separatorFound)
             {
-                if (convtodouble.ToString().Contains(".") || convtodouble.ToString().Contains(","))
+                if (parsedAsIs.ToString().Contains(".") || parsedAsIs.ToString().Contains(","))
                 {
-                    return convtodouble;
+                    return parsedAsIs;
                 }
             }
-            if (floatcount)
+            if (separatorFound)
             {
-                if (convtodouble2.ToString().Contains(".") || convtodouble2.ToString().Contains(","))
+                if (parsedWithComma.ToString().Contains(".") || parsedWithComma.ToString().Contains(","))
                 {
-                    return convtodouble2;
+                    return parsedWithComma;
                 }
             }
-            if (floatcount)
+            if (separatorFound)
             {
-                if (convtodouble3.ToString().Contains(".") || convtodouble3.ToString().Contains(","))
+                if (parsedWithPoint.ToString().Contains(".") || parsedWithPoint.ToString().Contains(","))
                 {
-                    return convtodouble3;
+                    return parsedWithPoint;
                 }
             }
             // No variant prints a separator when the fraction is zero, e.g. "3.0": the separator
             // is then read as the decimal point.
-            if (floatcount)
+            if (separatorFound)
             {
                 return Convert.ToDouble(InputString.Replace(",", "."), CultureInfo.InvariantCulture);
             }

@@ -33,12 +33,12 @@ namespace AlvaVel.Services
             {
                 lock (thisLock)
                 {
-                    var _saveset = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess);
-                    var _vieweditor = _saveset.Edit();
-                    _vieweditor.PutString(VarName, value);
-                    _vieweditor.Apply();
-                    _vieweditor.Commit();
-                    _vieweditor.Dispose();
+                    var preferences = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess);
+                    var editor = preferences.Edit();
+                    editor.PutString(VarName, value);
+                    editor.Apply();
+                    editor.Commit();
+                    editor.Dispose();
                     return true;
                 }
             });
@@ -51,9 +51,8 @@ namespace AlvaVel.Services
         {
             return await Task.Run(() =>
             {
-                var _saveset = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess);
-                var _returnstring = _saveset.GetString(VarName, null);
-                return _returnstring;
+                var preferences = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess);
+                return preferences.GetString(VarName, null);
             });
         }
     }

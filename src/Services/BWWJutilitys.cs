@@ -19,7 +19,7 @@ namespace AlvaVel.Services
         
         public async Task<bool> Vsaveset(string VarName, string value)
          {
-            return await Task<bool>.Run(() => {
+            return await Task.Run(() => {
 
                 lock (thisLock)
                 {
@@ -41,13 +41,9 @@ namespace AlvaVel.Services
 
         public async Task<string> Vretrieveset(string VarName)
         {
-            return await Task<string>.Run(() => {
-                string item;
-
+            return await Task.Run(() => {
                 // Returns null when the key has never been saved.
-                item = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess).GetString(VarName, null);
-
-                return item;
+                return Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess).GetString(VarName, null);
             });
         }
  
