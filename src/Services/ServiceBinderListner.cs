@@ -195,7 +195,7 @@ namespace AlvaVel.Services
                 string StringTicks = await Vretrieveset("SBSTick");
                 if (StringTicks != null)
                 {
-                    Ticks = StringTicks.ToString();
+                    Ticks = StringTicks;
                 }
                 else
                 {
@@ -205,7 +205,6 @@ namespace AlvaVel.Services
                 long OldTick = Convert.ToInt64(Ticks);
                 long Diff = NowTick - OldTick;
                 TimeSpan Duration = new TimeSpan(Diff);
-                double min = Duration.TotalMinutes;
 
 
                 // A missing FireBaseFlag counts as now, so there is no re-registration. Only a
@@ -214,7 +213,7 @@ namespace AlvaVel.Services
                 StringTicks = await Vretrieveset("FireBaseFlag");
                 if (StringTicks != null)
                 {
-                    Ticks = StringTicks.ToString();
+                    Ticks = StringTicks;
                 }
                 else
                 {
@@ -243,7 +242,7 @@ namespace AlvaVel.Services
                 StringTicks = await Vretrieveset("LCSTick");
                 if (StringTicks != null)
                 {
-                    Ticks = StringTicks.ToString();
+                    Ticks = StringTicks;
                 }
                 else
                 {
@@ -358,24 +357,21 @@ namespace AlvaVel.Services
             PCFilter.AddAction(Intent.ActionLocaleChanged);
           
             BroadcastReceiver PCReceiver = new BluetoothReceiver();
-            var handle = PCReceiver.Handle;
             RegisterReceiver(PCReceiver, PCFilter);
 
             #region notification
             int NOTIF_ID = 10;   // The Id for the notification can be changed if needed.
-            String CHANNEL_ID = "ServiceChannel";
-            String CHANNEL_NAME = "Service_channel_01";
-            Java.Lang.ICharSequence name = new Java.Lang.String(CHANNEL_ID);
+            String CHANNEL_NAME = "ServiceChannel";
+            String CHANNEL_ID = "Service_channel_01";
+            Java.Lang.ICharSequence name = new Java.Lang.String(CHANNEL_NAME);
            
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
-                // The channel id is CHANNEL_NAME. The text of CHANNEL_ID is only the channel's
-                // display name.
-                notification = new Android.App.Notification.Builder(this, CHANNEL_NAME)
+                notification = new Android.App.Notification.Builder(this, CHANNEL_ID)
                 .SetSmallIcon(Resource.Drawable.notification_template_icon_bg)
                 .SetContentTitle(Resources.GetString(Resource.String.app_name))
                 .SetContentText("Service Binder Service")
-                .SetChannelId(CHANNEL_NAME)
+                .SetChannelId(CHANNEL_ID)
                 .SetCategory("sys")
                 .SetOngoing(true)
                 .Build();
@@ -392,17 +388,17 @@ namespace AlvaVel.Services
             }
 
             Android.App.NotificationManager notificationManager = Android.App.NotificationManager.FromContext(this);
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 // On API 26+ the channel must exist before StartForeground posts the notification,
                 // so it is created first.
-                Android.App.NotificationChannel mChannel = new Android.App.NotificationChannel(CHANNEL_NAME, name, Android.App.NotificationImportance.High);
+                Android.App.NotificationChannel mChannel = new Android.App.NotificationChannel(CHANNEL_ID, name, Android.App.NotificationImportance.High);
                 mChannel.EnableLights(true);
                 mChannel.EnableVibration(true);
                 notificationManager.CreateNotificationChannel(mChannel);
             }
 
-            if ((int)Build.VERSION.SdkInt >= 33)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu)
             {
                 // The type passed here must be one declared in the Service attribute.
                 StartForeground(NOTIF_ID, notification, Android.Content.PM.ForegroundService.TypeLocation);
@@ -483,7 +479,7 @@ namespace AlvaVel.Services
             string? LCSTick = await _Utils.Vretrieveset("LCSTick");
             if (LCSTick != null)
             {
-                Ticks = LCSTick.ToString();
+                Ticks = LCSTick;
             }
             else
             {
@@ -552,7 +548,7 @@ namespace AlvaVel.Services
             // ServiceJob stores SJTick when it runs.
             if (SJString != null)
             {
-                SJTick = SJString.ToString();
+                SJTick = SJString;
             }
 
             long NowTick = DateTime.UtcNow.Ticks;
@@ -578,7 +574,7 @@ namespace AlvaVel.Services
                     jobInfo.SetOverrideDeadline(15 * 60 * 1000);
                     
                     var jobScheduler = (JobScheduler)Android.App.Application.Context.GetSystemService(Context.JobSchedulerService);
-                    if ((int)Build.VERSION.SdkInt >= 24)
+                    if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
                     {
                         // Scheduling an id that is already pending replaces that job and restarts
                         // its timing, so a job is only scheduled when none is pending.
@@ -673,11 +669,11 @@ namespace AlvaVel.Services
             return await Task.Run(() => { // The Run method results in an await warning, so I added the Task.Run 
                 lock (thisLock)
                 {
-                    var sharedPref = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess).Edit();
-                    sharedPref.PutString(VarName, value);
-                    sharedPref.Apply();
-                    sharedPref.Commit();
-                    sharedPref.Dispose();
+                    var editor = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess).Edit();
+                    editor.PutString(VarName, value);
+                    editor.Apply();
+                    editor.Commit();
+                    editor.Dispose();
                     return (true);
 
                 }
@@ -783,11 +779,11 @@ namespace AlvaVel.Services
                 // without the number prefix.
                 if(SRNummerS != null & DebugSwitchS != null)
                 {
-                    if (DebugSwitchS.ToString().Contains("1"))
+                    if (DebugSwitchS.Contains("1"))
                     {
                         SendSwitch = true;
 
-                        IncommingMSG = SRNummerS.ToString() + ": " + IncommingMSG;
+                        IncommingMSG = SRNummerS + ": " + IncommingMSG;
                     }
                     else
                     {
@@ -871,8 +867,8 @@ namespace AlvaVel.Services
             // that count passes int.MaxValue (2,147,483,647).
             var TTLValue = checked((int)DateTime.UtcNow.AddMinutes(20.0).Subtract(new DateTime(1970, 1, 1)).TotalSeconds);
             string resource = "https://" + this.serviceNameSpace + ".servicebus.windows.net/" + resourceName;
-            string str = GetSignature(resource, this.SharedAccessKey);
-            return string.Format("SharedAccessSignature sr={0}&sig={1}&se={2}&skn={3}", WebUtility.UrlEncode(resource), WebUtility.UrlEncode(str), TTLValue, this.SharedAccessKeyName);
+            string signature = GetSignature(resource, this.SharedAccessKey);
+            return string.Format("SharedAccessSignature sr={0}&sig={1}&se={2}&skn={3}", WebUtility.UrlEncode(resource), WebUtility.UrlEncode(signature), TTLValue, this.SharedAccessKeyName);
         }
         private static string GetSignature(string url, string key)
         {
@@ -880,15 +876,15 @@ namespace AlvaVel.Services
             {
                 // The expiry signed here comes from its own clock read. It must equal the se value
                 // built in GetSasToken, and both are now plus 20 minutes in whole seconds.
-                int num = (int)DateTime.UtcNow.AddMinutes(20.0).Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
-                string value = WebUtility.UrlEncode(url) + "\n" + num.ToString();
-                UTF8Encoding utF8Encoding = new UTF8Encoding();
+                int expiry = (int)DateTime.UtcNow.AddMinutes(20.0).Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
+                string stringToSign = WebUtility.UrlEncode(url) + "\n" + expiry.ToString();
+                UTF8Encoding encoding = new UTF8Encoding();
                 // The UTF-8 bytes of the key text are used directly as the HMAC key.
-                byte[] bytes = utF8Encoding.GetBytes(key);
-                byte[] bytes2 = utF8Encoding.GetBytes(value);
-                using (HMACSHA256 hMACSHA = new HMACSHA256(bytes))
+                byte[] keyBytes = encoding.GetBytes(key);
+                byte[] dataToSignBytes = encoding.GetBytes(stringToSign);
+                using (HMACSHA256 hmacsha256 = new HMACSHA256(keyBytes))
                 {
-                    return Convert.ToBase64String(hMACSHA.ComputeHash(bytes2));
+                    return Convert.ToBase64String(hmacsha256.ComputeHash(dataToSignBytes));
                 }
             }
         }
@@ -926,11 +922,11 @@ namespace AlvaVel.Services
             return await Task.Run(() => { // The Run method results in an await warning, so I added the Task.Run 
                 lock (thisLock)
                 {
-                    var sharedUPref = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess).Edit();
-                    sharedUPref.PutString(VarName, value);
-                    sharedUPref.Apply();
-                    sharedUPref.Commit();
-                    sharedUPref.Dispose();
+                    var editor = Android.App.Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess).Edit();
+                    editor.PutString(VarName, value);
+                    editor.Apply();
+                    editor.Commit();
+                    editor.Dispose();
                     return (true);
                 }
             });
@@ -957,21 +953,21 @@ namespace AlvaVel.Services
         {
             int StartIndex = 0;
             int EndIndex = 0;
-            string newStartPath = "<" + SearchText + ">";
-            string newEndPath = "</" + SearchText + ">";
+            string startTag = "<" + SearchText + ">";
+            string endTag = "</" + SearchText + ">";
             string TParsed = "";
 
             // The end tag search starts at index 1. On an empty ParsingText that index lies past
             // the end, and IndexOf throws outside the try. Only the first pair of tags is used.
             // Example: "x<a> 5 </a>" with "a" gives StartIndex 4 and EndIndex 7, and so "5".
-            StartIndex = ParsingText.IndexOf(newStartPath) + newStartPath.Length;
-            EndIndex = ParsingText.IndexOf(newEndPath, 1);
+            StartIndex = ParsingText.IndexOf(startTag) + startTag.Length;
+            EndIndex = ParsingText.IndexOf(endTag, 1);
             try
             {
                 // A missing end tag gives EndIndex -1 and a negative length, which the catch turns
                 // into an empty result; a missing start tag leaves StartIndex below the tag's
                 // length and gives an empty result too.
-                TParsed = StartIndex < newStartPath.Length ? "" : ParsingText.Substring(StartIndex, EndIndex - StartIndex).Trim();
+                TParsed = StartIndex < startTag.Length ? "" : ParsingText.Substring(StartIndex, EndIndex - StartIndex).Trim();
             }
             catch (ArgumentOutOfRangeException)
             {
@@ -1027,48 +1023,48 @@ namespace AlvaVel.Services
                 return 0;
             }
 
-            bool Operator = false;
+            bool WithDecimalValue = false;
             if (InputString.Contains(".") || InputString.Contains(","))
             {
-                Operator = true;
+                WithDecimalValue = true;
             }
-            double CA = Convert.ToDouble(InputString);
-            double CB = Convert.ToDouble(InputString.Replace(".", ","));
-            double CC = Convert.ToDouble(InputString.Replace(",", "."));
+            double asIs = Convert.ToDouble(InputString);
+            double withComma = Convert.ToDouble(InputString.Replace(".", ","));
+            double withDot = Convert.ToDouble(InputString.Replace(",", "."));
 
-            if (CA.ToString() == InputString)
+            if (asIs.ToString() == InputString)
             {
                 return Convert.ToDouble(InputString);
             }
-            if (CB.ToString() == InputString)
+            if (withComma.ToString() == InputString)
             {
                 return Convert.ToDouble(InputString);
             }
-            if (CC.ToString() == InputString)
+            if (withDot.ToString() == InputString)
             {
                 return Convert.ToDouble(InputString);
             }
 
-            if (Operator)
+            if (WithDecimalValue)
             {
-                if (CA.ToString().Contains(".") || CA.ToString().Contains(","))
+                if (asIs.ToString().Contains(".") || asIs.ToString().Contains(","))
                 {
-                    return CA;
+                    return asIs;
                 }
             }
 
-            if (Operator)
+            if (WithDecimalValue)
             {
-                if (CB.ToString().Contains(".") || CB.ToString().Contains(","))
+                if (withComma.ToString().Contains(".") || withComma.ToString().Contains(","))
                 {
-                    return CB;
+                    return withComma;
                 }
             }
-            if (Operator)
+            if (WithDecimalValue)
             {
-                if (CC.ToString().Contains(".") || CC.ToString().Contains(","))
+                if (withDot.ToString().Contains(".") || withDot.ToString().Contains(","))
                 {
-                    return CC;
+                    return withDot;
                 }
                 return System.Convert.ToDouble(InputString.Replace(",", "."), System.Globalization.CultureInfo.InvariantCulture);
             }
