@@ -54,10 +54,10 @@ namespace AlvaVel.Services
                 {
                     // Any value containing "1" turns debug sending on; anything else stops the
                     // send.
-                    if (DebugSwitch.ToString().Contains("1"))
+                    if (DebugSwitch.Contains("1"))
                     {
                         SendSwitch = true;
-                        IncommingMSG = SRNummer.ToString()+": "+IncommingMSG;
+                        IncommingMSG = SRNummer+": "+IncommingMSG;
                     }
                     else
                     {
@@ -196,9 +196,9 @@ namespace AlvaVel.Services
             // seconds.
             var stringToSign = WebUtility.UrlEncode(url) + "\n" + expiry;
 
-            var hmac = new UTF8Encoding();
-            var keyBytes = hmac.GetBytes(key);
-            var dataToSignBytes = hmac.GetBytes(stringToSign);
+            var encoding = new UTF8Encoding();
+            var keyBytes = encoding.GetBytes(key);
+            var dataToSignBytes = encoding.GetBytes(stringToSign);
             using (var hmacsha256 = new HMACSHA256(keyBytes))
             {
                 var hash = hmacsha256.ComputeHash(dataToSignBytes);

@@ -64,23 +64,23 @@ namespace AlvaVel.Services
             }
             // All three conversions use the current culture and throw FormatException for text
             // that is not a number.
-            double rvalue = Convert.ToDouble(InputString);
-            double rvalue2 = Convert.ToDouble(InputString.Replace(".", ","));
-            double rvalue3 = Convert.ToDouble(InputString.Replace(",", "."));
+            double asIs = Convert.ToDouble(InputString);
+            double withComma = Convert.ToDouble(InputString.Replace(".", ","));
+            double withDot = Convert.ToDouble(InputString.Replace(",", "."));
 
             // A value that prints back exactly as it was given in the current culture is returned
             // unchanged.
-            if ((rvalue.ToString()) == InputString)
+            if ((asIs.ToString()) == InputString)
             {
                 return Convert.ToDouble(InputString);
             }
 
-            if ((rvalue2.ToString()) == InputString)
+            if ((withComma.ToString()) == InputString)
             {
                 return Convert.ToDouble(InputString);
             }
 
-            if ((rvalue3.ToString()) == InputString)
+            if ((withDot.ToString()) == InputString)
             {
                 return Convert.ToDouble(InputString);
             }
@@ -89,25 +89,25 @@ namespace AlvaVel.Services
             // unchanged, comma, dot.
             if (WithDecimalValue)
             {
-                if ((rvalue.ToString().Contains(".")) || (rvalue.ToString().Contains(",")))
+                if ((asIs.ToString().Contains(".")) || (asIs.ToString().Contains(",")))
                 {
-                    return rvalue;
+                    return asIs;
                 }
             }
 
             if (WithDecimalValue)
             {
-                if ((rvalue2.ToString().Contains(".")) || (rvalue2.ToString().Contains(",")))
+                if ((withComma.ToString().Contains(".")) || (withComma.ToString().Contains(",")))
                 {
-                    return rvalue2;
+                    return withComma;
                 }
             }
 
             if (WithDecimalValue)
             {
-                if ((rvalue3.ToString().Contains(".")) || (rvalue3.ToString().Contains(",")))
+                if ((withDot.ToString().Contains(".")) || (withDot.ToString().Contains(",")))
                 {
-                    return rvalue3;
+                    return withDot;
                 }
             }
 
