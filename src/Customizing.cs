@@ -36,7 +36,7 @@ namespace AlvaVel
         }
         private async System.Threading.Tasks.Task HandleIntentAsync(Intent intent)
         {
-            string ? InotifyID = intent.GetStringExtra("MessageID");
+            string ? messageID = intent.GetStringExtra("MessageID");
             BW0utilitys _Utils = new BW0utilitys();
             int notifyID = 2;
             // "NO" stays in the payload whenever the stored setting is missing, so the receiver
@@ -52,22 +52,22 @@ namespace AlvaVel
             string? VDeviceID = await _Utils.Vretrieveset("DeviceID");
             if (VDeviceID != null)
             {
-                DeviceID = VDeviceID.ToString();
+                DeviceID = VDeviceID;
             }
             string? VReceiverID = await _Utils.Vretrieveset("ReceiverID");
             if (VReceiverID != null)
             {
-                ReceiverID = VReceiverID.ToString();
+                ReceiverID = VReceiverID;
             }
-            if (InotifyID != null)
+            if (messageID != null)
             {
                 // This throws FormatException if the "MessageID" extra is not numeric. When the
                 // extra is absent, the id stays at 2.
-                notifyID = System.Convert.ToInt32(InotifyID);
+                notifyID = System.Convert.ToInt32(messageID);
             }
-            string incoming = "BrokerChannel";
+            string channelName = "BrokerChannel";
             const string CHANNEL_ID = "Push_Channel_01";
-            ICharSequence name = new String(incoming);
+            ICharSequence name = new String(channelName);
             Services.BWSUSAzureServices _Azure = new Services.BWSUSAzureServices();
 
             // Typed and voice replies are checked independently. If both are present, two messages
@@ -83,7 +83,7 @@ namespace AlvaVel
                 // From API 26, a notice must name a channel. Re-creating a channel with an
                 // existing id does not reset settings the user has changed, so this call can run
                 // on every reply.
-                if ((int) VERSION.SdkInt >= 26)
+                if (VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     var mChannel = new NotificationChannel(CHANNEL_ID, name, NotificationImportance.High);
                     mChannel.EnableLights(true);
@@ -124,7 +124,7 @@ namespace AlvaVel
                 // differs, to mark a wearable or voice answer.
                 if (!await _Azure.SendRawNotificationAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":" +VResult)) return;
                 NotificationManager notificationManager = NotificationManager.FromContext(this);
-                if ((int)VERSION.SdkInt >= 26)
+                if (VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     var mChannel = new NotificationChannel(CHANNEL_ID, name, NotificationImportance.High);
                     mChannel.EnableLights(true);
@@ -175,19 +175,19 @@ namespace AlvaVel
             string? VDeviceID = await _Utils.Vretrieveset("DeviceID");
             if (VDeviceID != null)
             {
-                DeviceID = VDeviceID.ToString();
+                DeviceID = VDeviceID;
             }
             string? VReceiverID = await _Utils.Vretrieveset("ReceiverID");
             if (VReceiverID != null)
             {
-                ReceiverID = VReceiverID.ToString();
+                ReceiverID = VReceiverID;
             }
             // The fixed id 2 means that approve, deny and reply notices without a "MessageID" all
             // replace each other.
             int notifyID = 2;
-            string incoming = "BrokerChannel";
+            string channelName = "BrokerChannel";
             const string CHANNEL_ID = "Push_Channel_01";
-            ICharSequence name = new String(incoming);
+            ICharSequence name = new String(channelName);
             Services.BWSUSAzureServices _Azure = new Services.BWSUSAzureServices();
             // Sends, for example, "PARTNERDEV:R1:D9:SUCCESS". The notice is shown only after this
             // await completes, and only when the send succeeded.
@@ -195,7 +195,7 @@ namespace AlvaVel
             NotificationManager notificationManager = NotificationManager.FromContext(this);
                 // The channel id and name match the reply services, so all of these notices share
                 // one channel.
-                if ((int)VERSION.SdkInt >= 26)
+                if (VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     var mChannel = new NotificationChannel(CHANNEL_ID, name, NotificationImportance.High);
                     mChannel.EnableLights(true);
@@ -245,24 +245,24 @@ namespace AlvaVel
             string? VDeviceID = await _Utils.Vretrieveset("DeviceID");
             if (VDeviceID != null)
             {
-                DeviceID = VDeviceID.ToString();
+                DeviceID = VDeviceID;
             }
             string? VReceiverID = await _Utils.Vretrieveset("ReceiverID");
             if (VReceiverID != null)
             {
-                ReceiverID = VReceiverID.ToString();
+                ReceiverID = VReceiverID;
             }
             int notifyID = 2;
-            string incoming = "BrokerChannel";
+            string channelName = "BrokerChannel";
             const string CHANNEL_ID = "Push_Channel_01";
-            ICharSequence name = new String(incoming);
+            ICharSequence name = new String(channelName);
             Services.BWSUSAzureServices _Azure = new Services.BWSUSAzureServices();
             // Sends, for example, "PARTNERDEV:R1:D9:DENY". The receiver tells approve from deny
             // only by this last field.
             if (!await _Azure.SendRawNotificationPremiumAsync("PARTNERDEV:" + ReceiverID + ":" + DeviceID + ":DENY")) return;
             NotificationManager notificationManager = NotificationManager.FromContext(this);
             // The channel is required from API 26; the older path builds the notice without one.
-            if ((int)VERSION.SdkInt >= 26)
+            if (VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 var mChannel = new NotificationChannel(CHANNEL_ID, name, NotificationImportance.High);
                 mChannel.EnableLights(true);

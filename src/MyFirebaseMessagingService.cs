@@ -59,14 +59,14 @@ namespace AlvaVel
 
             int notifyID = Interlocked.Increment(ref lastNotifyID);
             NotificationManager notificationManager = NotificationManager.FromContext(context);
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 var mChannel = new NotificationChannel(CHANNEL_ID, new Java.Lang.String("BrokerChannel"), NotificationImportance.High);
                 mChannel.EnableLights(true);
                 mChannel.EnableVibration(true);
                 notificationManager.CreateNotificationChannel(mChannel);
             }
-            var builder = (int)Build.VERSION.SdkInt >= 26 ? new Notification.Builder(context, CHANNEL_ID) : new Notification.Builder(context);
+            var builder = Build.VERSION.SdkInt >= BuildVersionCodes.O ? new Notification.Builder(context, CHANNEL_ID) : new Notification.Builder(context);
             builder.SetContentTitle(title)
                 .SetContentText(text)
                 .SetAutoCancel(true)

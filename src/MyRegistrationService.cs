@@ -65,7 +65,6 @@ namespace AlvaVel
                 {
                     WindowsAzure.Messaging.ConnectionString.CreateUsingSharedAccessKeyWithListenAccess(new Java.Net.URI("sb://notifications.example/"), HUB_LISTEN_SECRET);
                     hub = new NotificationHubClient(HUB_LISTEN_SECRET, HUB_NAME);
-                    _ = hub.GetType().Attributes;
                 }
             }
             catch
@@ -228,7 +227,7 @@ namespace AlvaVel
                                 {
                                     await hub.DeleteRegistrationAsync(existing.RegistrationId);
                                 }
-                                await azureServices.CreateServiceBusMSG(ex.Message.ToString(), "debug");
+                                await azureServices.CreateServiceBusMSG(ex.Message, "debug");
                             }
                             else
                             {
@@ -281,7 +280,7 @@ namespace AlvaVel
                     registrationEditor.Dispose();
 
                     ISharedPreferencesEditor tokenEditor = Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess).Edit();
-                    tokenEditor.PutString("FCM-Instance-Token", token.ToString());
+                    tokenEditor.PutString("FCM-Instance-Token", token);
                     tokenEditor.Apply();
                     tokenEditor.Commit();
                     tokenEditor.Dispose();
@@ -296,7 +295,7 @@ namespace AlvaVel
             }
             catch (Exception ex)
             {
-                Log.Info(Tag, ex.Message.ToString());
+                Log.Info(Tag, ex.Message);
             }
         }
     }
