@@ -54,10 +54,10 @@ namespace AlvaVel
         public static bool isWifi { get; set; } = false;
         ImageButton imageButton;
         private StartPage Xstartpage;
-        private TextView Text2 = null;
+        private TextView warningText = null;
         ImageView btnSMS;
         ImageView imageRTM;
-        TextView mywidget;
+        TextView tickerText;
         public const string TAG = "StartPage";
         private List<FeedItem> RSSOutput;
         Android.Gms.Location.FusedLocationProviderClient fusedLocationProviderClient;
@@ -211,11 +211,11 @@ namespace AlvaVel
 
             imageButton = View.FindViewById<ImageButton>(Resource.Id.imageButton);
             WebView webView = View.FindViewById<WebView>(Resource.Id.webView);
-            Text2 = View.FindViewById<TextView>(Resource.Id.textView133);
+            warningText = View.FindViewById<TextView>(Resource.Id.textView133);
 
             btnSMS = View.FindViewById<ImageView>(Resource.Id.btnSMS);
-            mywidget = View.FindViewById<TextView>(Resource.Id.mywidget);
-            mywidget.Selected = true;
+            tickerText = View.FindViewById<TextView>(Resource.Id.mywidget);
+            tickerText.Selected = true;
 
 
             // Full setup runs only when UserCall was set beforehand. It is reset at once, so a
@@ -263,14 +263,14 @@ namespace AlvaVel
             {
                 _isOnline = true;
             }
-            int a = 2;
+            int signalLevel = 2;
 
             var currentSdk = Build.VERSION.SdkInt;
             // Below API 28 the signal is never queried, so the level is set to 5 and mobile data
             // counts as usable.
             if (currentSdk < BuildVersionCodes.P)
             {
-                a = 5;
+                signalLevel = 5;
                 GSMStrange = 5;
             }
 
@@ -284,16 +284,16 @@ namespace AlvaVel
                     if (Build.VERSION.SdkInt >= BuildVersionCodes.P && Build.VERSION.SdkInt <= BuildVersionCodes.R)
                     {
 
-                        a = myTelephonyManager.SignalStrength.GsmSignalStrength;
+                        signalLevel = myTelephonyManager.SignalStrength.GsmSignalStrength;
                     }
                     if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
                     {
-                        a = myTelephonyManager.SignalStrength.Level;
+                        signalLevel = myTelephonyManager.SignalStrength.Level;
                     }
 
                     // A reading below 3 marks the phone offline here. Wi-Fi detection below can
                     // still turn it back online.
-                    if (a < 3)
+                    if (signalLevel < 3)
                     {
                         _isOnline = false;
                     }
@@ -307,7 +307,7 @@ namespace AlvaVel
                 // have good signal.
                 if ((ContextCompat.CheckSelfPermission(Android.App.Application.Context, Permissions.ReadPhoneState) != Android.Content.PM.Permission.Granted))
                 {
-                    a = 5;
+                    signalLevel = 5;
                     GSMStrange = 5;
                 }
             }
@@ -344,8 +344,8 @@ namespace AlvaVel
                     {
                         var pak =  Resources;  
                         
-                        mywidget.Text = "Funktionalität eingeschränkt: Sie sind gerade nicht mit dem Internet verbunden.";
-                        mywidget.Visibility = ViewStates.Visible;
+                        tickerText.Text = "Funktionalität eingeschränkt: Sie sind gerade nicht mit dem Internet verbunden.";
+                        tickerText.Visibility = ViewStates.Visible;
 
 
 
@@ -353,7 +353,7 @@ namespace AlvaVel
 
 
                         bool DoLoop = true;
-                        int DoCou = 0;
+                        int passes = 0;
                         do
                         {
                             myNetworkAccess = Connectivity.NetworkAccess;
@@ -363,16 +363,16 @@ namespace AlvaVel
                             }
                             if (_isOnline == false)
                             {
-                                mywidget.Visibility = Android.Views.ViewStates.Visible;
+                                tickerText.Visibility = Android.Views.ViewStates.Visible;
                             }
                             else
                             {
                                 DoLoop = false;
                             }
-                            DoCou = DoCou + 1;
-                            // DoCou is checked after being incremented, so the loop ends after the
-                            // seventh pass (DoCou 6).
-                            if (DoCou > 5)
+                            passes = passes + 1;
+                            // passes is checked after being incremented, so the loop ends after the
+                            // seventh pass (passes 6).
+                            if (passes > 5)
                             {
                                 DoLoop = false;
                             }
@@ -382,7 +382,7 @@ namespace AlvaVel
                         } while (DoLoop == true);
                         if (_isOnline == true)
                         {
-                            mywidget.Visibility = Android.Views.ViewStates.Gone;
+                            tickerText.Visibility = Android.Views.ViewStates.Gone;
                         }
 
                     });
@@ -402,11 +402,11 @@ namespace AlvaVel
             // Ads are requested only when enabled and online, so no ad request runs offline.
             if (MainActivity.AdMobOn == true && _isOnline == true)
             {
-                AdView mAdView2 = View.FindViewById<AdView>(Resource.Id.adView);
-                mAdView2.Visibility = Android.Views.ViewStates.Visible;
-                AdRequest swedenAdRequest = new AdRequest.Builder()
+                AdView adView = View.FindViewById<AdView>(Resource.Id.adView);
+                adView.Visibility = Android.Views.ViewStates.Visible;
+                AdRequest adRequest = new AdRequest.Builder()
                    .Build();
-                mAdView2.LoadAd(swedenAdRequest);
+                adView.LoadAd(adRequest);
             }
 
 
@@ -484,16 +484,16 @@ namespace AlvaVel
             }
             bool showText = false;
             // Any stored FLWarnung containing "1" shows the red restricted-use banner.
-            var USSData = await _Utility.Vretrieveset("FLWarnung");
-            if (USSData != null)
+            var flWarnung = await _Utility.Vretrieveset("FLWarnung");
+            if (flWarnung != null)
             {
-                if (USSData.ToString().Contains("1")) { showText = true; }
+                if (flWarnung.ToString().Contains("1")) { showText = true; }
             }
             if (showText == true)
             {
-                Text2.Text = "NUTZUNG DER APP NUR EINGESCHRÄNKT MÖGLICH";
-                Text2.SetTextColor(Android.Graphics.Color.Red);
-                Text2.Visibility = Android.Views.ViewStates.Visible;
+                warningText.Text = "NUTZUNG DER APP NUR EINGESCHRÄNKT MÖGLICH";
+                warningText.SetTextColor(Android.Graphics.Color.Red);
+                warningText.Visibility = Android.Views.ViewStates.Visible;
             }
             if (_isOnline == true)
             {
@@ -538,12 +538,12 @@ namespace AlvaVel
             if (isOnline == false)
             {
                 var xres =   Resources;
-                mywidget.Text = "Funktionalität eingeschränkt: Sie sind gerade nicht mit dem Internet verbunden.";
-                mywidget.Visibility = Android.Views.ViewStates.Visible;
+                tickerText.Text = "Funktionalität eingeschränkt: Sie sind gerade nicht mit dem Internet verbunden.";
+                tickerText.Visibility = Android.Views.ViewStates.Visible;
             }
             else
             {
-                mywidget.Visibility = Android.Views.ViewStates.Gone;
+                tickerText.Visibility = Android.Views.ViewStates.Gone;
             }
 
         }
@@ -566,7 +566,7 @@ namespace AlvaVel
                 }
             }
 
-            bool ebExpress = false;
+            bool showExpress = false;
             string requestUri = "https://www.portal.example/AppManifest/ExpressBroker.xml";
             string EToastMessage = "";
             string EToastMessageLong = "";
@@ -574,7 +574,7 @@ namespace AlvaVel
             try
             {
 
-                // Network and parse errors are swallowed. ebExpress then stays false and nothing
+                // Network and parse errors are swallowed. showExpress then stays false and nothing
                 // on screen changes.
                 await System.Threading.Tasks.Task.Run(async () =>
                 {
@@ -601,7 +601,7 @@ namespace AlvaVel
                         if (EXpressRun.Contains("1"))
                         {
 
-                            ebExpress = true;
+                            showExpress = true;
                             EToastMessage = ToastMessage;
                         }
                     }
@@ -619,23 +619,23 @@ namespace AlvaVel
                 ExpressNews = false;
             }
             string EmeldungToast = "";
-            if (ebExpress == true)
+            if (showExpress == true)
             {
                 if (EToastMessage.Length > 0)
                 {
                     EmeldungToast = EToastMessage;
-                    string Espeak = "EILMELDUNG : ";
+                    string tickerLine = "EILMELDUNG : ";
                     // Repeats the message until the text is at least 100 characters so the marquee
                     // has enough to scroll. Example: a 40-character message gives "EILMELDUNG : "
                     // plus two copies.
                     do
                     {
-                        Espeak = Espeak + " " + EToastMessage + " .... ";
+                        tickerLine = tickerLine + " " + EToastMessage + " .... ";
                     }
-                    while (Espeak.Length < 100);
+                    while (tickerLine.Length < 100);
 
-                    mywidget.Text = Espeak;
-                    mywidget.Visibility = ViewStates.Visible;
+                    tickerText.Text = tickerLine;
+                    tickerText.Visibility = ViewStates.Visible;
                     btnSMS.Visibility = ViewStates.Gone;
                     if (MainActivity.SpeachOn == true)
                     {
@@ -644,8 +644,8 @@ namespace AlvaVel
                     }
                     // The handler of an earlier check is removed before the new one is added, so one
                     // tap opens the page once.
-                    mywidget.Click -= ExpressClick;
-                    mywidget.Click += ExpressClick = delegate
+                    tickerText.Click -= ExpressClick;
+                    tickerText.Click += ExpressClick = delegate
                     {
                        Intent intent = new Intent(Android.App.Application.Context, typeof(WebPageToastExpress));
                         intent.PutExtra("ToastURL", EToastURL);
@@ -655,7 +655,7 @@ namespace AlvaVel
                 }
                 else
                 {
-                    mywidget.Visibility = ViewStates.Gone;
+                    tickerText.Visibility = ViewStates.Gone;
                     btnSMS.Visibility = ViewStates.Visible;
                 }
             }
@@ -799,9 +799,9 @@ namespace AlvaVel
         private void btnSMS_Click(object sender, EventArgs e)
         {
             MainActivity.SenderSMSUser = true;
-            Intent ii = new Intent(Android.App.Application.Context, typeof(SendSMS));
-            ii.AddFlags(ActivityFlags.SingleTop | ActivityFlags.NewTask | ActivityFlags.FromBackground);
-            StartActivity(ii);
+            Intent intent = new Intent(Android.App.Application.Context, typeof(SendSMS));
+            intent.AddFlags(ActivityFlags.SingleTop | ActivityFlags.NewTask | ActivityFlags.FromBackground);
+            StartActivity(intent);
         }
         /// <summary>
         /// Alarm button handler. It checks SMS permissions, reads the location, sends the SMS, then
@@ -809,31 +809,31 @@ namespace AlvaVel
         /// </summary>
         public async void SendAlert(object sender, EventArgs e)
         {
-            bool ReceiveSMS = false;
-            bool SendSMS = false;
-            bool PSetup = false;
+            bool missingReceiveSms = false;
+            bool missingSendSms = false;
+            bool needsSetup = false;
             if (MainActivity.HardwareSMSR == true)
             {
                 if (ContextCompat.CheckSelfPermission(this.Activity, Permissions.ReceiveSms) != Android.Content.PM.Permission.Granted)
                 {
-                    ReceiveSMS = true;
+                    missingReceiveSms = true;
                 }
             }
 
             if (ContextCompat.CheckSelfPermission(this.Activity, Permissions.SendSms) != Android.Content.PM.Permission.Granted)
             {
-                SendSMS = true;
+                missingSendSms = true;
             }
 
             // The blocking setup dialog appears only when both permissions are missing. This can
-            // only happen when HardwareSMSR is set, because otherwise ReceiveSMS stays false.
-            if (ReceiveSMS == true && SendSMS == true)
+            // only happen when HardwareSMSR is set, because otherwise missingReceiveSms stays false.
+            if (missingReceiveSms == true && missingSendSms == true)
             {
-                PSetup = true;
+                needsSetup = true;
             }
 
 
-            if (PSetup == true)
+            if (needsSetup == true)
             {
                 TextToSpeechImplementation vSpeech = new TextToSpeechImplementation();
                 string DialogHead = "";
@@ -875,7 +875,7 @@ namespace AlvaVel
             {
                 // Missing receive permission alone shows the setup dialog but does not return, so
                 // the alarm still goes out.
-                if (ReceiveSMS == true && SendSMS == false)
+                if (missingReceiveSms == true && missingSendSms == false)
                 {
                     TextToSpeechImplementation vSpeech1 = new TextToSpeechImplementation();
 
@@ -926,7 +926,7 @@ namespace AlvaVel
             double myAltitude = 0;
             double myLalitude = 0;
             double myLongitude = 0;
-            bool ALState = VariablenPublic.AlertActive;
+            bool previousAlertActive = VariablenPublic.AlertActive;
             VariablenPublic.AllowFineLocation = ContextCompat.CheckSelfPermission(this.Activity, Permissions.AccessFineLocation) == Android.Content.PM.Permission.Granted;
             if (VariablenPublic.AllowFineLocation == true)
             {
@@ -955,7 +955,7 @@ namespace AlvaVel
             else
             {
                 // Without fine location the alarm is forced on and sent with 0/0/0 coordinates.
-                // ALState restores the previous flag at the end.
+                // previousAlertActive restores the previous flag at the end.
                 myAltitude = 0;
                 myLalitude = 0;
                 myLongitude = 0;
@@ -970,33 +970,33 @@ namespace AlvaVel
             string GeoMSGID = "";
             string Entfernung = "0";
 
-            var MyGMSGID = await _utilitys.Vretrieveset("GeoMSGID");
-            if (MyGMSGID != null)
+            var storedGeoMSGID = await _utilitys.Vretrieveset("GeoMSGID");
+            if (storedGeoMSGID != null)
             {
-                GeoMSGID = MyGMSGID.ToString(); ;
+                GeoMSGID = storedGeoMSGID.ToString(); ;
             }
-            var Entfernung1 = await _utilitys.Vretrieveset("Entfernung");
-            if (Entfernung1 != null)
+            var storedEntfernung = await _utilitys.Vretrieveset("Entfernung");
+            if (storedEntfernung != null)
             {
-                Entfernung = Entfernung1.ToString();
+                Entfernung = storedEntfernung.ToString();
             }
 
             // The stored DeviceID replaces the hardware id for the bus messages, and is "0" when
             // none is stored.
-            var _DeviceID = await _utilitys.Vretrieveset("DeviceID");
-            if (_DeviceID != null)
+            var storedDeviceID = await _utilitys.Vretrieveset("DeviceID");
+            if (storedDeviceID != null)
             {
-                DeviceID = _DeviceID.ToString();
+                DeviceID = storedDeviceID.ToString();
             }
             else
             {
                 DeviceID = "0";
             }
 
-            var _GMS = await _utilitys.Vretrieveset("GeoSearchMe");
-            if (_GMS != null)
+            var storedGeoSearchMe = await _utilitys.Vretrieveset("GeoSearchMe");
+            if (storedGeoSearchMe != null)
             {
-                GeoSearchMe = _GMS.ToString();
+                GeoSearchMe = storedGeoSearchMe.ToString();
             }
             else
             {
@@ -1035,16 +1035,16 @@ namespace AlvaVel
             if (VariablenPublic.AlertActive == true)
             {
                 var i = 0;
-                bool tFlag = false;
-                bool aFlag = false;
-                bool pFlag = false;
+                bool notifySent = false;
+                bool alarmSent = false;
+                bool positionSent = false;
 
                 // Each loop stops on the first success. After 10 failures it gives up, about 100 s
                 // per channel, with the flag left false.
                 do
                 {
-                    aFlag = await _Azure.CreateServiceBusMSG("APOSITION:" + DeviceID.ToString() + ":" + myLalitude.ToString() + ":" + myLongitude.ToString() + ":" + GeoSearchMe.ToString(), "emergency");
-                    if (aFlag == false && i < 10)
+                    alarmSent = await _Azure.CreateServiceBusMSG("APOSITION:" + DeviceID.ToString() + ":" + myLalitude.ToString() + ":" + myLongitude.ToString() + ":" + GeoSearchMe.ToString(), "emergency");
+                    if (alarmSent == false && i < 10)
                     {
                         await Task.Delay(10000);
                         i++;
@@ -1061,8 +1061,8 @@ namespace AlvaVel
                 await Task.Delay(1000);
                 do
                 {
-                    pFlag = await _Azure.CreateServiceBusMSG("POSITION:" + DeviceID.ToString() + ":" + myLalitude.ToString() + ":" + myLongitude.ToString() + ":" + GeoSearchMe.ToString(), "geo1");
-                    if (pFlag == false && i < 10)
+                    positionSent = await _Azure.CreateServiceBusMSG("POSITION:" + DeviceID.ToString() + ":" + myLalitude.ToString() + ":" + myLongitude.ToString() + ":" + GeoSearchMe.ToString(), "geo1");
+                    if (positionSent == false && i < 10)
                     {
                         await Task.Delay(10000);
                         i++;
@@ -1076,9 +1076,9 @@ namespace AlvaVel
                 i = 0;
                 do
                 {
-                    tFlag = await _Azure.SendRawNotificationAsync("NOTIFY:" + GeoMSGID + ":ALARM AUSGELÖST ! .." + VariablenPublic.AlertSMSText + ":" + Entfernung + ":" + AlvaVel.Common.VariablenPublic.DeviceHardwareID);
+                    notifySent = await _Azure.SendRawNotificationAsync("NOTIFY:" + GeoMSGID + ":ALARM AUSGELÖST ! .." + VariablenPublic.AlertSMSText + ":" + Entfernung + ":" + AlvaVel.Common.VariablenPublic.DeviceHardwareID);
 
-                    if (tFlag == false && i < 10)
+                    if (notifySent == false && i < 10)
                     {
                         await Task.Delay(10000);
                         i++;
@@ -1097,7 +1097,7 @@ namespace AlvaVel
                 catch { }
 
                 // Any channel still false after its retries adds the connection-problem toast.
-                if (tFlag == false || aFlag == false || pFlag == false)
+                if (notifySent == false || alarmSent == false || positionSent == false)
                 {
                     await Task.Delay(3500);
                     // The application's context, as the page's is gone once the user has left it.
@@ -1126,7 +1126,7 @@ namespace AlvaVel
             // Undoes the forced AlertActive only for the no-location path.
             if (VariablenPublic.AllowFineLocation == false)
             {
-                VariablenPublic.AlertActive = ALState;
+                VariablenPublic.AlertActive = previousAlertActive;
             }
         }
         private async void SUW_False(object sender, DialogClickEventArgs e)
@@ -1138,8 +1138,8 @@ namespace AlvaVel
         /// </summary>
         private async void SUW_True(object sender, DialogClickEventArgs e)
         {
-            AlvaVel.Helpers.utilitys studies = new AlvaVel.Helpers.utilitys();
-            await studies.Vsaveset("AssistRun", "0");
+            AlvaVel.Helpers.utilitys utility = new AlvaVel.Helpers.utilitys();
+            await utility.Vsaveset("AssistRun", "0");
         }
 
         private void AVR_True(object sender, DialogClickEventArgs e)
