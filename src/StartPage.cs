@@ -53,7 +53,6 @@ namespace AlvaVel
         public static int GSMStrange { get; set; } = 2;
         public static bool isWifi { get; set; } = false;
         ImageButton imageButton;
-        private StartPage Xstartpage;
         private TextView warningText = null;
         ImageView btnSMS;
         ImageView imageRTM;
@@ -175,16 +174,14 @@ namespace AlvaVel
         /// </summary>
         public static StartPage NewInstance()
         {
-            var frag = new StartPage { Arguments = new Bundle() };
-            return frag;
+            return new StartPage { Arguments = new Bundle() };
         }
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
             // Inflates with no parent, so layout parameters from the container are not applied at
             // inflate time.
-            var view = inflater.Inflate(Resource.Layout.StartPage, null);
-            return view;
+            return inflater.Inflate(Resource.Layout.StartPage, null);
         }
 
         private void StartNewActivity(object sender)
@@ -342,7 +339,6 @@ namespace AlvaVel
                     // the warning visible if still offline.
                     new Handler(Looper.MainLooper).Post(async () =>
                     {
-                        var pak =  Resources;  
                         
                         tickerText.Text = "Funktionalität eingeschränkt: Sie sind gerade nicht mit dem Internet verbunden.";
                         tickerText.Visibility = ViewStates.Visible;
@@ -473,7 +469,7 @@ namespace AlvaVel
             var AlertActive = await _Utility.Vretrieveset("AlertActive");
             if (AlertActive != null)
             {
-                if (AlertActive.ToString().Contains("1"))
+                if (AlertActive.Contains("1"))
                 {
                     VariablenPublic.AlertActive = true;
                 }
@@ -487,7 +483,7 @@ namespace AlvaVel
             var flWarnung = await _Utility.Vretrieveset("FLWarnung");
             if (flWarnung != null)
             {
-                if (flWarnung.ToString().Contains("1")) { showText = true; }
+                if (flWarnung.Contains("1")) { showText = true; }
             }
             if (showText == true)
             {
@@ -509,7 +505,6 @@ namespace AlvaVel
         /// </summary>
         private void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
         {
-            var access = e.NetworkAccess;
             IEnumerable<ConnectionProfile> profiles = e.ConnectionProfiles;
             var myNetworkAccess = Connectivity.NetworkAccess;
             isOnline = false;
@@ -537,7 +532,6 @@ namespace AlvaVel
 
             if (isOnline == false)
             {
-                var xres =   Resources;
                 tickerText.Text = "Funktionalität eingeschränkt: Sie sind gerade nicht mit dem Internet verbunden.";
                 tickerText.Visibility = Android.Views.ViewStates.Visible;
             }
@@ -590,14 +584,13 @@ namespace AlvaVel
 
                     if (response.StatusCode.ToString().Contains("Ok") || response.StatusCode.ToString().Contains("OK"))
                     {
-                        var objHTMLNew = HTMLData.ToString();
                         BW0StringParsing sp = new BW0StringParsing();
-                        var EXpressRun = sp.Parsing(objHTMLNew, "NotifyMSGID");
-                        var ToastMessage = sp.Parsing(objHTMLNew, "ToastMessage");
-                        EToastMessageLong = sp.Parsing(objHTMLNew, "ToastMessageLong");
+                        var EXpressRun = sp.Parsing(HTMLData, "NotifyMSGID");
+                        var ToastMessage = sp.Parsing(HTMLData, "ToastMessage");
+                        EToastMessageLong = sp.Parsing(HTMLData, "ToastMessageLong");
 
-                        EToastURL = sp.Parsing(objHTMLNew, "ToastURL");
-                        var ToastPictureURL = sp.Parsing(objHTMLNew, "ToastPictureURL");
+                        EToastURL = sp.Parsing(HTMLData, "ToastURL");
+                        var ToastPictureURL = sp.Parsing(HTMLData, "ToastPictureURL");
                         if (EXpressRun.Contains("1"))
                         {
 
@@ -678,7 +671,7 @@ namespace AlvaVel
             {
                 try
                 {
-                    Meter = Converter.ConvertToDouble(myEntfernung.ToString());
+                    Meter = Converter.ConvertToDouble(myEntfernung);
                 }
                 catch
                 {
@@ -690,7 +683,7 @@ namespace AlvaVel
             {
                 try
                 {
-                    R1 = Converter.ConvertToDouble(myR1.ToString());
+                    R1 = Converter.ConvertToDouble(myR1);
                 }
                 catch
                 {
@@ -702,7 +695,7 @@ namespace AlvaVel
             {
                 try
                 {
-                    R2 = Converter.ConvertToDouble(myR2.ToString());
+                    R2 = Converter.ConvertToDouble(myR2);
                 }
                 catch
                 {
@@ -973,12 +966,12 @@ namespace AlvaVel
             var storedGeoMSGID = await _utilitys.Vretrieveset("GeoMSGID");
             if (storedGeoMSGID != null)
             {
-                GeoMSGID = storedGeoMSGID.ToString(); ;
+                GeoMSGID = storedGeoMSGID;
             }
             var storedEntfernung = await _utilitys.Vretrieveset("Entfernung");
             if (storedEntfernung != null)
             {
-                Entfernung = storedEntfernung.ToString();
+                Entfernung = storedEntfernung;
             }
 
             // The stored DeviceID replaces the hardware id for the bus messages, and is "0" when
@@ -986,7 +979,7 @@ namespace AlvaVel
             var storedDeviceID = await _utilitys.Vretrieveset("DeviceID");
             if (storedDeviceID != null)
             {
-                DeviceID = storedDeviceID.ToString();
+                DeviceID = storedDeviceID;
             }
             else
             {
@@ -996,7 +989,7 @@ namespace AlvaVel
             var storedGeoSearchMe = await _utilitys.Vretrieveset("GeoSearchMe");
             if (storedGeoSearchMe != null)
             {
-                GeoSearchMe = storedGeoSearchMe.ToString();
+                GeoSearchMe = storedGeoSearchMe;
             }
             else
             {
@@ -1043,7 +1036,7 @@ namespace AlvaVel
                 // per channel, with the flag left false.
                 do
                 {
-                    alarmSent = await _Azure.CreateServiceBusMSG("APOSITION:" + DeviceID.ToString() + ":" + myLalitude.ToString() + ":" + myLongitude.ToString() + ":" + GeoSearchMe.ToString(), "emergency");
+                    alarmSent = await _Azure.CreateServiceBusMSG("APOSITION:" + DeviceID + ":" + myLalitude.ToString() + ":" + myLongitude.ToString() + ":" + GeoSearchMe, "emergency");
                     if (alarmSent == false && i < 10)
                     {
                         await Task.Delay(10000);
@@ -1061,7 +1054,7 @@ namespace AlvaVel
                 await Task.Delay(1000);
                 do
                 {
-                    positionSent = await _Azure.CreateServiceBusMSG("POSITION:" + DeviceID.ToString() + ":" + myLalitude.ToString() + ":" + myLongitude.ToString() + ":" + GeoSearchMe.ToString(), "geo1");
+                    positionSent = await _Azure.CreateServiceBusMSG("POSITION:" + DeviceID + ":" + myLalitude.ToString() + ":" + myLongitude.ToString() + ":" + GeoSearchMe, "geo1");
                     if (positionSent == false && i < 10)
                     {
                         await Task.Delay(10000);
@@ -1180,7 +1173,6 @@ namespace AlvaVel
         {
             int SIMCount = 0;
 
-            utilitys _utilitys = new utilitys();
             if (AlvaVel.Common.VariablenPublic.AlertSMS1 == "" || AlvaVel.Common.VariablenPublic.AlertSMS1 == null)
             {
                 TextToSpeechImplementation vSpeech1 = new TextToSpeechImplementation();
