@@ -34,14 +34,14 @@ namespace AlvaVel
             string text = "Position: Breitengrad " + lat.Groups[1].Value + ", Längengrad " + lon.Groups[1].Value;
             const string CHANNEL_ID = "Geo_channel_01";
             NotificationManager notificationManager = NotificationManager.FromContext(context);
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
-                var mChannel = new NotificationChannel(CHANNEL_ID, new Java.Lang.String("GeoBrokerChannel"), NotificationImportance.High);
-                mChannel.EnableLights(true);
-                mChannel.EnableVibration(true);
-                notificationManager.CreateNotificationChannel(mChannel);
+                var channel = new NotificationChannel(CHANNEL_ID, new Java.Lang.String("GeoBrokerChannel"), NotificationImportance.High);
+                channel.EnableLights(true);
+                channel.EnableVibration(true);
+                notificationManager.CreateNotificationChannel(channel);
             }
-            var builder = (int)Build.VERSION.SdkInt >= 26 ? new Notification.Builder(context, CHANNEL_ID) : new Notification.Builder(context);
+            var builder = Build.VERSION.SdkInt >= BuildVersionCodes.O ? new Notification.Builder(context, CHANNEL_ID) : new Notification.Builder(context);
             Notification notification = builder
                 .SetContentTitle(title)
                 .SetContentText(text)
