@@ -19,18 +19,18 @@ namespace AlvaVel
         protected override async void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            var strToastURL = Intent.GetStringExtra("ToastURL");
-            Services.BWSUSAzureServices cLAzureServices = new Services.BWSUSAzureServices();
+            var toastUrl = Intent.GetStringExtra("ToastURL");
+            Services.BWSUSAzureServices azure = new Services.BWSUSAzureServices();
             // Logs the visit to the service bus before any page is shown.
-            cLAzureServices.CreateServiceBusMSG("Webseite aus Eilmeldung anzeigen", "debug");
+            azure.CreateServiceBusMSG("Webseite aus Eilmeldung anzeigen", "debug");
             SetContentView(Resource.Layout.simple_webpage_activity);
             WebView webView = FindViewById<WebView>(Resource.Id.webview1);
            
             // A missing extra leaves the page blank. An empty or non-http(s) address loads the
             // fixed news page instead.
-            if (strToastURL != null )
-            { if (strToastURL.Length > 0 && IsWebUrl(strToastURL))
-                { webView.LoadUrl(strToastURL); }
+            if (toastUrl != null )
+            { if (toastUrl.Length > 0 && IsWebUrl(toastUrl))
+                { webView.LoadUrl(toastUrl); }
                 else
                 { webView.LoadUrl("https://www.news-portal.example/index.php/allgemeines/29-eilnachricht"); }
               
