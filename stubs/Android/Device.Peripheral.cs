@@ -192,7 +192,7 @@ namespace Android.Stub
             if (!CanReceiveSms) return false;
             var extras = new Android.OS.Bundle();
             extras.Put("pdus", Android.Telephony.SmsMessage.ToPdus(from, text, DateTimeOffset.Now));
-            extras.PutString("format", Android.Telephony.SmsMessage.FormatGsm);
+            extras.PutString("format", Android.Telephony.SmsMessage.Format3gpp);
             var intent = new Intent(Android.Provider.Telephony.Sms.Intents.SmsReceivedAction).PutExtras(extras);
             Broadcast(intent);
             return true;

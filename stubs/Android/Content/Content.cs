@@ -184,14 +184,14 @@ namespace Android.Content
         }
     }
 
-    public interface ISharedPreferences : Java.Lang.IJavaObject
+    public interface ISharedPreferences : Android.Runtime.IJavaObject
     {
         ISharedPreferencesEditor Edit();
         string GetString(string key, string defValue);
         IDictionary<string, object> All { get; }
     }
 
-    public interface ISharedPreferencesEditor : Java.Lang.IJavaObject
+    public interface ISharedPreferencesEditor : Android.Runtime.IJavaObject
     {
         ISharedPreferencesEditor PutString(string key, string value);
         ISharedPreferencesEditor Remove(string key);

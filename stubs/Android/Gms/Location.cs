@@ -12,7 +12,7 @@ namespace Android.Gms.Location
         public static FusedLocationProviderClient GetFusedLocationProviderClient(Context context) => new FusedLocationProviderClient();
     }
 
-    public interface IFusedLocationProviderClient : Java.Lang.IJavaObject
+    public interface IFusedLocationProviderClient : Android.Runtime.IJavaObject
     {
         Android.Gms.Tasks.Task RequestLocationUpdates(LocationRequest request, LocationCallback callback, Looper looper);
         Android.Gms.Tasks.Task RemoveLocationUpdates(LocationCallback callback);

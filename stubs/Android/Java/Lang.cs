@@ -3,9 +3,7 @@ using System;
 
 namespace Java.Lang
 {
-    public interface IJavaObject : IDisposable { IntPtr Handle { get; } }
-
-    public class Object : IJavaObject
+    public class Object : Android.Runtime.IJavaObject
     {
         static long next;
         readonly IntPtr handle = new IntPtr(System.Threading.Interlocked.Increment(ref next));
@@ -14,7 +12,7 @@ namespace Java.Lang
         public Class Class => Class.FromType(GetType());
     }
 
-    public interface ICharSequence : IJavaObject { }
+    public interface ICharSequence : Android.Runtime.IJavaObject { }
 
     public sealed class String : Object, ICharSequence
     {

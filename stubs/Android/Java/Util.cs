@@ -29,7 +29,7 @@ namespace Java.Util
         public override string ToString() => Country.Length == 0 ? Language : Language + "_" + Country;
     }
 
-    public interface IEnumeration : Java.Lang.IJavaObject
+    public interface IEnumeration : Android.Runtime.IJavaObject
     {
         bool HasMoreElements { get; }
         Java.Lang.Object NextElement();

@@ -74,9 +74,9 @@ namespace Android.OS
         public void RemoveCallbacksAndMessages(Java.Lang.Object token) => Interlocked.Increment(ref generation);
     }
 
-    public interface IBinder : Java.Lang.IJavaObject { }
+    public interface IBinder : Android.Runtime.IJavaObject { }
 
-    public interface IBinderDeathRecipient : Java.Lang.IJavaObject
+    public interface IBinderDeathRecipient : Android.Runtime.IJavaObject
     {
         void BinderDied();
     }

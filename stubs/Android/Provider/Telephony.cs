@@ -17,7 +17,7 @@ namespace Android.Provider
                 {
                     var extras = intent?.Extras;
                     if (!(extras?.Get("pdus") is Java.Lang.Object[] pdus)) return null;
-                    string format = extras.GetString("format") ?? global::Android.Telephony.SmsMessage.FormatGsm;
+                    string format = extras.GetString("format") ?? global::Android.Telephony.SmsMessage.Format3gpp;
                     return pdus.Select(p => global::Android.Telephony.SmsMessage.CreateFromPdu(((global::Android.Telephony.SmsMessage.Pdu)p).Bytes, format)).ToArray();
                 }
             }

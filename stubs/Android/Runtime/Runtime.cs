@@ -1,5 +1,11 @@
-// Stand-in for the host: Android.Util.Log, the manifest permission names and framework resource ids; not part of the app.
+// Stand-in for the host: the Java object interface, Android.Util.Log, the manifest permission names and framework resource ids; not part of the app.
 using System;
+
+namespace Android.Runtime
+{
+    /// <summary>What every Java object of the bindings is: a handle to the object on the Java side.</summary>
+    public interface IJavaObject : IDisposable { IntPtr Handle { get; } }
+}
 
 namespace Android.Util
 {

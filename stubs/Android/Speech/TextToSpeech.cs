@@ -16,7 +16,7 @@ namespace Android.Speech.Tts
     /// </summary>
     public class TextToSpeech : Java.Lang.Object
     {
-        public interface IOnInitListener : Java.Lang.IJavaObject
+        public interface IOnInitListener : Android.Runtime.IJavaObject
         {
             void OnInit(OperationResult status);
         }

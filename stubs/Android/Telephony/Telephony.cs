@@ -62,14 +62,14 @@ namespace Android.Telephony
     /// <summary>An incoming SMS, read from a 3GPP SMS-DELIVER PDU.</summary>
     public sealed class SmsMessage : Java.Lang.Object
     {
-        public const string FormatGsm = "3gpp";
+        public const string Format3gpp = "3gpp";
 
         SmsMessage(string from, string body) { OriginatingAddress = from; MessageBody = body; }
 
         public string OriginatingAddress { get; }
         public string MessageBody { get; }
 
-        public static SmsMessage CreateFromPdu(byte[] pdu, string format) => format == FormatGsm ? Pdu.Decode(pdu) : null;
+        public static SmsMessage CreateFromPdu(byte[] pdu, string format) => format == Format3gpp ? Pdu.Decode(pdu) : null;
 
         /// <summary>The PDUs the radio hands over for one incoming SMS (several for a long text), as the "pdus" extra holds them.</summary>
         internal static Java.Lang.Object[] ToPdus(string from, string text, DateTimeOffset time) =>

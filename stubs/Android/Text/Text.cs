@@ -53,7 +53,7 @@ namespace Android.Text
 
 namespace Android.Text.Method
 {
-    public interface IMovementMethod : Java.Lang.IJavaObject { }
+    public interface IMovementMethod : Android.Runtime.IJavaObject { }
 
     /// <summary>Makes the links of a TextView's text open when tapped.</summary>
     public class LinkMovementMethod : Java.Lang.Object, IMovementMethod

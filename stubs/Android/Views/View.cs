@@ -5,14 +5,12 @@ using System.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Stub;
+using Android.Util;
 
 namespace Android.Views
 {
     public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
     public enum ScrollbarStyles { InsideOverlay = 0, InsideInset = 0x1000000, OutsideOverlay = 0x2000000, OutsideInset = 0x3000000 }
-
-    /// <summary>The attributes a view is inflated with; the inflater applies them itself and passes null.</summary>
-    public interface IAttributeSet { }
 
     public class View : Java.Lang.Object
     {
@@ -120,5 +118,10 @@ namespace Android.Views
             public void SetMargins(int left, int top, int right, int bottom) { LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom; }
         }
     }
+}
 
+namespace Android.Util
+{
+    /// <summary>The attributes a view is inflated with; the inflater applies them itself and passes null.</summary>
+    public interface IAttributeSet { }
 }

@@ -8,7 +8,7 @@ using Android.Views;
 
 namespace Android.Widget
 {
-    public interface IAdapter : Java.Lang.IJavaObject
+    public interface IAdapter : Android.Runtime.IJavaObject
     {
         int Count { get; }
         Java.Lang.Object GetItem(int position);

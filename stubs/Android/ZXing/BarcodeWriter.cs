@@ -1,4 +1,4 @@
-// Stand-in for the host: ZXing.Net.Mobile's Android barcode writer; encodes with ZXing.Net into a PNG held by a Bitmap; not part of the app.
+// Stand-in for the host: the Android barcode writer of ZXing.Net.Bindings.Android; encodes with ZXing.Net into a PNG held by a Bitmap; not part of the app.
 using System.IO;
 using System.IO.Compression;
 using ZXing.Common;
