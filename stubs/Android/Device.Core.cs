@@ -227,7 +227,7 @@ namespace Android.Stub
             {
                 var d = AlertDialog.Showing.LastOrDefault();
                 if (d == null) return false;
-                int which = text.ToLowerInvariant() switch { "positive" => -1, "negative" => -2, "neutral" => -3, _ => 0 };
+                int which = text.ToLowerInvariant() switch { "positive" => (int)DialogButtonType.Positive, "negative" => (int)DialogButtonType.Negative, "neutral" => (int)DialogButtonType.Neutral, _ => 0 };
                 if (which != 0 && d.Buttons.TryGetValue(which, out var b)) text = b.Text;
                 return d.Press(text);
             });

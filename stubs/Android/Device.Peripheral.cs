@@ -201,9 +201,9 @@ namespace Android.Stub
         /// <summary>The system services of this part, for Context.GetSystemService; null for the others.</summary>
         public static Java.Lang.Object PeripheralService(string name) => name switch
         {
-            "location" => Android.Locations.LocationManager.Instance,
-            "phone" => Android.Telephony.TelephonyManager.Instance,
-            "connectivity" => Android.Net.ConnectivityManager.Instance,
+            Context.LocationService => Android.Locations.LocationManager.Instance,
+            Context.TelephonyService => Android.Telephony.TelephonyManager.Instance,
+            Context.ConnectivityService => Android.Net.ConnectivityManager.Instance,
             _ => null
         };
 

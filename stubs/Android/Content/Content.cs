@@ -107,7 +107,7 @@ namespace Android.Content
 
         Bundle extras;
         public Bundle Extras => extras == null ? null : new Bundle(extras);
-        Bundle E => extras ??= new Bundle();
+        Bundle WritableExtras => extras ??= new Bundle();
 
         public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetType(string type) { this.type = type; return this; }
@@ -115,9 +115,9 @@ namespace Android.Content
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent SetComponent(ComponentName component) { Component = component; return this; }
 
-        public Intent PutExtra(string key, string value) { E.PutString(key, value); return this; }
-        public Intent PutExtra(string key, Java.Lang.Object value) { E.Put(key, value); return this; }
-        public Intent PutExtras(Bundle extras) { E.PutAll(extras); return this; }
+        public Intent PutExtra(string key, string value) { WritableExtras.PutString(key, value); return this; }
+        public Intent PutExtra(string key, Java.Lang.Object value) { WritableExtras.Put(key, value); return this; }
+        public Intent PutExtras(Bundle extras) { WritableExtras.PutAll(extras); return this; }
 
         public string GetStringExtra(string key) => extras?.GetString(key);
         public bool GetBooleanExtra(string key, bool defaultValue) => extras?.Get(key) is bool b ? b : defaultValue;

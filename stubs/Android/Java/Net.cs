@@ -64,7 +64,7 @@ namespace Java.Net
                 HttpResponseMessage response;
                 try { response = client.GetAsync(uri).GetAwaiter().GetResult(); }
                 catch (HttpRequestException e) { throw new ConnectException("Failed to connect to " + uri.Host + ": " + e.Message); }
-                if ((int)response.StatusCode == 404 || (int)response.StatusCode == 410) throw new Java.IO.FileNotFoundException(uri.ToString());
+                if (response.StatusCode == System.Net.HttpStatusCode.NotFound || response.StatusCode == System.Net.HttpStatusCode.Gone) throw new Java.IO.FileNotFoundException(uri.ToString());
                 if (!response.IsSuccessStatusCode) throw new Java.IO.IOException("Server returned HTTP response code: " + (int)response.StatusCode + " for URL: " + uri);
                 var copy = new System.IO.MemoryStream();
                 response.Content.ReadAsStream().CopyTo(copy);
@@ -80,7 +80,7 @@ namespace Java.Net
         readonly byte[] address;
         NetworkInterface(string name, byte[] address) { Name = name; this.address = address; }
         public string Name { get; }
-        public byte[] GetHardwareAddress() => address == null || Device.SdkInt >= 30 ? null : (byte[])address.Clone();
+        public byte[] GetHardwareAddress() => address == null || Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.R ? null : (byte[])address.Clone();
 
         public static Java.Util.IEnumeration NetworkInterfaces
         {
