@@ -192,7 +192,7 @@ namespace Android.Stub
             if (!CanReceiveSms) return false;
             var extras = new Android.OS.Bundle();
             extras.Put("pdus", Android.Telephony.SmsMessage.ToPdus(from, text, DateTimeOffset.Now));
-            extras.PutString("format", Android.Telephony.SmsMessage.FormatGsm);
+            extras.PutString("format", Android.Telephony.SmsMessage.Format3gpp);
             var intent = new Intent(Android.Provider.Telephony.Sms.Intents.SmsReceivedAction).PutExtras(extras);
             Broadcast(intent);
             return true;
@@ -201,9 +201,9 @@ namespace Android.Stub
         /// <summary>The system services of this part, for Context.GetSystemService; null for the others.</summary>
         public static Java.Lang.Object PeripheralService(string name) => name switch
         {
-            "location" => Android.Locations.LocationManager.Instance,
-            "phone" => Android.Telephony.TelephonyManager.Instance,
-            "connectivity" => Android.Net.ConnectivityManager.Instance,
+            Context.LocationService => Android.Locations.LocationManager.Instance,
+            Context.TelephonyService => Android.Telephony.TelephonyManager.Instance,
+            Context.ConnectivityService => Android.Net.ConnectivityManager.Instance,
             _ => null
         };
 
