@@ -25,7 +25,7 @@ namespace AlvaVel
         /// <summary>
         /// Device language such as "de-DE". The pages choose German when it contains "de".
         /// </summary>
-        public static string IMUI { get; set; } = "";
+        public static string DeviceLanguage { get; set; } = "";
         public static bool HardwareSMSS { get; set; } = false;
         public static bool HardwareSMSR { get; set; } = false;
         public static bool AdMobOn { get; set; } = false;
@@ -49,7 +49,7 @@ namespace AlvaVel
             base.OnCreate(savedInstanceState);
             InitializeApp = true;
             MainContextApplication = ApplicationContext;
-            IMUI = Java.Util.Locale.Default.ToLanguageTag();
+            DeviceLanguage = Java.Util.Locale.Default.ToLanguageTag();
             TelephonyManager telephony = (TelephonyManager)GetSystemService(TelephonyService);
             HardwareSMSS = telephony.IsSmsCapable;
             HardwareSMSR = telephony.SimState == SimState.Ready;

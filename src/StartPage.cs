@@ -50,7 +50,7 @@ namespace AlvaVel
         /// Signal level shared with the connectivity handler. A value below 3 counts a mobile-only
         /// connection as offline, so every path that cannot read the signal sets it to 5.
         /// </summary>
-        public static int GSMStrange { get; set; } = 2;
+        public static int GSMStrength { get; set; } = 2;
         public static bool isWifi { get; set; } = false;
         ImageButton imageButton;
         private TextView warningText = null;
@@ -268,7 +268,7 @@ namespace AlvaVel
             if (currentSdk < BuildVersionCodes.P)
             {
                 signalLevel = 5;
-                GSMStrange = 5;
+                GSMStrength = 5;
             }
 
             try
@@ -297,7 +297,7 @@ namespace AlvaVel
                     else
                     {
                         _isOnline = true;
-                        GSMStrange = 5;
+                        GSMStrength = 5;
                     }
                 }
                 // Without READ_PHONE_STATE the signal cannot be read, so the phone is assumed to
@@ -305,7 +305,7 @@ namespace AlvaVel
                 if ((ContextCompat.CheckSelfPermission(Android.App.Application.Context, Permissions.ReadPhoneState) != Android.Content.PM.Permission.Granted))
                 {
                     signalLevel = 5;
-                    GSMStrange = 5;
+                    GSMStrength = 5;
                 }
             }
             catch
@@ -313,12 +313,12 @@ namespace AlvaVel
                 // If telephony throws, the page assumes it is online rather than blocking the
                 // start page.
                 _isOnline = true;
-                GSMStrange = 5;
+                GSMStrength = 5;
             }
 
 
             IEnumerable<ConnectionProfile> profiles = Connectivity.ConnectionProfiles;
-            if (_isOnline && GSMStrange < 3)
+            if (_isOnline && GSMStrength < 3)
             {
                 _isOnline = false;
             }
@@ -419,9 +419,9 @@ namespace AlvaVel
             {
                 webView.SetWebViewClient(new WebViewClient());
 
-                // The German inbox page loads when IMUI contains "de" in either case. All other
+                // The German inbox page loads when DeviceLanguage contains "de" in either case. All other
                 // values get the English page.
-                if (MainActivity.IMUI.Contains("de") || MainActivity.IMUI.Contains("DE"))
+                if (MainActivity.DeviceLanguage.Contains("de") || MainActivity.DeviceLanguage.Contains("DE"))
                 {
                     webView.LoadUrl("https://www.portal.example/AppManifest/AppInboxSARP.html");
                 }
@@ -513,7 +513,7 @@ namespace AlvaVel
             {
                 isOnline = true;
             }
-            if (isOnline == true && GSMStrange < 3)
+            if (isOnline == true && GSMStrength < 3)
             {
                 isOnline = false;
             }
@@ -704,7 +704,7 @@ namespace AlvaVel
                 }
             }
         }
-        private void DEl_Cancel(object sender, DialogClickEventArgs e)
+        private void DeleteDialog_Cancel(object sender, DialogClickEventArgs e)
         {
 
         }
@@ -833,7 +833,7 @@ namespace AlvaVel
                 string DialogText = "";
                 string DialogTextS = "";
 
-                if (MainActivity.IMUI.Contains("DE") || MainActivity.IMUI.Contains("de"))
+                if (MainActivity.DeviceLanguage.Contains("DE") || MainActivity.DeviceLanguage.Contains("de"))
                 {
                     DialogHead = "FEHLER FUNKTION NICHT VERFÜGBAR";
                 }
@@ -842,7 +842,7 @@ namespace AlvaVel
                     DialogHead = "ERROR: FUNCTION NOT ACCESSIBLE";
                 }
 
-                if (MainActivity.IMUI.Contains("DE") || MainActivity.IMUI.Contains("de"))
+                if (MainActivity.DeviceLanguage.Contains("DE") || MainActivity.DeviceLanguage.Contains("de"))
                 {
                     DialogText = "\nDiese Anwendung benötigt für die Ausführung von Notfall- SMS und den Optionen Search & Rescue einige Berechtigungen die nicht vorhanden sind. \n \n" +
                      "Diese Berechtigungen sind erforderlich, damit die App den Alarm senden kann und in der weiteren Alarmkette die Seach & Rescue Funktion arbeitet, damit der Empfänger der Notfall SMS entsprechend handeln kann. \n \n" +
@@ -860,7 +860,7 @@ namespace AlvaVel
                     "These permissions are required for the app to send the alert and in the further alert chain the Seach & Rescue feature works so that the recipient can act on the emergency SMS accordingly. " +
                     "If you confirm with OK, the setup wizard will be launched after the app is closed and restarted.";
                 }
-                new AlertDialog.Builder(this.Activity).SetPositiveButton("(OK) Einrichtung aktivieren", SUW_True).SetNegativeButton("Abbruch", SUW_False).SetMessage(DialogText).SetTitle(DialogHead).Show();
+                new AlertDialog.Builder(this.Activity).SetPositiveButton("(OK) Einrichtung aktivieren", SetupWizardDialog_OK).SetNegativeButton("Abbruch", SetupWizardDialog_Cancel).SetMessage(DialogText).SetTitle(DialogHead).Show();
                 if (MainActivity.SpeachOn == true) vSpeech.Speak(this.Activity, DialogTextS);
                 return;
             }
@@ -875,7 +875,7 @@ namespace AlvaVel
                     string AlertDialogHead = "";
                     string AlertDialogS = "";
                     string AlertDialogText = "";
-                    if (MainActivity.IMUI.Contains("DE") || MainActivity.IMUI.Contains("de"))
+                    if (MainActivity.DeviceLanguage.Contains("DE") || MainActivity.DeviceLanguage.Contains("de"))
                     {
                         AlertDialogHead = "Impairment";
                     }
@@ -883,7 +883,7 @@ namespace AlvaVel
                     {
                         AlertDialogHead = "Setup Wizard";
                     }
-                    if (MainActivity.IMUI.Contains("DE") || MainActivity.IMUI.Contains("de"))
+                    if (MainActivity.DeviceLanguage.Contains("DE") || MainActivity.DeviceLanguage.Contains("de"))
                     {
                         AlertDialogText = "\nDie notwendigen Berechtigungen sind nur teilweise verfügbar. \n \n" +
                      "Alarm kann gesendet werden, aber die Alarmmeldung kann nicht weiter verarbeitet werden. Hierfür benötigt die App weitere Berechtigungen, " +
@@ -907,7 +907,7 @@ namespace AlvaVel
                      "alarm and in the further alarm chain, the Seach & Rescue function works, the recipient of emergency SMS can act accordingly. " +
                      "If you confirm with OK, the setup wizard will be launched after the app is closed and restarted.";
                     }
-                    new AlertDialog.Builder(this.Activity).SetPositiveButton("(OK) Einrichtung aktivieren", SUW_True).SetNegativeButton("Abbruch", SUW_False).SetMessage(AlertDialogText).SetTitle(AlertDialogHead).Show();
+                    new AlertDialog.Builder(this.Activity).SetPositiveButton("(OK) Einrichtung aktivieren", SetupWizardDialog_OK).SetNegativeButton("Abbruch", SetupWizardDialog_Cancel).SetMessage(AlertDialogText).SetTitle(AlertDialogHead).Show();
                     if (MainActivity.SpeachOn == true) vSpeech1.Speak(this.Activity, AlertDialogS);
                 }
             }
@@ -1122,20 +1122,20 @@ namespace AlvaVel
                 VariablenPublic.AlertActive = previousAlertActive;
             }
         }
-        private async void SUW_False(object sender, DialogClickEventArgs e)
+        private async void SetupWizardDialog_Cancel(object sender, DialogClickEventArgs e)
         {
         }
         /// <summary>
         /// Resetting AssistRun to "0" makes the setup wizard start on the next app launch, as the
         /// dialog text says.
         /// </summary>
-        private async void SUW_True(object sender, DialogClickEventArgs e)
+        private async void SetupWizardDialog_OK(object sender, DialogClickEventArgs e)
         {
             AlvaVel.Helpers.utilitys utility = new AlvaVel.Helpers.utilitys();
             await utility.Vsaveset("AssistRun", "0");
         }
 
-        private void AVR_True(object sender, DialogClickEventArgs e)
+        private void NoticeDialog_OK(object sender, DialogClickEventArgs e)
         {
 
         }
@@ -1192,7 +1192,7 @@ namespace AlvaVel
                 clickableText.MovementMethod = Android.Text.Method.LinkMovementMethod.Instance;
                 // The dialog shows the raw DialogHead text, so clickableText, which was built from
                 // it as HTML, is never displayed.
-                new AlertDialog.Builder(this.Activity).SetPositiveButton("OK", AVR_True).SetMessage(DialogHead).SetTitle("Warnung !").Show();
+                new AlertDialog.Builder(this.Activity).SetPositiveButton("OK", NoticeDialog_OK).SetMessage(DialogHead).SetTitle("Warnung !").Show();
 
                 if (MainActivity.SpeachOn == true) vSpeech1.Speak(Android.App.Application.Context, DialogHead1);
                 return false;

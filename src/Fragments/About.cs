@@ -238,8 +238,8 @@ namespace AlvaVel.Fragments
       string button2 = "";
       if (!AlexaLinked)
       {
-        // Any IMUI without "DE" or "de" gets English texts.
-        if (MainActivity.IMUI.Contains("DE") || MainActivity.IMUI.Contains("de"))
+        // Any DeviceLanguage without "DE" or "de" gets English texts.
+        if (MainActivity.DeviceLanguage.Contains("DE") || MainActivity.DeviceLanguage.Contains("de"))
         {
           title = "Alexa Skill Registrierung (beta)";
           Hinweis = "Bei der Registrierung dieser App für den Alexa Skill, wird ihre Amazon- Email mit ihrer Geräte ID verschlüsselt gespeichert. Zur Validierung ist daher die einmalige Anmeldung mit dem Amazon- Kono erforderlich. \n" +
@@ -268,7 +268,7 @@ namespace AlvaVel.Fragments
       }
       else
       {
-        if (MainActivity.IMUI.Contains("DE") || MainActivity.IMUI.Contains("de"))
+        if (MainActivity.DeviceLanguage.Contains("DE") || MainActivity.DeviceLanguage.Contains("de"))
         {
           title = "Alexa Skill Registrierung (beta)";
           Hinweis = "Sie können ihre Registrierung für den Alexa Skill löschen oder eine weitere Alexa registrieren. Beachten Sie, dass beim löschen immer nur die zuletzt registrierte Alexa gelöscht werden kann.";

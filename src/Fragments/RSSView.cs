@@ -276,7 +276,7 @@ namespace AlvaVel.Fragments
                 string offlineMessage = "Ihr Gerät ist zur Zeit nicht online. Daher werden unter Umständen nicht die aktuellsten Artikel angezeigt.";
 
                 AlertDialog.Builder offlineDialogBuilder = new AlertDialog.Builder(Context);
-                offlineDialogBuilder.SetPositiveButton("OK", OK_True);
+                offlineDialogBuilder.SetPositiveButton("OK", OfflineDialog_OK);
                 offlineDialogBuilder.SetMessage(offlineMessage);
                 offlineDialogBuilder.SetTitle("Hinweis !");
                 offlineDialogBuilder.Show();
@@ -663,7 +663,7 @@ namespace AlvaVel.Fragments
         }
 
 
-        private async void OK_True(object sender, DialogClickEventArgs e)
+        private async void OfflineDialog_OK(object sender, DialogClickEventArgs e)
         {
         }
 

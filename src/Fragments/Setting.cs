@@ -137,9 +137,9 @@ namespace AlvaVel.Fragments
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
-            // A German layout is chosen when IMUI contains "DE" or "de", and the other layout for
+            // A German layout is chosen when DeviceLanguage contains "DE" or "de", and the other layout for
             // everything else. Both must define every ID looked up in OnActivityCreated.
-            if (MainActivity.IMUI.Contains("DE") || MainActivity.IMUI.Contains("de"))
+            if (MainActivity.DeviceLanguage.Contains("DE") || MainActivity.DeviceLanguage.Contains("de"))
             {
                 return inflater.Inflate(Resource.Layout.SettingsV, null);
             }
@@ -405,7 +405,7 @@ namespace AlvaVel.Fragments
                     deleteDialog.SetTitle("Daten löschen");
                     deleteDialog.SetCancelable(true);
                     deleteDialog.SetNegativeButton("Inhalte", tbDelbtnDB_click);
-                    deleteDialog.SetPositiveButton("abbrechen", DEl_Cancel);
+                    deleteDialog.SetPositiveButton("abbrechen", DeleteDialog_Cancel);
                     deleteDialog.Show();
                 };
             }
@@ -530,7 +530,7 @@ namespace AlvaVel.Fragments
             await Task.Delay(100);
             return true;
         }
-        void DEl_Cancel(object sender, DialogClickEventArgs e)
+        void DeleteDialog_Cancel(object sender, DialogClickEventArgs e)
         {
         }
 
@@ -951,7 +951,7 @@ namespace AlvaVel.Fragments
             }
             DebugSwitch = true;
             var content = "Bei der Aktivierung der Debugfunktion kann es zu zusätzlichen Kosten bei ihrer Datenverbindung kommen. Die Anwendung wird mit aktivierter Debug Funktion etwas langsamer laufen und es kann zu erhöhtem Akku- Verbrauch kommen.";
-            new AlertDialog.Builder(context).SetPositiveButton("OK", AVR_True).SetMessage(content).SetTitle("Hinweis !").Show();
+            new AlertDialog.Builder(context).SetPositiveButton("OK", NoticeDialog_OK).SetMessage(content).SetTitle("Hinweis !").Show();
             FragmentManager.BeginTransaction().Detach(this).Commit();
             FragmentManager.BeginTransaction().Attach(this).Commit();
         }
@@ -1093,7 +1093,7 @@ namespace AlvaVel.Fragments
             {
                 string content = "";
                 string title = "";
-                if (MainActivity.IMUI.Contains("de") || MainActivity.IMUI.Contains("DE"))
+                if (MainActivity.DeviceLanguage.Contains("de") || MainActivity.DeviceLanguage.Contains("DE"))
                 {
                     content = "Neustart der App empfohlen, damit die Standortdienste im Hintergrund gestartet werden können.";
                     title = "Wichtiger Hinweis!";
@@ -1104,7 +1104,7 @@ namespace AlvaVel.Fragments
                     title = "ATTENTION !!!";
                 }
                 // The restart hint is shown whether or not enabling succeeded.
-                new AlertDialog.Builder(Context).SetPositiveButton("OK", AVR_True).SetMessage(content).SetTitle(title).Show();
+                new AlertDialog.Builder(Context).SetPositiveButton("OK", NoticeDialog_OK).SetMessage(content).SetTitle(title).Show();
             }
             catch { }
         }
@@ -1142,7 +1142,7 @@ namespace AlvaVel.Fragments
             {
                 string content = "";
                 string title = "";
-                if (MainActivity.IMUI.Contains("de") || MainActivity.IMUI.Contains("DE"))
+                if (MainActivity.DeviceLanguage.Contains("de") || MainActivity.DeviceLanguage.Contains("DE"))
                 {
                     content = "Durch das deaktivieren dieser Funktion, können bei der Nutzung der Alarmfunktion, die Standortdaten fehlerhaft sein und der Alarmempfänger wird Sie nicht lokalisieren können. APP-NEUSTART EMPFOHLEN";
                     title = "Wichtiger Hinweis!";
@@ -1152,7 +1152,7 @@ namespace AlvaVel.Fragments
                     content = "By deactivating this function, the location data may be incorrect when using the alarm function and the alarm receiver will not be able to locate you. PLEASE RESTART YOUR APP";
                     title = "ATTENTION !!!";
                 }
-                new AlertDialog.Builder(Context).SetPositiveButton("OK", AVR_True).SetMessage(content).SetTitle(title).Show();
+                new AlertDialog.Builder(Context).SetPositiveButton("OK", NoticeDialog_OK).SetMessage(content).SetTitle(title).Show();
             }
             catch { }
             try
@@ -1230,7 +1230,7 @@ namespace AlvaVel.Fragments
             }
             var content = "Sie haben die Autostart Option deaktiviert. Dadurch kann es zu Funktionsbeeinträchtigungen in der Anwendung kommen. Grundfunktionen wie Push- und Toastbenachrichtigungen, können davon betroffen sein. Wenn ihr Gerät als Partnergerät bei einem anderen App- Anwender registriert ist, kann es auch hier zu Einschränkungen kommen.";
             content = content + "Wir empfeheln daher, die Anwendung minimiert im Hintergrund weiter laufen zu lassen und diese Funktion nicht zu deaktivieren. Nähere Informationen entnehmen sie bitte dem Hilfebereich.";
-            new AlertDialog.Builder(context).SetPositiveButton("OK", AVR_True).SetMessage(content).SetTitle("Hinweis !").Show();
+            new AlertDialog.Builder(context).SetPositiveButton("OK", NoticeDialog_OK).SetMessage(content).SetTitle("Hinweis !").Show();
         }
 
         /// <summary>
@@ -1263,7 +1263,7 @@ namespace AlvaVel.Fragments
             await Util.Vsaveset("AutoUpdate", "0");
             MainActivity.Csetting = true;
         }
-        private void AVR_True(object sender, DialogClickEventArgs e)
+        private void NoticeDialog_OK(object sender, DialogClickEventArgs e)
         {
         }
 

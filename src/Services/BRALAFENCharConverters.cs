@@ -10,41 +10,40 @@ namespace AlvaVel.Services
 {
     public class BRALAFENCharConverters
     {
-        private  Bitmap  myBitmap;
 
-        public string ConverterToUTF8(string CRequester)
+        public string ConverterToUTF8(string text)
         {
             // The two-character pairs must be replaced before the single "Ã" rule below, or it
             // would take their first character first.
-            CRequester = Regex.Replace(CRequester, "Ã„", "Ä");
-            CRequester = Regex.Replace(CRequester, "Ã–", "Ö");
-            CRequester = Regex.Replace(CRequester, "Ãœ", "Ü");
-            CRequester = Regex.Replace(CRequester, "Ã¤", "ä");
-            CRequester = Regex.Replace(CRequester, "Ã¶", "ö");
-            CRequester = Regex.Replace(CRequester, "Ã¼", "ü");
-            CRequester = Regex.Replace(CRequester, "Â§", "§");
-            CRequester = Regex.Replace(CRequester, "ÃŸ", "ß");
+            text = Regex.Replace(text, "Ã„", "Ä");
+            text = Regex.Replace(text, "Ã–", "Ö");
+            text = Regex.Replace(text, "Ãœ", "Ü");
+            text = Regex.Replace(text, "Ã¤", "ä");
+            text = Regex.Replace(text, "Ã¶", "ö");
+            text = Regex.Replace(text, "Ã¼", "ü");
+            text = Regex.Replace(text, "Â§", "§");
+            text = Regex.Replace(text, "ÃŸ", "ß");
             // This catch-all turns any leftover "Ã" into "ß", so it has to stay after every other
             // "Ã" pair.
-            CRequester = Regex.Replace(CRequester, "Ã", "ß"); //wird eigentlich nicht benötigt und schmeißt ungewollte Fehler
-            CRequester = Regex.Replace(CRequester, "â", "'");
-            return CRequester;
+            text = Regex.Replace(text, "Ã", "ß"); //wird eigentlich nicht benötigt und schmeißt ungewollte Fehler
+            text = Regex.Replace(text, "â", "'");
+            return text;
         }
 
-        public string ConverterFromUTF8(string CRequester)
+        public string ConverterFromUTF8(string text)
         {
             // Reverses ConverterToUTF8 except for the catch-all "Ã" rule, so a round trip does not
             // always return the original text.
-            CRequester = Regex.Replace(CRequester, "Ä","Ã„" );
-            CRequester = Regex.Replace(CRequester, "Ö","Ã–"  );
-            CRequester = Regex.Replace(CRequester, "Ü","Ãœ"  );
-            CRequester = Regex.Replace(CRequester, "ä","Ã¤" );
-            CRequester = Regex.Replace(CRequester, "ö","Ã¶"  );
-            CRequester = Regex.Replace(CRequester, "ü","Ã¼"  );
-            CRequester = Regex.Replace(CRequester, "§","Â§" );
-            CRequester = Regex.Replace(CRequester, "ß","ÃŸ" );
-            CRequester = Regex.Replace(CRequester, "'", "â" );
-            return CRequester;
+            text = Regex.Replace(text, "Ä","Ã„" );
+            text = Regex.Replace(text, "Ö","Ã–"  );
+            text = Regex.Replace(text, "Ü","Ãœ"  );
+            text = Regex.Replace(text, "ä","Ã¤" );
+            text = Regex.Replace(text, "ö","Ã¶"  );
+            text = Regex.Replace(text, "ü","Ã¼"  );
+            text = Regex.Replace(text, "§","Â§" );
+            text = Regex.Replace(text, "ß","ÃŸ" );
+            text = Regex.Replace(text, "'", "â" );
+            return text;
         }
 
         public  double  ConvertToDouble(string InputString)

@@ -12,37 +12,37 @@ namespace AlvaVel.Services
         /// replaced before the lone "Ã"; otherwise its first character would become "ß" and the "Ÿ"
         /// would be left behind. Any lone "Ã" still left at that step becomes "ß".
         /// </summary>
-        public string ConverterToUTF8(string CRequester)
+        public string ConverterToUTF8(string text)
         {
-            CRequester = Regex.Replace(CRequester, "Ã„", "Ä");
-            CRequester = Regex.Replace(CRequester, "Ã–", "Ö");
-            CRequester = Regex.Replace(CRequester, "Ãœ", "Ü");
-            CRequester = Regex.Replace(CRequester, "Ã¤", "ä");
-            CRequester = Regex.Replace(CRequester, "Ã¶", "ö");
-            CRequester = Regex.Replace(CRequester, "Ã¼", "ü");
-            CRequester = Regex.Replace(CRequester, "Â§", "§");
-            CRequester = Regex.Replace(CRequester, "ÃŸ", "ß");
-            CRequester = Regex.Replace(CRequester, "Ã", "ß");
-            CRequester = Regex.Replace(CRequester, "â", "'");
-            return CRequester;
+            text = Regex.Replace(text, "Ã„", "Ä");
+            text = Regex.Replace(text, "Ã–", "Ö");
+            text = Regex.Replace(text, "Ãœ", "Ü");
+            text = Regex.Replace(text, "Ã¤", "ä");
+            text = Regex.Replace(text, "Ã¶", "ö");
+            text = Regex.Replace(text, "Ã¼", "ü");
+            text = Regex.Replace(text, "Â§", "§");
+            text = Regex.Replace(text, "ÃŸ", "ß");
+            text = Regex.Replace(text, "Ã", "ß");
+            text = Regex.Replace(text, "â", "'");
+            return text;
         }
 
         /// <summary>
         /// Reverses most of ConverterToUTF8. An apostrophe becomes "â", which ConverterToUTF8 turns
         /// back into "'".
         /// </summary>
-        public string ConverterFromUTF8(string CRequester)
+        public string ConverterFromUTF8(string text)
         {
-            CRequester = Regex.Replace(CRequester, "Ä", "Ã„");
-            CRequester = Regex.Replace(CRequester, "Ö", "Ã–");
-            CRequester = Regex.Replace(CRequester, "Ü", "Ãœ");
-            CRequester = Regex.Replace(CRequester, "ä", "Ã¤");
-            CRequester = Regex.Replace(CRequester, "ö", "Ã¶");
-            CRequester = Regex.Replace(CRequester, "ü", "Ã¼");
-            CRequester = Regex.Replace(CRequester, "§", "Â§");
-            CRequester = Regex.Replace(CRequester, "ß", "ÃŸ");
-            CRequester = Regex.Replace(CRequester, "'", "â");
-            return CRequester;
+            text = Regex.Replace(text, "Ä", "Ã„");
+            text = Regex.Replace(text, "Ö", "Ã–");
+            text = Regex.Replace(text, "Ü", "Ãœ");
+            text = Regex.Replace(text, "ä", "Ã¤");
+            text = Regex.Replace(text, "ö", "Ã¶");
+            text = Regex.Replace(text, "ü", "Ã¼");
+            text = Regex.Replace(text, "§", "Â§");
+            text = Regex.Replace(text, "ß", "ÃŸ");
+            text = Regex.Replace(text, "'", "â");
+            return text;
         }
 
         /// <summary>

@@ -1439,7 +1439,7 @@ namespace AlvaVel.Services
 
                 // The SMS receiver is registered only when RECEIVE_SMS is already granted. This
                 // service does not request the permission.
-                if (ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.ReceiveSms) == (int)Android.Content.PM.Permission.Granted)
+                if (ContextCompat.CheckSelfPermission(this, Android.Manifest.Permission.ReceiveSms) == Android.Content.PM.Permission.Granted)
                 {
                     IntentFilter filter = new IntentFilter();
                     SMSBroadcastReceiver smsReceiver = new SMSBroadcastReceiver();

@@ -33,30 +33,6 @@ namespace AndroidX.Core.App
     {
         public static void RequestPermissions(Activity activity, string[] permissions, int requestCode) => activity.RequestPermissions(permissions, requestCode);
     }
-
-    /// <summary>Enqueued work runs as the job scheduler runs it: OnHandleWork off the main thread. A component that is no JobIntentService never runs.</summary>
-    public abstract class JobIntentService : Service
-    {
-        protected abstract void OnHandleWork(Intent intent);
-
-        public static void EnqueueWork(Context context, ComponentName component, int jobId, Intent work)
-        {
-            if (component.Type == null || !typeof(JobIntentService).IsAssignableFrom(component.Type)) return;
-            context.StartService(new Intent(work).SetComponent(component));
-        }
-
-        public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
-        {
-            Device.BeginWork();
-            System.Threading.Tasks.Task.Run(() =>
-            {
-                try { OnHandleWork(intent); }
-                catch (Exception e) { Device.Crash(e); }
-                finally { Device.EndWork(); StopSelf(startId); }
-            });
-            return StartCommandResult.NotSticky;
-        }
-    }
 }
 
 namespace AndroidX.LocalBroadcastManager.Content
