@@ -180,14 +180,13 @@ namespace AlvaVel.Services
         //SEND MSG IN BACKGROUND
         public async Task<bool> SendRawNotificationAsync(string toast)
         {
-            string temphubname = "sample-hub-free";
-            string temphubConnString = "Endpoint=sb://sample-hub-free.servicebus.example/;SharedAccessKeyName=ListSend2018;SharedAccessKey=<your-shared-access-key>";
-            var hub = new Microsoft.Azure.NotificationHubs.NotificationHubClient(temphubConnString, temphubname);
-            var hub2 = new Microsoft.Azure.NotificationHubs.NotificationHubClient(temphubConnString, temphubname);
+            string freeHubName = "sample-hub-free";
+            string freeHubConnectionString = "Endpoint=sb://sample-hub-free.servicebus.example/;SharedAccessKeyName=ListSend2018;SharedAccessKey=<your-shared-access-key>";
+            var freeHub = new Microsoft.Azure.NotificationHubs.NotificationHubClient(freeHubConnectionString, freeHubName);
 
-            string tempappname = "sample-hub";
-            string tempConnString = "Endpoint=sb://sample-hub.servicebus.example/;SharedAccessKeyName=Listen2018;SharedAccessKey=<your-shared-access-key>";
-            var hub3 = new Microsoft.Azure.NotificationHubs.NotificationHubClient(tempConnString, tempappname);
+            string hubName = "sample-hub";
+            string hubConnectionString = "Endpoint=sb://sample-hub.servicebus.example/;SharedAccessKeyName=Listen2018;SharedAccessKey=<your-shared-access-key>";
+            var hub = new Microsoft.Azure.NotificationHubs.NotificationHubClient(hubConnectionString, hubName);
 
             // The serializer escapes the toast text for the FCM v1 JSON body; letters such as "Ö"
             // stay as they are.
@@ -197,9 +196,9 @@ namespace AlvaVel.Services
             // A failed push send reports false, as the news sends below do.
             try
             {
-                await hub3.SendFcmV1NativeNotificationAsync(fcmPayload);
+                await hub.SendFcmV1NativeNotificationAsync(fcmPayload);
                 var notification = JsonSerializer.Serialize(new { message = new { notification = new { body = toast } } }, jsonOptions);
-                await hub.SendFcmV1NativeNotificationAsync(notification);
+                await freeHub.SendFcmV1NativeNotificationAsync(notification);
             }
             catch
             {
