@@ -339,25 +339,25 @@ namespace AlvaVel.Services
 
             wakelock = pm.NewWakeLock(WakeLockFlags.Partial, "servicewakelock-ServiceBinderStartServices-StartingServiceBinder");
             wakelock.SetReferenceCounted(false);
-            IntentFilter PCFilter = new IntentFilter(Intent.ActionScreenOff);
-            PCFilter.AddAction(Intent.ActionScreenOn);
-            PCFilter.AddAction(Intent.ActionUserBackground);
+            IntentFilter systemEventFilter = new IntentFilter(Intent.ActionScreenOff);
+            systemEventFilter.AddAction(Intent.ActionScreenOn);
+            systemEventFilter.AddAction(Intent.ActionUserBackground);
             // TimeTick is delivered only to receivers registered at runtime, as this one is.
-            PCFilter.AddAction(Intent.ActionTimeTick);
-            PCFilter.AddAction(Intent.ActionAllApps);
-            PCFilter.AddAction(Intent.ActionAssist);
-            PCFilter.AddAction(Intent.ActionView);
-            PCFilter.AddAction(Intent.ActionMain);
-            PCFilter.AddAction(Intent.ActionPackageRestarted);
-            PCFilter.AddAction(Intent.ActionPackagesSuspended);
-            PCFilter.AddAction(Intent.ActionPackagesUnsuspended);
-            PCFilter.AddAction(Intent.ActionPickActivity);
-            PCFilter.AddAction(Intent.ActionRun);
-            PCFilter.AddAction(Intent.ActionUserForeground);
-            PCFilter.AddAction(Intent.ActionLocaleChanged);
+            systemEventFilter.AddAction(Intent.ActionTimeTick);
+            systemEventFilter.AddAction(Intent.ActionAllApps);
+            systemEventFilter.AddAction(Intent.ActionAssist);
+            systemEventFilter.AddAction(Intent.ActionView);
+            systemEventFilter.AddAction(Intent.ActionMain);
+            systemEventFilter.AddAction(Intent.ActionPackageRestarted);
+            systemEventFilter.AddAction(Intent.ActionPackagesSuspended);
+            systemEventFilter.AddAction(Intent.ActionPackagesUnsuspended);
+            systemEventFilter.AddAction(Intent.ActionPickActivity);
+            systemEventFilter.AddAction(Intent.ActionRun);
+            systemEventFilter.AddAction(Intent.ActionUserForeground);
+            systemEventFilter.AddAction(Intent.ActionLocaleChanged);
           
-            BroadcastReceiver PCReceiver = new BluetoothReceiver();
-            RegisterReceiver(PCReceiver, PCFilter);
+            BroadcastReceiver systemEventReceiver = new BluetoothReceiver();
+            RegisterReceiver(systemEventReceiver, systemEventFilter);
 
             #region notification
             int NOTIF_ID = 10;   // The Id for the notification can be changed if needed.
