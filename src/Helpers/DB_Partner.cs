@@ -123,11 +123,11 @@ namespace AlvaVel.Helpers
         {
             string DBFilename = "LocationDB.db";
             string dbPath = FileSystem.AppDataDirectory;
-            var dbifExist = File.Exists(dbPath + "/" + DBFilename);
+            var dbExists = File.Exists(dbPath + "/" + DBFilename);
 
             var db = new SQLiteConnection(Path.Combine(dbPath, DBFilename), true);
 
-            if (!dbifExist)
+            if (!dbExists)
             {
                 try
                 {
